@@ -1,0 +1,36 @@
+/*
+ * Lists the kinds of node shown in the property sheet tree, mostly in pairs of a group node and
+ * the item or property nodes beneath it.
+ */
+namespace oracle.adf.client.windows.excel.designtime.propertysheet
+{
+  internal enum EBTreeNodeType
+  {
+    Unknown,
+    Bindings,
+    Binding,
+    Components,
+    Component,
+    ComponentProperty,
+    Column,
+    ColumnProperty,
+    Worksheet,
+    WorksheetProperty,
+    ExcelFunctions,
+    Function,
+    Resources,
+    ResourceBundle,
+    Styles,
+    Style,
+    TreeNodeDef,
+    TreeChildItem,
+    TreeHints,
+    TreeHintItem,
+    AttributeHints,
+    AttributeHintItem,
+    Workbook,
+    WorkbookParams,
+    WorkbookParamItem
+  }
+  
+}

@@ -1,0 +1,23 @@
+/*
+ * Converts IntegerExpression property values to and from grid text; the typed text is stored as
+ * Value as entered, with no number parsing here.
+ */
+using oracle.adf.client.windows.excel.common.compdef;
+using System;
+using System.Windows.Forms;
+using System.Windows.Forms.Design;
+using oracle.adf.client.windows.excel.designtime.uicomponent;
+using oracle.adf.client.windows.excel.designtime.res;
+using oracle.adf.client.windows.common.ui;
+using oracle.adf.client.windows.excel.common.util;
+namespace oracle.adf.client.windows.excel.designtime.propertysheet
+{
+  sealed class IntegerExpressionConverter : BaseExpressionConverter
+  {
+    /// <summary>
+    /// Target type built by the shared ConvertFrom for each typed string.
+    /// </summary>
+    protected override Type TargetType { get { return typeof(IntegerExpression); } }
+
+  }
+}

@@ -1,0 +1,22 @@
+/*
+ * Converts TreeNodeAttributeOrListExpression values to and from grid text, matching the type that
+ * the tree-node-or-list picker produces.
+ */
+using oracle.adf.client.windows.excel.common.compdef;
+using System;
+using System.Windows.Forms;
+using System.Windows.Forms.Design;
+using oracle.adf.client.windows.excel.designtime.uicomponent;
+using oracle.adf.client.windows.excel.designtime.res;
+using oracle.adf.client.windows.common.ui;
+using oracle.adf.client.windows.excel.common.util;
+namespace oracle.adf.client.windows.excel.designtime.propertysheet
+{
+  sealed class TreeNodeAttributeOrListExpressionConverter : BaseExpressionConverter
+  {
+    /// <summary>
+    /// Target type built by the shared ConvertFrom for each typed string.
+    /// </summary>
+    protected override Type TargetType { get { return typeof(TreeNodeAttributeOrListExpression); } }
+  }
+}
