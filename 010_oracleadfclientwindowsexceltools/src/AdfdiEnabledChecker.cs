@@ -116,7 +116,7 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
             @"Software\Microsoft\Office",
             version,
             @"Excel\Resiliency\DisabledItems");
-          Dictionary<string, object> valueDict = RegistryHelper.GetValues(false, false, baseKey);
+          List<KeyValuePair<string, object>> valueDict = RegistryHelper.GetValues(false, false, baseKey);
           foreach (KeyValuePair<string, object> currPair in valueDict)
           {
             string currItemConverted = RegistryHelper.ConvertFromBinary(currPair.Value);
@@ -262,7 +262,7 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
                   version,
                   @"Excel\Resiliency\DisabledItems");
 
-                Dictionary<string, object> valueDict = RegistryHelper.GetValues(false, false, baseKey);
+                List<KeyValuePair<string, object>> valueDict = RegistryHelper.GetValues(false, false, baseKey);
 
                 // Delete only ADFdi that has certain property
                 foreach (KeyValuePair<string, object> currPair in valueDict)

@@ -159,12 +159,12 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
                 // place of the image, and a tooltip.
                 case HealthCheckResult.Succeeded:
                     (row.Cells[ItemResultColIdx] as DataGridViewImageCell).Value = s_succeededBitmap;
-                    (row.Cells[ItemResultColIdx] as DataGridViewImageCell).AccessibilityObject.Value = FormResources.ItemResultSucceededIcon;
+                    (row.Cells[ItemResultColIdx] as DataGridViewImageCell).Description = FormResources.ItemResultSucceededIcon;
                     (row.Cells[ItemResultColIdx] as DataGridViewImageCell).ToolTipText = FormResources.ItemResultSucceeded;
                     break;
                 case HealthCheckResult.Failed:
                     (row.Cells[ItemResultColIdx] as DataGridViewImageCell).Value = s_failedBitmap;
-                    (row.Cells[ItemResultColIdx] as DataGridViewImageCell).AccessibilityObject.Value = FormResources.ItemResultFailedIcon; 
+                    (row.Cells[ItemResultColIdx] as DataGridViewImageCell).Description = FormResources.ItemResultFailedIcon; 
                     (row.Cells[ItemResultColIdx] as DataGridViewImageCell).ToolTipText = FormResources.ItemResultFailed;
                     break;
                 case HealthCheckResult.Warning:
@@ -173,7 +173,7 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
                 // icon.
                 default:
                     (row.Cells[ItemResultColIdx] as DataGridViewImageCell).Value = s_warningBitmap;
-                    (row.Cells[ItemResultColIdx] as DataGridViewImageCell).AccessibilityObject.Value = FormResources.ItemResultWarningIcon;
+                    (row.Cells[ItemResultColIdx] as DataGridViewImageCell).Description = FormResources.ItemResultWarningIcon;
                     (row.Cells[ItemResultColIdx] as DataGridViewImageCell).ToolTipText = FormResources.ItemResultWarning;
                     break;
             }

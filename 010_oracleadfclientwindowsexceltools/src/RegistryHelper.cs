@@ -59,7 +59,7 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
             return (key != null);
         }
 
-        internal static Object GetKeyValue(bool isHKLM, bool isWow6432node, String subKeyName, String valueName, Object defaultValue)
+        internal static Object GetKeyValue(bool isHKLM, bool isWow6432node, String subKeyName, String valueName = null, Object defaultValue = null)
         {
             RegistryKey key = null;
             Object result = defaultValue;
