@@ -156,6 +156,12 @@ namespace oracle.adf.client.windows.common
 
         public static string GetEnvVar(string varName)
         {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                // Mono keeps no user or machine environment on Unix; the process environment that
+                // the user's session hands on stands for both.
+                return Environment.GetEnvironmentVariable(varName);
+            }
             // first check user then system
             string envVarValue = Environment.GetEnvironmentVariable(varName, EnvironmentVariableTarget.User);
             if (!String.IsNullOrEmpty(envVarValue))
@@ -163,8 +169,8 @@ namespace oracle.adf.client.windows.common
                 return envVarValue;
             }
 
-            // Returns null when neither scope defines the variable. Variables set only for the
-            // current process are not consulted.
+            // Returns null when neither scope defines the variable. On Windows, variables set only
+            // for the current process are not consulted.
             return Environment.GetEnvironmentVariable(varName, EnvironmentVariableTarget.Machine);
         }
     }

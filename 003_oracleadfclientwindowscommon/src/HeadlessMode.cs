@@ -45,6 +45,11 @@ namespace oracle.adf.client.windows.common
         }
 
         /// <summary>
+        /// Named values exchanged with the driver of a headless run.
+        /// </summary>
+        public HeadlessProperties Properties { get; } = new HeadlessProperties();
+
+        /// <summary>
         /// Indicates how many errors are stored in this headless mode.
         /// </summary>
         public int ErrorCount

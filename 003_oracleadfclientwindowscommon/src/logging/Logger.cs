@@ -629,8 +629,14 @@ namespace oracle.adf.client.windows.common.logging
     /// <returns>value of the variable or null</returns>
     private static String GetEnvVar(String varName)
     {
-      // The user value wins, and an empty user value counts as unset. Process-only variables are
-      // never read, because only the User and Machine targets are queried.
+      // The user value wins, and an empty user value counts as unset. On Windows, process-only
+      // variables are never read, because only the User and Machine targets are queried.
+      if (Environment.OSVersion.Platform == PlatformID.Unix)
+      {
+        // Mono keeps no user or machine environment on Unix; the process environment that the
+        // user's session hands on stands for both.
+        return Environment.GetEnvironmentVariable(varName);
+      }
       String value = Environment.GetEnvironmentVariable(varName, EnvironmentVariableTarget.User);
       if (!String.IsNullOrEmpty(value))
       {
@@ -683,6 +689,25 @@ namespace oracle.adf.client.windows.common.logging
         DelimitedListTraceListener listener = new DelimitedListTraceListener(logPath);
         m_traceSource.Listeners.Add(listener);
       }
+    }
+
+    /// <summary>
+    /// Adds a listener that receives the events of the given level and above. The source's
+    /// switch is raised to that level if it is lower, and kept if it is higher.
+    /// </summary>
+    public void AddListener(TraceListener listener, SourceLevels level)
+    {
+      if (listener == null)
+      {
+        throw new ArgumentNullException("listener");
+      }
+      if (!IsValid)
+      {
+        return;
+      }
+      listener.Filter = new EventTypeFilter(level);
+      m_traceSource.Listeners.Add(listener);
+      m_traceSource.Switch.Level |= level;
     }
     #endregion Trace listener setup
 

@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using oracle.adf.client.windows.common.version;
-using oracle.adf.client.windows.common.utility;
 using oracle.adf.client.windows.common.logging;
 
 namespace oracle.adf.client.windows.common.webapp
