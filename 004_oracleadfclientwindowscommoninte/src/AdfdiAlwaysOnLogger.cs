@@ -107,7 +107,7 @@ namespace oracle.adf.client.windows.common_internal
         userTrustedTempPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "temp");
       }
 
-      adfdiLogDirTrustedPath = System.IO.Path.Combine(userTrustedTempPath, @"oracle\adfdi-logs\");
+      adfdiLogDirTrustedPath = System.IO.Path.Combine(userTrustedTempPath, "oracle", "adfdi-logs");
 
       try
       {
@@ -125,7 +125,7 @@ namespace oracle.adf.client.windows.common_internal
           // If the chosen directory cannot be created, the second attempt uses the same subfolder
           // at the root of the drive that holds the system directory. If that also fails, null is
           // returned and Enable leaves logging off.
-          adfdiLogDirTrustedPath = System.IO.Path.Combine(System.IO.Path.GetPathRoot(Environment.SystemDirectory), @"oracle\adfdi-logs\");
+          adfdiLogDirTrustedPath = System.IO.Path.Combine(System.IO.Path.GetPathRoot(Environment.SystemDirectory), "oracle", "adfdi-logs");
           Directory.CreateDirectory(adfdiLogDirTrustedPath);
         }
         catch (Exception exc)
@@ -190,7 +190,7 @@ namespace oracle.adf.client.windows.common_internal
 
       foreach (FileInfo file in logFilesByDate)
       {
-        if (deleted > deleteLimit)
+        if (deleted >= deleteLimit)
         {
           return;
         }

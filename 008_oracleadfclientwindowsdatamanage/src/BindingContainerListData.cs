@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using oracle.adf.client.windows.common;
-using oracle.adf.client.windows.common.lang;
 using oracle.adf.client.windows.common.logging;
 using oracle.adf.client.windows.datamanager.exception;
 

@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using oracle.adf.client.windows.common;
-using oracle.adf.client.windows.common.lang;
 
 namespace oracle.adf.client.windows.datamanager
 {

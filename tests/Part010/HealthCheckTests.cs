@@ -74,7 +74,7 @@ namespace Tests.Part010
             Timer answer = new Timer { Interval = 200 };
             answer.Tick += (s, e) =>
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
                 {
                     f.DialogResult = DialogResult.Yes;
                 }

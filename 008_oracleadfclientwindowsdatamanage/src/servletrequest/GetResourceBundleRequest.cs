@@ -13,7 +13,6 @@ using System.Text;
 using System.Xml;
 
 using oracle.adf.client.windows.common.logging;
-using oracle.adf.client.windows.datamanager.repos;
 using oracle.adf.client.windows.datamanager.res;
 
 namespace oracle.adf.client.windows.datamanager.servletrequest

@@ -9,7 +9,6 @@ using System;
 using System.Xml;
 
 using oracle.adf.client.windows.common.logging;
-using oracle.adf.client.windows.datamanager.repos;
 
 namespace oracle.adf.client.windows.datamanager.servletrequest
 {

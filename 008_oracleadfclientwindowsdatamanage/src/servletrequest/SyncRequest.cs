@@ -802,7 +802,7 @@ namespace oracle.adf.client.windows.datamanager.servletrequest
 
           // Reload plus NoCacheWrite keeps each POST from being answered from the cache or stored
           // in it.
-          WininetRequest.RequestFlag flags = WininetRequest.RequestFlag.Reload | WininetRequest.RequestFlag.NoCacheWrite;
+          WininetRequest.RequestFlag flags = WininetRequest.RequestFlag.INTERNET_FLAG_RELOAD | WininetRequest.RequestFlag.INTERNET_FLAG_NO_CACHE_WRITE;
           return new WininetRequest(m_wininet, m_servletURI, MethodPost, ContentTypeHeaderTxtXmlUTF8Value, flags);
       }
 
