@@ -12,6 +12,12 @@ using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.Excel
 {
+    /// <summary>Excel keeps a colour as red + 256 * green + 65536 * blue; any higher byte is dropped.</summary>
+    internal static class HostColor
+    {
+        internal static double Rgb(object value) => Convert.ToInt64(value) & 0xFFFFFF;
+    }
+
     #region styles
 
     public class StyleClass : Style
@@ -122,7 +128,7 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic Shadow { get => ShadowV; set => ShadowV = Convert.ToBoolean((object)value); }
         public dynamic Name { get => NameV; set { NameV = Convert.ToString((object)value); Dirty(); } }
         public dynamic Size { get => SizeV; set { SizeV = Convert.ToDouble((object)value); Dirty(); } }
-        public dynamic Color { get => ColorV; set { ColorV = Convert.ToDouble((object)value); ColorIndexV = 1; Dirty(); } }
+        public dynamic Color { get => ColorV; set { ColorV = HostColor.Rgb((object)value); ColorIndexV = 1; Dirty(); } }
         public dynamic ColorIndex { get => ColorIndexV; set { ColorIndexV = Convert.ToInt32((object)value); Dirty(); } }
         public dynamic Underline { get => (XlUnderlineStyle)UnderlineV; set { UnderlineV = Convert.ToInt32((object)value); Dirty(); } }
     }
@@ -146,7 +152,7 @@ namespace Microsoft.Office.Interop.Excel
             get => ColorV;
             set
             {
-                ColorV = Convert.ToDouble((object)value);
+                ColorV = HostColor.Rgb((object)value);
                 ColorIndexV = 1;
                 if (PatternV == (int)XlPattern.xlPatternNone) { PatternV = (int)XlPattern.xlPatternSolid; }
                 m_book?.Dirty();
@@ -188,7 +194,7 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        public dynamic PatternColor { get => PatternColorV; set { PatternColorV = Convert.ToDouble((object)value); m_book?.Dirty(); } }
+        public dynamic PatternColor { get => PatternColorV; set { PatternColorV = HostColor.Rgb((object)value); m_book?.Dirty(); } }
         public dynamic PatternColorIndex { get => PatternColorIndexV; set { PatternColorIndexV = Convert.ToInt32((object)value); m_book?.Dirty(); } }
         public dynamic Gradient => GradientV;
     }
@@ -239,7 +245,7 @@ namespace Microsoft.Office.Interop.Excel
     public class ColorStopClass : ColorStop
     {
         internal double ColorV;
-        public dynamic Color { get => ColorV; set => ColorV = Convert.ToDouble((object)value); }
+        public dynamic Color { get => ColorV; set => ColorV = HostColor.Rgb((object)value); }
         public double Position { get; set; }
     }
 
@@ -258,7 +264,7 @@ namespace Microsoft.Office.Interop.Excel
         internal readonly BorderData Data;
         private readonly WorkbookClass m_book;
         internal BorderClass(BorderData data, WorkbookClass book) { Data = data; m_book = book; }
-        public dynamic Color { get => Data.Color; set { Data.Color = Convert.ToDouble((object)value); Data.ColorIndex = 1; m_book?.Dirty(); } }
+        public dynamic Color { get => Data.Color; set { Data.Color = HostColor.Rgb((object)value); Data.ColorIndex = 1; m_book?.Dirty(); } }
         public dynamic ColorIndex { get => Data.ColorIndex; set { Data.ColorIndex = Convert.ToInt32((object)value); m_book?.Dirty(); } }
         public dynamic LineStyle { get => (XlLineStyle)Data.LineStyle; set { Data.LineStyle = Convert.ToInt32((object)value); m_book?.Dirty(); } }
         public dynamic Weight { get => (XlBorderWeight)Data.Weight; set { Data.Weight = Convert.ToInt32((object)value); if (Data.LineStyle == (int)XlLineStyle.xlLineStyleNone) { Data.LineStyle = (int)XlLineStyle.xlContinuous; } m_book?.Dirty(); } }
@@ -274,7 +280,7 @@ namespace Microsoft.Office.Interop.Excel
         internal static int Slot(XlBordersIndex index) => index >= XlBordersIndex.xlDiagonalDown && index <= XlBordersIndex.xlEdgeRight ? (int)index - 5 : -1;
 
         public Border this[XlBordersIndex Index] => new BorderClass(Slot(Index) >= 0 ? Data[Slot(Index)] : new BorderData(), m_book);
-        public dynamic Color { get => Data[2].Color; set { foreach (var d in Data.Skip(2)) { d.Color = Convert.ToDouble((object)value); } m_book?.Dirty(); } }
+        public dynamic Color { get => Data[2].Color; set { foreach (var d in Data.Skip(2)) { d.Color = HostColor.Rgb((object)value); } m_book?.Dirty(); } }
         public dynamic LineStyle { get => (XlLineStyle)Data[2].LineStyle; set { foreach (var d in Data.Skip(2)) { d.LineStyle = Convert.ToInt32((object)value); } m_book?.Dirty(); } }
         public dynamic Weight { get => (XlBorderWeight)Data[2].Weight; set { foreach (var d in Data.Skip(2)) { d.Weight = Convert.ToInt32((object)value); } m_book?.Dirty(); } }
         IEnumerator IEnumerable.GetEnumerator() => Data.Select(d => new BorderClass(d, m_book)).GetEnumerator();
@@ -343,7 +349,7 @@ namespace Microsoft.Office.Interop.Excel
             m_range.Sheet.Book.Dirty();
         }
 
-        public dynamic Color { get => Read().Color; set { double v = Convert.ToDouble((object)value); Write(d => { d.Color = v; d.ColorIndex = 1; }); } }
+        public dynamic Color { get => Read().Color; set { double v = HostColor.Rgb((object)value); Write(d => { d.Color = v; d.ColorIndex = 1; }); } }
         public dynamic ColorIndex { get => Read().ColorIndex; set { int v = Convert.ToInt32((object)value); Write(d => d.ColorIndex = v); } }
         public dynamic LineStyle { get => (XlLineStyle)Read().LineStyle; set { int v = Convert.ToInt32((object)value); Write(d => d.LineStyle = v); } }
         public dynamic Weight
