@@ -232,7 +232,7 @@ namespace oracle.adf.client.windows.excel.common
             using (SaveFileDialog saveFile = new SaveFileDialog())
             {
                 saveFile.Filter = FileFilter.BuildString(
-                    FileFilterType.XML, FileFilterType.ALL);
+                    FileFilterType.Xml, FileFilterType.All);
                 // FilterIndex is 1-based, so this selects the first filter passed to BuildString,
                 // the XML entry.
                 saveFile.FilterIndex = 1;

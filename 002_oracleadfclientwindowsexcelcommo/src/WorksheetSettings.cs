@@ -5,7 +5,6 @@
  */
 using oracle.adf.client.windows.excel.common.uimetadata;
 using oracle.adf.client.windows.excel.common.compdef;
-using oracle.adf.client.windows.common.serialization;
 
 namespace oracle.adf.client.windows.excel.common
 {

@@ -307,6 +307,34 @@ namespace oracle.adf.client.windows.excel.om.api
 
         private bool ActiveWorkbookEventsHooked { get; set; }
 
+        /// <summary>
+        /// Hooks the right-click handler on this menu's workbook while it is active.
+        /// </summary>
+        private void HookActiveWorkbookEvents()
+        {
+            if (ActiveWorkbookEventsHooked)
+            {
+                return;
+            }
+
+            m_excelWorkbook.SheetBeforeRightClick += HandleSheetBeforeRightClick;
+            ActiveWorkbookEventsHooked = true;
+        }
+
+        /// <summary>
+        /// Unhooks what HookActiveWorkbookEvents hooked.
+        /// </summary>
+        private void UnhookActiveWorkbookEvents()
+        {
+            if (!ActiveWorkbookEventsHooked)
+            {
+                return;
+            }
+
+            m_excelWorkbook.SheetBeforeRightClick -= HandleSheetBeforeRightClick;
+            ActiveWorkbookEventsHooked = false;
+        }
+
         #endregion
     }
 }

@@ -17,7 +17,7 @@ namespace oracle.adf.client.windows.excel.om.api
 
 	using Microsoft.Office.Core;
 	using Microsoft.Office.Interop.Excel;
-	using Microsoft.VisualStudio.Tools.Applications.ServerDocument;
+	using Microsoft.VisualStudio.Tools.Applications;
 
 	using oracle.adf.client.windows.common.logging;
 	using oracle.adf.client.windows.common.ui;
@@ -1309,6 +1309,20 @@ namespace oracle.adf.client.windows.excel.om.api
 		#endregion // Static Methods
 
 		#region Public Interface
+
+		/// <summary>
+		/// The list separator of Excel's regional settings, read again after each event.
+		/// </summary>
+		internal string ListSeparator
+		{
+			get { return ApplicationCache.ListSeparator; }
+		}
+
+		/// <summary>
+		/// Determines whether a cell value is an Excel error value; errors arrive from Value2 as
+		/// Int32 codes.
+		/// </summary>
+		public static bool IsErrorValue(object val) => val as int? != null;
 
 		/// <summary>
 		/// Flushes caches on all cached objects having this application parent.

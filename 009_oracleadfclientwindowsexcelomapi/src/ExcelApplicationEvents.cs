@@ -58,6 +58,320 @@ namespace oracle.adf.client.windows.excel.om.api
 
         #endregion
 
+        #region events
+
+        // Each event hooks its Handle method into the interop application event when the first
+        // subscriber comes and unhooks it when the last one leaves.
+        internal event EventHandler<SheetEventArgs> SheetActivated
+        {
+            add
+            {
+                lock (this)
+                {
+                    if (PrivateSheetActivated == null)
+                    {
+                        InteropApplication.SheetActivate += HandleSheetActivated;
+                    }
+
+                    PrivateSheetActivated += value;
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    PrivateSheetActivated -= value;
+
+                    if (PrivateSheetActivated == null)
+                    {
+                        InteropApplication.SheetActivate -= HandleSheetActivated;
+                    }
+                }
+            }
+        }
+
+        internal event EventHandler<SheetEventArgs> SheetDeactivated
+        {
+            add
+            {
+                lock (this)
+                {
+                    if (PrivateSheetDeactivated == null)
+                    {
+                        InteropApplication.SheetDeactivate += HandleSheetDeactivated;
+                    }
+
+                    PrivateSheetDeactivated += value;
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    PrivateSheetDeactivated -= value;
+
+                    if (PrivateSheetDeactivated == null)
+                    {
+                        InteropApplication.SheetDeactivate -= HandleSheetDeactivated;
+                    }
+                }
+            }
+        }
+
+        internal event EventHandler<RangeEventArgs> SheetBeforeRightClick
+        {
+            add
+            {
+                lock (this)
+                {
+                    if (PrivateSheetBeforeRightClick == null)
+                    {
+                        InteropApplication.SheetBeforeRightClick += HandleSheetBeforeRightClick;
+                    }
+
+                    PrivateSheetBeforeRightClick += value;
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    PrivateSheetBeforeRightClick -= value;
+
+                    if (PrivateSheetBeforeRightClick == null)
+                    {
+                        InteropApplication.SheetBeforeRightClick -= HandleSheetBeforeRightClick;
+                    }
+                }
+            }
+        }
+
+        internal event EventHandler<CancelRangeEventArgs> SheetBeforeDoubleClick
+        {
+            add
+            {
+                lock (this)
+                {
+                    if (PrivateSheetBeforeDoubleClick == null)
+                    {
+                        InteropApplication.SheetBeforeDoubleClick += HandleSheetBeforeDoubleClick;
+                    }
+
+                    PrivateSheetBeforeDoubleClick += value;
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    PrivateSheetBeforeDoubleClick -= value;
+
+                    if (PrivateSheetBeforeDoubleClick == null)
+                    {
+                        InteropApplication.SheetBeforeDoubleClick -= HandleSheetBeforeDoubleClick;
+                    }
+                }
+            }
+        }
+
+        internal event EventHandler<RangeEventArgs> SheetChanged
+        {
+            add
+            {
+                lock (this)
+                {
+                    if (PrivateSheetChanged == null)
+                    {
+                        InteropApplication.SheetChange += HandleSheetChanged;
+                    }
+
+                    PrivateSheetChanged += value;
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    PrivateSheetChanged -= value;
+
+                    if (PrivateSheetChanged == null)
+                    {
+                        InteropApplication.SheetChange -= HandleSheetChanged;
+                    }
+                }
+            }
+        }
+
+        internal event EventHandler<RangeEventArgs> SheetSelectionChanged
+        {
+            add
+            {
+                lock (this)
+                {
+                    if (PrivateSheetSelectionChanged == null)
+                    {
+                        InteropApplication.SheetSelectionChange += HandleSheetSelectionChanged;
+                    }
+
+                    PrivateSheetSelectionChanged += value;
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    PrivateSheetSelectionChanged -= value;
+
+                    if (PrivateSheetSelectionChanged == null)
+                    {
+                        InteropApplication.SheetSelectionChange -= HandleSheetSelectionChanged;
+                    }
+                }
+            }
+        }
+
+        internal event EventHandler<WorkbookEventArgs> WorkbookActivated
+        {
+            add
+            {
+                lock (this)
+                {
+                    if (PrivateWorkbookActivated == null)
+                    {
+                        InteropApplication.WorkbookActivate += HandleWorkbookActivated;
+                    }
+
+                    PrivateWorkbookActivated += value;
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    PrivateWorkbookActivated -= value;
+
+                    if (PrivateWorkbookActivated == null)
+                    {
+                        InteropApplication.WorkbookActivate -= HandleWorkbookActivated;
+                    }
+                }
+            }
+        }
+
+        internal event EventHandler<CancelWorkbookEventArgs> WorkbookBeforeClose
+        {
+            add
+            {
+                lock (this)
+                {
+                    if (PrivateWorkbookBeforeClose == null)
+                    {
+                        InteropApplication.WorkbookBeforeClose += HandleWorkbookBeforeClose;
+                    }
+
+                    PrivateWorkbookBeforeClose += value;
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    PrivateWorkbookBeforeClose -= value;
+
+                    if (PrivateWorkbookBeforeClose == null)
+                    {
+                        InteropApplication.WorkbookBeforeClose -= HandleWorkbookBeforeClose;
+                    }
+                }
+            }
+        }
+
+        internal event EventHandler<CancelWorkbookEventArgs> WorkbookBeforeSave
+        {
+            add
+            {
+                lock (this)
+                {
+                    if (PrivateWorkbookBeforeSave == null)
+                    {
+                        InteropApplication.WorkbookBeforeSave += HandleWorkbookBeforeSave;
+                    }
+
+                    PrivateWorkbookBeforeSave += value;
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    PrivateWorkbookBeforeSave -= value;
+
+                    if (PrivateWorkbookBeforeSave == null)
+                    {
+                        InteropApplication.WorkbookBeforeSave -= HandleWorkbookBeforeSave;
+                    }
+                }
+            }
+        }
+
+        internal event EventHandler<WorkbookEventArgs> WorkbookDeactivated
+        {
+            add
+            {
+                lock (this)
+                {
+                    if (PrivateWorkbookDeactivated == null)
+                    {
+                        InteropApplication.WorkbookDeactivate += HandleWorkbookDeactivated;
+                    }
+
+                    PrivateWorkbookDeactivated += value;
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    PrivateWorkbookDeactivated -= value;
+
+                    if (PrivateWorkbookDeactivated == null)
+                    {
+                        InteropApplication.WorkbookDeactivate -= HandleWorkbookDeactivated;
+                    }
+                }
+            }
+        }
+
+        internal event EventHandler<WorkbookEventArgs> WorkbookOpened
+        {
+            add
+            {
+                lock (this)
+                {
+                    if (PrivateWorkbookOpened == null)
+                    {
+                        InteropApplication.WorkbookOpen += HandleWorkbookOpened;
+                    }
+
+                    PrivateWorkbookOpened += value;
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    PrivateWorkbookOpened -= value;
+
+                    if (PrivateWorkbookOpened == null)
+                    {
+                        InteropApplication.WorkbookOpen -= HandleWorkbookOpened;
+                    }
+                }
+            }
+        }
+
+        #endregion
+
         #region handle events
 
         private void HandleSheetActivated(object sh)

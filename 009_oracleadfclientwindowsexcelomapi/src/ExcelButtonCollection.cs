@@ -118,6 +118,41 @@ namespace oracle.adf.client.windows.excel.om.api
         }
 
         /// <summary>
+        ///   Adds a button over the specified range, replacing the button that has the same id.
+        /// </summary>
+        /// <param name="range">the cell the button covers</param>
+        /// <param name="id">the id of the button</param>
+        /// <param name="label">the button's caption</param>
+        /// <param name="clickHandler">subscribed to the new button's Clicked event</param>
+        public ExcelButton AddOrReplaceButton(ExcelRange range, string id, string label,
+                                              EventHandler<ExcelButtonEventArgs> clickHandler)
+        {
+            if (range == null)
+            {
+                throw new ArgumentNullException("range");
+            }
+
+            if (id == null)
+            {
+                throw new ArgumentNullException("id");
+            }
+
+            var controlCollection = VstoWorksheet.Controls;
+            ExcelButton oldButton;
+            if (m_buttons.TryGetValue(id, out oldButton))
+            {
+                RemoveExcelButton(controlCollection, oldButton);
+            }
+
+            var btn = new ExcelButton(m_worksheet, id, controlCollection.AddButton(range.InteropRange, id));
+            btn.SetLabel(label);
+            btn.Clicked += clickHandler;
+            m_buttons[id] = btn;
+            Logger.CommonLogger.LogVerbose("added VSTO button: {0}.", id);
+            return btn;
+        }
+
+        /// <summary>
         ///   Suspend layout of this collection.
         /// </summary>
         public void SuspendLayout()

@@ -194,7 +194,7 @@ namespace oracle.adf.client.windows.excel.om.api
         {
             get
             {
-                if (m_rangeType == ExcelRange.RangeType.Invalid)
+                if (m_rangeType == ExcelRange.RangeType.Unknown)
                 {
                     DetermineRangeType();
                 }

@@ -817,6 +817,178 @@ namespace oracle.adf.client.windows.excel.om.api
 
     #endregion Internal Members
     
+    #region Members taken from the later version (their callers in the runtime use them)
+
+    /// <summary>
+    /// Renders an image in a worksheet given its source, position, alternative text and image id.
+    /// </summary>
+    /// <param name="url">the source of the image</param>
+    /// <param name="left">value in points specifying the distance from the left border of column A to the left border of the image</param>
+    /// <param name="top">value in points specifying the distance from the upper border of row 1 to the upper border of the image</param>
+    /// <param name="shortDesc">text displayed on the image when the application is unable to render it and on mouse-over</param>
+    /// <param name="id">the id of the image, can be used later to identify the image in the worksheet</param>
+    /// <returns>true if the image was added</returns>
+    /// <exception cref="System.ArgumentException">thrown if the specified url is null or 
+    /// if the id specified is not a valid identifier</exception>
+    public bool AddImage(Uri url, float left, float top, string shortDesc, string id)
+    {
+      if (url == null)
+      {
+        throw new ArgumentException("Invalid image source value", "url");
+      }
+
+      if (string.IsNullOrWhiteSpace(id))
+      {
+        throw new ArgumentException("Invalid image ID value", "id");
+      }
+
+      shortDesc = string.IsNullOrWhiteSpace(shortDesc) ? string.Empty : shortDesc.Trim();
+      try
+      {
+        Microsoft.Office.Interop.Excel.Shape pictureAdded = InteropWorksheet.Shapes.AddPicture(url.AbsoluteUri, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue, left, top, -1, -1);
+        pictureAdded.Name = id;
+        pictureAdded.AlternativeText = shortDesc;
+        Logger.CommonLogger.LogInfo("Added image {0} to worksheet", id);
+      }
+      catch (Exception e)
+      {
+        Logger.CommonLogger.LogInfo("Exception encountered while rendering image from: {0}. Details {1} {2}", url, e.GetType().Name, e.Message);
+        return false;
+      }
+      return true;
+    }
+
+    /// <summary>
+    /// Deletes a shape from the worksheet given its id
+    /// </summary>
+    /// <param name="id">id of the shape</param>
+    /// <returns>true if shape was deleted</returns>
+    /// <exception cref="System.ArgumentException">thrown if the specified id is not valid</exception>
+    /// <remarks>if the shape doesn't exist or can't be deleted (ex. maybe is locked) the API will return false</remarks>
+    public bool DeleteShape(string id)
+    {
+      if (string.IsNullOrWhiteSpace(id))
+      {
+        throw new ArgumentException("Invalid shape ID value", "id");
+      }
+
+      try
+      {
+        InteropWorksheet.Shapes.Item(id).Delete();
+      }
+      catch (Exception e)
+      {
+        Logger.CommonLogger.LogVerbose("Exception encountered while deleting shape: {0}. Details {1} {2}", id, e.GetType().Name, e.Message);
+        return false;
+      }
+      return true;
+    }
+
+    /// <summary>
+    /// Gets the Excel.Range associated with the Worksheet's autofilter or null if none is set.  
+    /// </summary>
+    /// <returns>Excel.Range associated with the autofilter or null if none is set.</returns>
+    public ExcelRange GetAutoFilterRange()
+    {
+      Microsoft.Office.Interop.Excel.AutoFilter autoFilter = InteropWorksheet.AutoFilter;
+      if (autoFilter == null)
+      {
+        return null;
+      }
+      Microsoft.Office.Interop.Excel.Range range = autoFilter.Range;
+      if (range != null)
+      {
+        return new ExcelRange(range);
+      }
+      return null; 
+    }
+
+    /// <summary>
+    /// Removes autofilters on the range.
+    /// </summary>
+    /// <param name="range">Range to check for intersection</param>
+    public void RemoveAutoFiltersOnRange(ExcelRange range)
+    {
+      if (range == null)
+      {
+        throw new ArgumentNullException("range");
+      }
+      ExcelRange autoFilterRange = GetAutoFilterRange();
+      if (autoFilterRange != null && autoFilterRange.Intersects(range))
+      {
+        InteropWorksheet.AutoFilterMode = false;
+        Logger.CommonLogger.LogVerbose("Removed AutoFilter at : {0}.", autoFilterRange.Address);
+      }
+      Microsoft.Office.Interop.Excel.ListObjects listObjects = InteropWorksheet.ListObjects;
+      int listObjectsCount = (listObjects != null) ? listObjects.Count : 0;
+      for (int index = 1; index <= listObjectsCount; index++)
+      {
+        Microsoft.Office.Interop.Excel.ListObject listObject = listObjects[index] as Microsoft.Office.Interop.Excel.ListObject;
+        Microsoft.Office.Interop.Excel.Range listRange = listObject.Range;
+        if (listObject.Range != null)
+        {
+          ExcelRange listObjectRange = new ExcelRange(listRange);
+          if (listObjectRange != null && listObjectRange.Intersects(range))
+          {
+            listObject.ShowAutoFilter = false;
+            Logger.CommonLogger.LogVerbose("Removed AutoFilters on the ListObject at : {0}.", listObjectRange.Address);
+          }
+        }
+      }
+    }
+
+    internal object DisableEditsPassword { get; set; }
+
+    internal Microsoft.Office.Interop.Excel.XlEnableSelection EnableSelection { get; private set; }
+
+    /// <summary>
+    /// Disables user edits on this worksheet: cell selection is turned off, the worksheet is protected
+    /// and the workbook structure is protected with the specified password.
+    /// </summary>
+    /// <param name="password">Password used to lock down the worksheet; null or empty means no password</param>
+    /// <exception cref="System.NotSupportedException">thrown if edits are already disabled</exception>
+    public void DisableEdits(string password)
+    {
+      if (DisableEditsPassword != null)
+      {
+        throw new NotSupportedException("worksheet edits are already disabled");
+      }
+
+      DisableEditsPassword = (string.IsNullOrEmpty(password)) ? Type.Missing : (object)password;
+      ExcelApplication.Instance.InvokeWithNoScreenUpdating(() =>
+                                               {
+                                                 EnableSelection = InteropWorksheet.EnableSelection;
+                                                 InteropWorksheet.EnableSelection = Microsoft.Office.Interop.Excel.XlEnableSelection.xlNoSelection;
+                                                 InteropWorksheet.Protect(DisableEditsPassword, true, true, true, true);
+                                                 Workbook.ProtectStructure(password);
+                                               }
+                                            );
+    }
+
+    /// <summary>
+    /// Re-enables user edits on this worksheet if they were disabled by <see cref="DisableEdits"/>.
+    /// </summary>
+    public void EnableEdits()
+    {
+      object passwordToUse = DisableEditsPassword;
+      // No stored password means edits are already enabled, so nothing is done.
+      if (passwordToUse == null)
+        return;
+
+      DisableEditsPassword = null;
+      ExcelApplication.Instance.InvokeWithNoScreenUpdating(
+        delegate()
+        {
+          InteropWorksheet.EnableSelection = EnableSelection;
+          InteropWorksheet.Unprotect(passwordToUse);
+
+          Workbook.UnprotectStructure();
+        }
+      );
+    }
+
+    #endregion
+
     #region Excel Buttons
 
     /// <summary>
@@ -847,6 +1019,22 @@ namespace oracle.adf.client.windows.excel.om.api
     }
 
     private Microsoft.Office.Tools.Excel.Worksheet m_vstoWorksheet;
+
+    /// <summary>
+    /// The runtime's host item for this sheet, made on first use by the factory that
+    /// ExcelApplication.SetVstoFactory received; the button collection adds its controls to it.
+    /// </summary>
+    internal Microsoft.Office.Tools.Excel.Worksheet VstoWorksheet
+    {
+      get
+      {
+        if (m_vstoWorksheet == null && ExcelApplication.Instance.VstoFactory != null)
+        {
+          m_vstoWorksheet = ExcelApplication.Instance.VstoFactory.GetVstoObject(InteropWorksheet);
+        }
+        return m_vstoWorksheet;
+      }
+    }
     private ExcelButtonCollection m_buttonCollection;
 
     private ExcelWorksheetCache WorksheetCache

@@ -128,7 +128,6 @@ namespace oracle.adf.client.windows.excel.om.api
                 // The _Application signature of Intersect requires all 30 positions, so every
                 // position after the two ranges is filled with Type.Missing.
                 Microsoft.Office.Interop.Excel.Range intersectRange = ((Microsoft.Office.Interop.Excel._Application)ExcelApplication.Instance.InteropApplication).Intersect(rangeA, rangeB,
-                    missing, // Arg2
                     missing, // Arg3
                     missing, // Arg4
                     missing, // Arg5

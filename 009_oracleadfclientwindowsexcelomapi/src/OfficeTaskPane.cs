@@ -58,6 +58,15 @@ namespace oracle.adf.client.windows.excel.om.api
             }
         }
 
+        private const int DefaultPaneWidth = 310;
+
+        private void SetDefaults()
+        {
+            VstoTaskPane.DockPosition = Microsoft.Office.Core.MsoCTPDockPosition.msoCTPDockPositionRight;
+            VstoTaskPane.DockPositionRestrict = Microsoft.Office.Core.MsoCTPDockPositionRestrict.msoCTPDockPositionRestrictNone;
+            VstoTaskPane.Width = DefaultPaneWidth;
+        }
+
         internal Microsoft.Office.Tools.CustomTaskPane VstoTaskPane
         {
             get;

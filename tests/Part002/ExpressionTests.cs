@@ -36,7 +36,7 @@ namespace Tests.Part002
             Assert.Equal(
                 new[] { ExpressionPart.PartType.Literal, ExpressionPart.PartType.ControlBinding,
                         ExpressionPart.PartType.Literal, ExpressionPart.PartType.Unknown },
-                expr.ExpressionParts.Select(p => p.Type));
+                expr.ExpressionParts.Select(p => p.Type).ToArray());
             Assert.Equal(new[] { "Amount", "inputValue" }, expr.ExpressionParts[1].Particles);
             // A token of no known kind is kept as written.
             Assert.Equal("Total <Amount> in #{currency.code}", expr.Result);

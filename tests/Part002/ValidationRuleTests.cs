@@ -34,16 +34,17 @@ namespace Tests.Part002
         public void ExpressionsAreCheckedAgainstTheirType()
         {
             InputText good = XmlComponentUtils.CreateInputText();
-            good.Value.Value = "Total: #{components.T1.rowCount}x";
+            good.Value.Value = "=A1 & \"x\"";
             good.ReadOnly.Value = "True";
             Assert.Empty(Failures(good));
 
             InputText bad = XmlComponentUtils.CreateInputText();
-            bad.Value.Value = "#{currency.code}";
+            bad.Value.Value = "#{components.T1.rowCount} #{currency.code}";
             bad.ReadOnly.Value = "maybe";
             List<string> failures = Failures(bad);
             Assert.Equal(2, failures.Count);
-            Assert.Contains(failures, m => m.Contains("#{currency.code}"));
+            // A component reference is legal only inside a worksheet; the loop stops at the first bad part.
+            Assert.Contains(failures, m => m.Contains("#{components.T1.rowCount}"));
             Assert.Contains(failures, m => m.Contains("Boolean"));
         }
 

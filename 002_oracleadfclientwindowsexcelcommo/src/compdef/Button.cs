@@ -1,6 +1,5 @@
 using System.CodeDom.Compiler;
 using System.Xml.Serialization;
-using oracle.adf.client.windows.common_internal.compdef;
 using oracle.adf.client.windows.common_internal.validation.attribute;
 using oracle.adf.client.windows.excel.common.validation.attribute;
 

@@ -1,6 +1,5 @@
 using System.CodeDom.Compiler;
 using System.Xml.Serialization;
-using oracle.adf.client.windows.common_internal.compdef;
 using oracle.adf.client.windows.common_internal.validation.attribute;
 
 namespace oracle.adf.client.windows.excel.common.compdef

@@ -281,7 +281,7 @@ namespace oracle.adf.client.windows.excel.common.compdef
         [TypeConverter(typeof(AdfdiArrayConverter))]
 		[DisplayName("Workbook Commands")]
 
-        [NoDuplicates("Method", ValidationSeverity.SevereError)]
+        [NoDuplicates("Method", ValidationSeverity.Error)]
         [Editor(typeof(AdfdiArrayEditor), typeof(UITypeEditor))]
         [XmlElement("WorkbookMenuItems")]
         [LocalizedDescription("ToolbarMenu.WorkbookMenuItems")]

@@ -1,7 +1,6 @@
 using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using oracle.adf.client.windows.common_internal.compdef;
 using oracle.adf.client.windows.common_internal.validation;
 using oracle.adf.client.windows.common_internal.validation.attribute;
 

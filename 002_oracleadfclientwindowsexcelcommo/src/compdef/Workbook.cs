@@ -13,7 +13,6 @@ using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Drawing.Design;
 using System.Xml.Serialization;
-using oracle.adf.client.windows.common_internal.compdef;
 using oracle.adf.client.windows.common_internal.design;
 using oracle.adf.client.windows.common_internal.validation;
 using oracle.adf.client.windows.common_internal.validation.attribute;
@@ -25,7 +24,7 @@ namespace oracle.adf.client.windows.excel.common.compdef
     /// The runtime configuration element defining the object-wide properties of the desired workbook.
     /// </summary>
     [SupportsConfigValidation][NoValidationRules("no object-specific rules")]
-    public class Workbook : oracle.adf.client.windows.common_internal.compdef.ComponentBase
+    public class Workbook : ComponentBase
     {
         /// The XML element name for this type.
         public const string WorkbookElementName = "Workbook";
@@ -184,13 +183,13 @@ namespace oracle.adf.client.windows.excel.common.compdef
 
     /// a confirmation action
     [LegalAction][SupportsConfigValidation]
-    public class Confirmation : oracle.adf.client.windows.common_internal.compdef.ActionSetConfirmGroup
+    public class Confirmation : ActionSetConfirmGroup
     {
     }
 
     /// a dialog action
     [LegalAction][SupportsConfigValidation]
-    public class Dialog : oracle.adf.client.windows.common_internal.compdef.ActionSetDialogGroup
+    public class Dialog : ActionSetDialogGroup
     {
         /// Default constructor.
         public Dialog()

@@ -571,7 +571,7 @@ namespace oracle.adf.client.windows.excel.common.expression
                     {
                         bldr.Append(part.Value);
                     }
-                    else if (part.Type == ExpressionPart.PartType.Unspecified)
+                    else if (part.Type == ExpressionPart.PartType.Unknown)
                     {
                         // if the literal has no known expression prefix then keep the literal.
                         if (m_isExcelFormula)

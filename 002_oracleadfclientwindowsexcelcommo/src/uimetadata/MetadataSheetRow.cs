@@ -17,7 +17,6 @@ using oracle.adf.client.windows.common_internal.validation.attribute;
 using oracle.adf.client.windows.common.logging;
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.common.compdef;
-using oracle.adf.client.windows.excel.common.serializer;
 using oracle.adf.client.windows.excel.common.util;
 
 namespace oracle.adf.client.windows.excel.common.uimetadata

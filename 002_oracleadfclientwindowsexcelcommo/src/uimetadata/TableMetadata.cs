@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using oracle.adf.client.windows.common_internal.validation.attribute;
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.common.compdef;
-using oracle.adf.client.windows.excel.common.serializer;
 
 namespace oracle.adf.client.windows.excel.common.uimetadata
 {

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 
 using oracle.adf.client.windows.excel.om.api;
-using oracle.adf.client.windows.excel.common.serializer;
 
 namespace oracle.adf.client.windows.excel.common.uimetadata
 {

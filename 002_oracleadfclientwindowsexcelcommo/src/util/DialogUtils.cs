@@ -632,7 +632,7 @@ namespace oracle.adf.client.windows.excel.common.util
       {
         // make sure the extension is initialized to make it the default
         // what are you saving the refresh as, if not an Excel file?
-        filter = FileFilter.BuildString(FileFilterType.ExcelWorkbook);
+        filter = FileFilter.BuildString(FileFilterType.Xlsx);
         dlg.DefaultExt = "xlsx";
       }
 

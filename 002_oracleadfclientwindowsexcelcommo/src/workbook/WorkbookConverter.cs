@@ -49,7 +49,7 @@ namespace oracle.adf.client.windows.excel.common.workbook
                 case WorkbookTypeValue.Dls:
                     return MigrateDocLevelWorkbook(workbook);
 
-                case WorkbookTypeValue.None:
+                case WorkbookTypeValue.NonIntegrated:
                 {
                     // The unsupported-format message is shown to the user here, so the caller only
                     // sees null.

@@ -170,10 +170,10 @@ namespace oracle.adf.client.windows.excel.common.workbook
         /// <param name="workbookDef">Object to serialize.</param>
         private void ReserializeWorkbookDef(Workbook workbookDef)
         {
-            // The startup mode only chooses the log level: verbose for Unknown or Designtime, a
+            // The startup mode only chooses the log level: verbose for None or Designtime, a
             // warning otherwise. The assignment below happens in every mode.
             StartupMode startupMode = m_startupInfo.Mode;
-            if (startupMode == StartupMode.Unknown || startupMode == StartupMode.Designtime)
+            if (startupMode == StartupMode.None || startupMode == StartupMode.Designtime)
             {
                 Logger.CommonLogger.LogVerbose("Reserializing workbook metadata with mode: {0}", startupMode);
             }

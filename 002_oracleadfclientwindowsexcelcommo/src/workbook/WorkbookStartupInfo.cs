@@ -16,7 +16,6 @@ using oracle.adf.client.windows.excel.common;
 using oracle.adf.client.windows.excel.common.workbook;
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.common.logging;
-using oracle.adf.client.windows.common.serialization;
 using oracle.adf.client.windows.common.version;
 
 #endregion

@@ -22,5 +22,26 @@ namespace oracle.adf.client.windows.excel.om.api.cache
         {
             get { return Application.InteropApplication; }
         }
+
+        /// <summary>
+        /// Read once per cache from Excel's international settings and converted to a string.
+        /// </summary>
+        internal string ListSeparator
+        {
+            get
+            {
+                if (m_listSeparator == null)
+                {
+                    // Excel Global Option, Regional Settings, as a string.
+                    m_listSeparator =
+                      InteropApplication.get_International(
+                      XlApplicationInternational.xlListSeparator).ToString();
+                }
+
+                return m_listSeparator;
+            }
+        }
+
+        private string m_listSeparator;
     }
 }

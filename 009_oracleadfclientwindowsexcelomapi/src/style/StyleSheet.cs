@@ -150,7 +150,7 @@ namespace oracle.adf.client.windows.excel.om.api.style
       {
         saveDialog = new SaveFileDialog();
         saveDialog.Title = "Save Style Sheet As";
-        saveDialog.Filter = FileFilter.BuildString(FileFilterType.XML);
+        saveDialog.Filter = FileFilter.BuildString(FileFilterType.Xml);
         saveDialog.FilterIndex = 1;
         saveDialog.DefaultExt = "xml";
         saveDialog.RestoreDirectory = true;
@@ -207,7 +207,7 @@ namespace oracle.adf.client.windows.excel.om.api.style
       {
         openDialog = new OpenFileDialog();
         openDialog.Title = "Choose Style Sheet to Import";
-        openDialog.Filter = FileFilter.BuildString(FileFilterType.XML);
+        openDialog.Filter = FileFilter.BuildString(FileFilterType.Xml);
         openDialog.FilterIndex = 1;
         openDialog.RestoreDirectory = true;
         openDialog.Multiselect = false;

@@ -131,7 +131,7 @@ namespace oracle.adf.client.windows.excel.common.validation.attribute
         /// Fixes the severity at WARNING, so this rule's findings are always reported as warnings.
         /// </summary>
         public WarnOnEmptyOutputTextValueAttribute()
-            : base( ValidationSeverity.WARNING )
+            : base( ValidationSeverity.Warning )
         {
         }
 
