@@ -50,6 +50,18 @@ namespace oracle.adf.client.windows.common.res {
         /// <summary>
         ///   Looks up a localized string similar to Cancel.
         /// </summary>
+        internal static string ErrorUnableToEstablishUnauthenticatedSession {
+            get {
+                return ResourceManager.GetString("ErrorUnableToEstablishUnauthenticatedSession", resourceCulture);
+            }
+        }
+        
+        internal static string ErrorUnexpectedHttpStatus {
+            get {
+                return ResourceManager.GetString("ErrorUnexpectedHttpStatus", resourceCulture);
+            }
+        }
+        
         internal static string DlgMsgCancelButtonLabel {
             get {
                 return ResourceManager.GetString("DlgMsgCancelButtonLabel", resourceCulture);
