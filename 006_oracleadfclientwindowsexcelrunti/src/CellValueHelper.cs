@@ -50,12 +50,12 @@ namespace oracle.adf.client.windows.excel.runtime
 				return String.Empty;
 			}
 
-			// The type name is mapped to a DataType value first. An Unspecified type yields an
+			// The type name is mapped to a DataType value first. An Unknown type yields an
 			// empty string, and a mapped value with no case here throws.
 			DataType typeEnum = DataUtils.GetTypeFromJavaClass(dataType);
 			switch (typeEnum)
 			{
-				case DataType.Unspecified:
+				case DataType.Unknown:
 					return String.Empty;
 
 				case DataType.String:
@@ -75,7 +75,7 @@ namespace oracle.adf.client.windows.excel.runtime
 					}
 					break;
 
-				case DataType.PlainDate:
+				case DataType.DateNoTime:
 					dateTime = DateTime.UtcNow;  // Force conversion to UTC
 					if (TryGetDateFromExcelValue(cellValue, ref dateTime))
 					{
@@ -101,8 +101,8 @@ namespace oracle.adf.client.windows.excel.runtime
 					}
 					break;
 
-				case DataType.Integer:
-					// A double such as 42.5 is passed on unchanged for an Integer column, with no
+				case DataType.Long:
+					// A double such as 42.5 is passed on unchanged for a Long column, with no
 					// rounding. The string "42" is parsed to the long 42 first.
 					if (cellValue is double || cellValue is decimal || cellValue is long)
 					{

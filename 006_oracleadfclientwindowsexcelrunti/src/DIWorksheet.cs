@@ -269,7 +269,7 @@ namespace oracle.adf.client.windows.excel.runtime
             // Null when the workbook cache holds no time zone entry for this sheet; CacheTzValue
             // creates the entry later, once a known value exists.
             this.TzCacheItem = this.UIController.WorkbookCache.FindWorksheetTzCacheItem(this.Worksheet);
-            m_applyRangeLocking = sheetMetadata.Worksheet.Protection.Mode != ProtectionMode.None;
+            m_applyRangeLocking = sheetMetadata.Worksheet.Protection.Mode != ProtectionMode.Off;
 
             String name = m_worksheet.Name;
 
@@ -520,7 +520,7 @@ namespace oracle.adf.client.windows.excel.runtime
             }
 
             ExcelRange entireColumn = source.GetEntireColumn();
-            entireColumn.Delete(ExcelDeleteShiftDirection.Left);
+            entireColumn.Delete(ExcelDeleteShiftDirection.ShiftToLeft);
         }
 
         public void EnsureHiddenTableRowCacheColumn()
@@ -542,7 +542,7 @@ namespace oracle.adf.client.windows.excel.runtime
             {
                 // Add a column and write a hidden value to it. This will take care of moving items like hyperlinks etc.
                 ExcelRange entireColumn = source.GetEntireColumn();
-                entireColumn.Insert(ExcelInsertShiftDirection.Left);
+                entireColumn.Insert(ExcelInsertShiftDirection.ShiftToRight);
 
                 // A1 is fetched again after the insert so the marker goes into the new, empty
                 // column A and not into the cell that was shifted right.
@@ -817,7 +817,7 @@ namespace oracle.adf.client.windows.excel.runtime
             // Decision order: an initialized sheet skips the cache; a sheet never loaded has no
             // data; otherwise a cached known value wins; then the binding container metadata; and
             // only if that does not rule the data out are the components asked.
-            TzSensitivity tzs = TzSensitivity.TzsdNotPresent;
+            TzSensitivity tzs = TzSensitivity.No;
 
             // the worksheet name is only needed for trace logging
             string wsn = Logger.CommonLogger.IsVerbose ? this.WorksheetName : string.Empty;
@@ -865,9 +865,9 @@ namespace oracle.adf.client.windows.excel.runtime
             tzs = this.CheckBcForTzSensitivity();
             Logger.CommonLogger.LogVerbose("Binding container: {0} for worksheet: {1} reports time"
                     + " zone sensitivity: {2}", this.BindingContainer.Id, wsn, tzs);
-            // Only an explicit TzsdNotPresent ends the check here; Unknown or a positive answer
+            // Only an explicit No ends the check here; Unknown or a positive answer
             // continues.
-            if (tzs == TzSensitivity.TzsdNotPresent)
+            if (tzs == TzSensitivity.No)
             {
                 return tzs;
             }
@@ -938,17 +938,17 @@ namespace oracle.adf.client.windows.excel.runtime
             if (rtAction is RTWorksheetMethod)
             {
                 var rtWorksheetMethod = rtAction as RTWorksheetMethod;
-                if (rtWorksheetMethod.WorksheetMethod.Method == WorksheetMethodType.Sync)
+                if (rtWorksheetMethod.WorksheetMethod.Method == WorksheetMethodType.UpSync)
                 {
-                    // Sync sends sheet data up to the model; Refresh brings model data down to the
+                    // UpSync sends sheet data up to the model; DownSync brings model data down to the
                     // sheet.
                     return UpSync(rtWorksheetMethod);
                 }
-                else if (rtWorksheetMethod.WorksheetMethod.Method == WorksheetMethodType.Refresh)
+                else if (rtWorksheetMethod.WorksheetMethod.Method == WorksheetMethodType.DownSync)
                 {
                     return DownSync(rtWorksheetMethod);
                 }
-                else if (rtWorksheetMethod.WorksheetMethod.Method == WorksheetMethodType.ShowErrors)
+                else if (rtWorksheetMethod.WorksheetMethod.Method == WorksheetMethodType.DisplayWorksheetErrors)
                 {
                     return DisplayWorksheetErrors(rtAction);
                 }
@@ -1120,7 +1120,7 @@ namespace oracle.adf.client.windows.excel.runtime
                 // NOTE: we really should enable unsetting the protection password
                 // This is only enabling the case when we want to remove protection
                 // but we don't have a password set for the worksheet (and hence used NULL as the password)
-                bool usePassword = ProtectionMode != ProtectionMode.None;
+                bool usePassword = ProtectionMode != ProtectionMode.Off;
                 string protectPassword = usePassword ? ProtectionPassword : null;
                 this.Worksheet.Unprotect(protectPassword);
 
@@ -1152,15 +1152,15 @@ namespace oracle.adf.client.windows.excel.runtime
                 Logger.CommonLogger.LogVerbose("worksheet deleted. skipping protect");
                 return;
             }
-            // None never protects, Internal protects with the configured password, and any other
+            // Off never protects, Automatic protects with the configured password, and any other
             // mode throws NotSupportedException.
             switch (this.ProtectionMode)
             {
-                case ProtectionMode.None:
+                case ProtectionMode.Off:
                     return; // no need to protect in this case
                 default:
                     throw new NotSupportedException("Unexpected protection mode: " + this.ProtectionMode);
-                case ProtectionMode.Internal:
+                case ProtectionMode.Automatic:
                     Logger.CommonLogger.LogVerbose("Protecting worksheet: {0}", this.m_codeName);
                     this.Worksheet.Protect(this.ProtectionPassword);
                     break;
@@ -1198,7 +1198,7 @@ namespace oracle.adf.client.windows.excel.runtime
         /// again even if the action throws. A nested call sees an unprotected sheet, leaves
         /// protection alone, and the outermost call restores it.
         /// </summary>
-        internal void InvokeUnprotected(Action action)
+        internal void InvokeUnprotected(System.Action action)
         {
             bool wasProtected = false;
 
@@ -1681,7 +1681,7 @@ namespace oracle.adf.client.windows.excel.runtime
 
         internal TzSensitivity CheckTzSensitivity()
         {
-            TzSensitivity tzs = TzSensitivity.TzsdNotPresent;
+            TzSensitivity tzs = TzSensitivity.No;
             // A deleted sheet has nothing to check; a terminated one throws, because its
             // components are gone.
             if (IsDeleted)
@@ -1762,7 +1762,7 @@ namespace oracle.adf.client.windows.excel.runtime
                 if (tzs == TzSensitivity.Unknown && this.WorksheetCache.IsFirstLoad)
                 {
                     // a worksheet that was never loaded has no time zone sensitive data
-                    tzs = TzSensitivity.TzsdNotPresent;
+                    tzs = TzSensitivity.No;
                     CacheTzValue(tzs);
                 }
             }
@@ -2152,7 +2152,7 @@ namespace oracle.adf.client.windows.excel.runtime
             Worksheet.Buttons.SuspendLayout();
             for (int i = 0; i < this.m_components.Items.Count; i++)
             {
-                RTWorksheetComponent component = this.m_components.Items[i];
+                RTWorksheetComponent component = (RTWorksheetComponent)this.m_components.Items[i];
                 // Only button-type components that really are RTButton get an Excel button.
                 if (component.Type != RTWorksheetComponent.SheetComponentType.Button)
                 {

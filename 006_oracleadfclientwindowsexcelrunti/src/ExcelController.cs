@@ -108,7 +108,7 @@ namespace oracle.adf.client.windows.excel.runtime
 
             // Any other mode just logs and returns, so calling this outside test mode leaves
             // runtime state untouched.
-            if (m_startupInfo.Mode != StartupMode.Testmode)
+            if (m_startupInfo.Mode != StartupMode.Test)
             {
                 Logger.CommonLogger.LogVerbose("Unexpected mode: {0}", m_startupInfo.Mode);
                 return;
@@ -232,7 +232,7 @@ namespace oracle.adf.client.windows.excel.runtime
             int height = m_workbookSettings.LoginWindowSize.Height;
             // In test mode the login handler is told to suppress its UI, and the tamper check
             // status is set to pass before any request is made.
-            bool suppressUI = (m_startupInfo.Mode == StartupMode.Testmode);
+            bool suppressUI = (m_startupInfo.Mode == StartupMode.Test);
 
             m_loginHandler = new WebAppLogin(webAppRoot, servletPath, servletPath,
                 width, height, suppressUI);
@@ -245,7 +245,7 @@ namespace oracle.adf.client.windows.excel.runtime
             // connection attempt is done.
             if (suppressUI)
             {
-                m_tamperCheckHandler.TamperCheckStatus = TamperCheckStatus.TAMPER_CHECK_STATUS_PASS;
+                m_tamperCheckHandler.TamperCheckStatus = TamperCheckStatus.Bypassed;
             }
 
             // frame id is used for keeping cookies in-sync
@@ -674,9 +674,9 @@ namespace oracle.adf.client.windows.excel.runtime
         
         private void InitializeTimeZoneInfo()
         {
-            // A new TimeZoneManager is created on each Initialize with conversion mode None. The
+            // A new TimeZoneManager is created on each Initialize with conversion mode Automatic. The
             // sensitivity found is passed on only when CheckForConflict reports a conflict.
-            TimeZoneConversionMode tzsc = TimeZoneConversionMode.None;
+            TimeZoneConversionMode tzsc = TimeZoneConversionMode.Automatic;
             this.TimeZoneManager = new TimeZoneManager(this, tzsc);
             TzSensitivity tzSensitivity;
             if (!this.TimeZoneManager.CheckForConflict(out tzSensitivity))
@@ -1114,7 +1114,7 @@ namespace oracle.adf.client.windows.excel.runtime
                 {
                     string title = RTWorkbookContext.OverrideResources.GetString("LOGOUT_STATUS_TITLE");
                     string prompt = RTWorkbookContext.OverrideResources.GetString("LOGOUT_STATUS_PROMPT");
-                    MsgUtils.ReportInfo(title, prompt, null);
+                    MsgUtils.ReportInfo(title, prompt, (Exception)null);
                 }
             }
             else
@@ -1614,7 +1614,7 @@ namespace oracle.adf.client.windows.excel.runtime
         private HashSet<String> m_workbookParameterSet;
 
         // The callback provided by the client to invoke when exitting test mode approval is granted by the user.
-        private readonly Action ExitTestModeCallback;
+        private readonly System.Action ExitTestModeCallback;
 
         #region Startup Info
 
@@ -1852,7 +1852,7 @@ namespace oracle.adf.client.windows.excel.runtime
         /// <param name="exitTestModeCallback">invoked when test mode is left</param>
         /// <param name="startupInfo">info about this workbook provided at connection startup</param>
         public ExcelController(ExcelWorkbook workbook, OfficeTaskPaneCollection taskPanes,
-            Action exitTestModeCallback, WorkbookStartupInfo startupInfo)
+            System.Action exitTestModeCallback, WorkbookStartupInfo startupInfo)
         {
             // Only stores references and logs a banner; nothing is loaded until Initialize is
             // called. Both workbook and startupInfo are dereferenced here, so neither may be null.

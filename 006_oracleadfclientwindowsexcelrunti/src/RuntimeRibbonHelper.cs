@@ -6,6 +6,7 @@
  * item is also recorded by id so InvokeWorksheetCommand can run it later. A command can therefore
  * only be invoked after the list for its sheet has been requested at least once.
  */
+using System;
 using System.Collections.Generic;
 using oracle.adf.client.windows.excel.common.compdef;
 using oracle.adf.client.windows.excel.runtime.expression;
@@ -118,7 +119,7 @@ namespace oracle.adf.client.windows.excel.runtime
                     return RuntimeRibbonResources.ClearAllDataCommandLabel;
                 case WorkbookMethod.EditOptions:
                     return RuntimeRibbonResources.EditOptionsCommandLabel;
-                case WorkbookMethod.About:
+                case WorkbookMethod.ViewAboutDialog:
                     return RuntimeRibbonResources.AboutCommandLabel;
             }
             // Any method other than the five above has no default label, so an item of that kind
@@ -205,5 +206,49 @@ namespace oracle.adf.client.windows.excel.runtime
             menuItem.Invoke();
         }
         #endregion Public properties
+    }
+
+    /// <summary>
+    /// Simple outer class that describes the executable commands available on the type-specific context menu.
+    /// </summary>
+    public struct WorksheetCommand : IEquatable<WorksheetCommand>
+    {
+        /// <summary>
+        /// Create a new worksheet command instance.
+        /// </summary>
+        internal WorksheetCommand(string id, string label)
+            : this()
+        {
+            this.Id = id;
+            this.Label = label;
+        }
+
+        /// <summary>
+        /// Gets the ID passed into the constructor.
+        /// </summary>
+        public string Id { get; private set; }
+
+        /// <summary>
+        /// Gets the label for this command
+        /// </summary>
+        public string Label { get; private set; }
+
+        /// <summary>
+        /// Two commands are equal when their ids match ordinally; the label is ignored.
+        /// </summary>
+        public bool Equals(WorksheetCommand other)
+        {
+            return string.Equals(Id, other.Id, StringComparison.Ordinal);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return (obj is WorksheetCommand && Equals((WorksheetCommand)obj));
+        }
+
+        public override int GetHashCode()
+        {
+            return (null == Id) ? 0 : Id.GetHashCode();
+        }
     }
 }

@@ -1,7 +1,7 @@
 /*
  * Answers tamper check queries for this workbook with a fixed client type, the id given at
  * construction and the current metadata hash from the controller. The result arrives by setting
- * TamperCheckStatus: success, recreate and remove are only stored, while a conflict or any other
+ * TamperCheckStatus: unknown, bypassed and confirmed are only stored, while a hash mismatch or any other
  * value first tells the controller about a fatal error and then throws.
  */
 using oracle.adf.client.windows.datamanager;
@@ -43,15 +43,15 @@ namespace oracle.adf.client.windows.excel.runtime
                 m_status = value;
                 switch (m_status)
                 {
-                    case TamperCheckStatus.Recreate:
-                    case TamperCheckStatus.Remove:
-                    case TamperCheckStatus.Success:
+                    case TamperCheckStatus.Unknown:
+                    case TamperCheckStatus.Bypassed:
+                    case TamperCheckStatus.Confirmed:
                         break;
 
-                    case TamperCheckStatus.Conflict:
+                    case TamperCheckStatus.FailedHashMismatch:
                         m_controller.ProcessFatalError();
                         throw new RTErrors.TampercheckHashvalueMismatchException();
-                    case TamperCheckStatus.Exception:
+                    case TamperCheckStatus.Error:
                     default:
                         m_controller.ProcessFatalError();
                         throw new RTErrors.TampercheckErrorException();

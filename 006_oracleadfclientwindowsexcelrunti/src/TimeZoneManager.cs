@@ -16,11 +16,9 @@ using oracle.adf.client.windows.common;
 using oracle.adf.client.windows.common_internal.util;
 using oracle.adf.client.windows.excel.common.compdef;
 using oracle.adf.client.windows.excel.common;
-using oracle.adf.client.windows.excel.common.definition.constants;
 using oracle.adf.client.windows.excel.common.workbook;
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.runtime.cache;
-using oracle.adf.client.windows.excel.runtime.helper;
 using oracle.adf.client.windows.excel.runtime.res;
 
 namespace oracle.adf.client.windows.excel.runtime
@@ -132,7 +130,7 @@ namespace oracle.adf.client.windows.excel.runtime
             string message = TimeZoneResources.ConversionStatusMessage;
 
             BusyMessageHandler busyMsgHdlr = 
-                new BusyMessageHandler(message, title, StartupMode.AutoStart);
+                new BusyMessageHandler(message, title, StartupMode.Runtime);
 
             busyMsgHdlr.DisplayDialog();
 
@@ -232,7 +230,7 @@ namespace oracle.adf.client.windows.excel.runtime
         {
             get
             {
-                return ConversionMode == TimeZoneConversionMode.DisableTracking;
+                return ConversionMode == TimeZoneConversionMode.Off;
             }
         }
 
@@ -407,7 +405,7 @@ namespace oracle.adf.client.windows.excel.runtime
             string messageString = StringHelper.SafeFormat(
                 message, Controller.Workbook.Name, Local.DisplayName);
 
-            MsgUtils.ReportInfo(title, messageString);
+            MsgUtils.ReportInfo(title, messageString, (Exception)null);
         }
 
         private void ResetLists()

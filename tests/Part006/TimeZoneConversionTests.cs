@@ -41,7 +41,7 @@ namespace Tests.Part006
         [Fact]
         public void ValuesThatAreNoDatesAreLeftAlone()
         {
-            Assert.Null(TimeZoneComponentHelper.ConvertCellValue(Plus2, Minus5, null));
+            Assert.Null(TimeZoneComponentHelper.ConvertCellValue(Plus2, Minus5, (object)null));
             Assert.Null(TimeZoneComponentHelper.ConvertCellValue(Plus2, Minus5, "not a date"));
             Assert.Null(TimeZoneComponentHelper.ConvertCellValue(Plus2, Minus5, 42));
         }

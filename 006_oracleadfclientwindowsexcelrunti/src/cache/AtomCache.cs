@@ -84,7 +84,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
       }
 
       // The value (may span several cells)
-      serializedVal = GetCacheItemCell(ColOffsetValuesStorage).JoinColumns(nrItems);
+      serializedVal = TempExcelUtils.JoinColumns(GetCacheItemCell(ColOffsetValuesStorage), nrItems);
       if (Logger.CommonLogger.IsVerbose)
       {
         Logger.CommonLogger.LogVerbose("read item {0} ({1}) from storage worksheet: {2} at {3}",
@@ -108,8 +108,8 @@ namespace oracle.adf.client.windows.excel.runtime.cache
       // Each chunk holds at most 32767 characters, so one fits in one cell. For example, a
       // 70000-character string gives chunks of 32767, 32767 and 4466 characters, and the count
       // cell gets 3.
-      string[] dataAsArray = serializedVal.SplitStringForCells(32767);
-      GetCacheItemCell(ColOffsetValuesStorage).Set1dColRange(dataAsArray);
+      string[] dataAsArray = TempExcelUtils.SplitStringForCells(serializedVal, 32767);
+      TempExcelUtils.Set1dColRange(GetCacheItemCell(ColOffsetValuesStorage), dataAsArray);
       int itemCount = dataAsArray.Length;
       GetCacheItemCell(ColOffsetValuesCount).Value2 = itemCount;
       if (Logger.CommonLogger.IsVerbose)

@@ -7,8 +7,6 @@
  * under another attribute set is ignored and left in place. A version mismatch makes every read
  * report nothing.
  */
-using oracle.adf.client.common.util;
-using oracle.adf.client.windows.common.encoding;
 using oracle.adf.client.windows.excel.common.compdef;
 using oracle.adf.client.windows.excel.common.util;
 using oracle.adf.client.windows.excel.om.api;
@@ -76,7 +74,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
       if (m_cacheSheet != null)
       {
         m_cacheSheet.Clear();
-        m_cacheSheet.SetWorksheetVersion(CacheVersion, CacheVersionCell);
+        TempExcelUtils.SetWorksheetVersion(m_cacheSheet, CacheVersion, CacheVersionCell);
         m_versionMismatch = false;
       }      
     }
@@ -322,7 +320,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
       {
         // Create a new worksheet and let the owning workbook keep track of it
         m_cacheSheet = workbook.CreateHiddenWorksheet(wsName, ShouldVeryHide());
-        m_cacheSheet.SetWorksheetVersion(CacheVersion, CacheVersionCell);
+        TempExcelUtils.SetWorksheetVersion(m_cacheSheet, CacheVersion, CacheVersionCell);
         m_versionMismatch = false;
         return;
       }
@@ -330,12 +328,12 @@ namespace oracle.adf.client.windows.excel.runtime.cache
       {
         // Only an existing sheet is version-checked. When the sheet is absent and not created,
         // m_cacheSheet stays null and callers return early.
-        string cachedVersion = m_cacheSheet.GetWorksheetVersion(CacheVersionCell);
+        string cachedVersion = TempExcelUtils.GetWorksheetVersion(m_cacheSheet, CacheVersionCell);
         m_versionMismatch = !CacheVersion.Equals(cachedVersion);
         if (m_versionMismatch)
         {
           // remove this sheet and create a new one
-          m_cacheSheet.CheckWorkSheetVersionAndClear(CacheVersion, CacheVersionCell);
+          TempExcelUtils.CheckWorkSheetVersionAndClear(m_cacheSheet, CacheVersion, CacheVersionCell);
         }
       }
     }

@@ -7,7 +7,6 @@
  * in-memory lists are dropped so the next access re-reads the sheet. Column 0 marks an attribute
  * with no visible sheet column.
  */
-using oracle.adf.client.common.util;
 using oracle.adf.client.windows.excel.common.util;
 using oracle.adf.client.windows.excel.om.api;
 using System;
@@ -423,7 +422,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
       ExcelRange id = m_mdSheet.GetRange(m_mdSheetRow, left, m_mdSheetRow, right);
       object[] attrIds = id.Get1dValues();
       ExcelRange merge = m_mdSheet.GetRange(m_mdSheetRow + 1, left, m_mdSheetRow + 1, right);
-      object[] origFormulae = merge.Get1dRangeFormulas();
+      object[] origFormulae = TempExcelUtils.Get1dRangeFormulas(merge);
       int prevCol = 0;
       string tmp = null;
       string rangeString = null;
@@ -433,10 +432,10 @@ namespace oracle.adf.client.windows.excel.runtime.cache
       {
         m_attrIds.Add(attrIds[i].ToString());
         string origFormula = origFormulae[i].ToString();
-        ExcelRangeStringUtils.ParseRangeRefFormula(origFormula, ref tmp, ref rangeString);
+        ExcelRangeStringUtils.ParseRangeRefFormula(origFormula, out tmp, out rangeString);
         // The column is taken from the A1 cell string inside the formula; for example, a reference
         // to E7 gives column 5. If parsing fails, the attribute is treated as hidden.
-        if (!ExcelRangeStringUtils.TryParseA1CellString(rangeString, ref row, ref origCol))
+        if (!ExcelRangeStringUtils.TryParseA1CellString(rangeString, out row, out origCol))
         {
           // If the table has been saved in PMR, the range formula will be "_"
           // for the table without the dynamic columns, in that case just set the column number

@@ -1,5 +1,6 @@
 using System;
 using oracle.adf.client.windows.excel.common;
+using oracle.adf.client.windows.excel.common.util;
 using oracle.adf.client.windows.excel.om.api;
 
 namespace oracle.adf.client.windows.excel.runtime.cache
@@ -26,7 +27,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
             m_sheet = workbook.FindOrCreateHiddenWorksheet(
                 WorksheetName,
                 veryHideSpecialSheets);
-            VersionedWorksheet.CheckWorksheetVersionAndClear(m_sheet, CurrentWorksheetVersion, 
+            TempExcelUtils.CheckWorkSheetVersionAndClear(m_sheet, CurrentWorksheetVersion, 
                 WorksheetVersionCellAddr);
         }
 
@@ -105,7 +106,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
                 return string.Empty;
             }
 
-            return VersionedWorksheet.GetWorksheetVersion(sheet, WorksheetVersionCellAddr);
+            return TempExcelUtils.GetWorksheetVersion(sheet, WorksheetVersionCellAddr);
         }
 
         #region Member variables

@@ -11,7 +11,6 @@ using oracle.adf.client.windows.common;
 using oracle.adf.client.windows.excel.common.util;
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.runtime.uicomponent;
-using oracle.adf.client.windows.excel.runtime.util;
 
 namespace oracle.adf.client.windows.excel.runtime.cache
 {

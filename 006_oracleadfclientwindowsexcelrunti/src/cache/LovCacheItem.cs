@@ -1262,7 +1262,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
 
             // A savepoint restore failure is shown with the restore message. The list message and
             // the original exception are kept as the inner cause.
-            if (ex is RestoreSavepointException)
+            if (ex is RTErrors.RestoreSavepointException)
             {
                 ex = new AdfdiException(errorMsg, ex);
                 errorMsg = RTErrors.ErrorRestoreSavepoint.Message;

@@ -3,9 +3,7 @@
 using System;
 
 using oracle.adf.client.windows.common.logging;
-using oracle.adf.client.windows.common.util;
 using oracle.adf.client.windows.datamanager;
-using oracle.adf.client.windows.excel.main;
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.runtime.uicomponent;
 

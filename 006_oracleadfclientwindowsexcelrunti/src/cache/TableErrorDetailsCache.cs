@@ -222,7 +222,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
 		{
 			get
 			{
-				ExcelRange errUsedRange = m_cacheSheet.GetUsedRange();
+				ExcelRangeArea errUsedRange = m_cacheSheet.GetUsedRange();
 				int lastRow = errUsedRange.SheetExtentRow;
 				return lastRow + 1;
 			}
@@ -473,7 +473,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
 			}
 			bool trunc;
 			string buffer = SyncErrorMessage.GetXmlFromErrorList(list,
-				CacheTextFieldItem.MaxContentLength, out trunc);
+				ExcelRange.MaxCellValueSize, out trunc);
 			if (trunc)
 			{
 				Logger.CommonLogger.LogVerbose(

@@ -10,7 +10,6 @@ using System.Collections.Generic; // for List
 using oracle.adf.client.windows.common.logging;
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.runtime.uicomponent.table;
-using oracle.adf.client.windows.excel.common.exception;
 using oracle.adf.client.windows.excel.runtime.uicomponent;
 using oracle.adf.client.windows.datamanager;
 using oracle.adf.client.windows.excel.common.util;

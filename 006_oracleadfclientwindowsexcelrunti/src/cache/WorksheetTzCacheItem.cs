@@ -1,7 +1,7 @@
 /*
  * Reads and writes whether a worksheet is sensitive to time zones, kept in a worksheet-linked
  * cache row after the link column. The value is stored as a type code plus the name of the
- * TzSensitivity member, is loaded lazily on first read, and defaults to NotSensitive when nothing
+ * TzSensitivity member, is loaded lazily on first read, and defaults to No when nothing
  * is stored. Setting it changes only the in-memory copy; Save always writes it back.
  */
 using System;
@@ -34,7 +34,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
 			: base(itemRow)
 		{
 			// The default for a new item. Load replaces it, so it only lasts until the first read.
-			InternalTzSensitivity = TzSensitivity.NotSensitive;
+			InternalTzSensitivity = TzSensitivity.No;
 		}
 
 		/// <summary>
@@ -72,7 +72,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
 		{
 			string typeCode = null;
 			string serializedVal = null;
-			// With no readable entry the value falls back to NotSensitive, and the item still
+			// With no readable entry the value falls back to No, and the item still
 			// counts as loaded.
 			if (FirstAtom.Read(ref typeCode, ref serializedVal))
 			{
@@ -82,7 +82,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
 			}
 			else
 			{
-				this.InternalTzSensitivity = TzSensitivity.NotSensitive;
+				this.InternalTzSensitivity = TzSensitivity.No;
 				Logger.CommonLogger.LogVerbose("did not read value from cache for time zone sensitivity, " +
 					"set to: {0}", this.InternalTzSensitivity);
 			}
@@ -98,23 +98,23 @@ namespace oracle.adf.client.windows.excel.runtime.cache
 		{
 			// The accepted strings are the enum member names produced by ToSerializedString, so
 			// renaming a member makes entries already stored fail to parse. An empty value counts
-			// as NotSensitive, and any unknown name or type code throws NotImplementedException.
+			// as No, and any unknown name or type code throws NotImplementedException.
 			if (TypeCodeTzSensitivity.Equals(typeCode))
 			{
 				if (String.IsNullOrEmpty(serializedVal) || 
-					serializedVal.Equals(ToSerializedString(TzSensitivity.NotSensitive)))
+					serializedVal.Equals(ToSerializedString(TzSensitivity.No)))
 				{
-					return TzSensitivity.NotSensitive;
+					return TzSensitivity.No;
 				}
 				else
 				{
-					if (serializedVal.Equals(ToSerializedString(TzSensitivity.HasSensitiveCell)))
+					if (serializedVal.Equals(ToSerializedString(TzSensitivity.Yes)))
 					{
-						return TzSensitivity.HasSensitiveCell;
+						return TzSensitivity.Yes;
 					}
-					if (serializedVal.Equals(ToSerializedString(TzSensitivity.Requested)))
+					if (serializedVal.Equals(ToSerializedString(TzSensitivity.Unknown)))
 					{
-						return TzSensitivity.Requested;
+						return TzSensitivity.Unknown;
 					}
 					throw new NotImplementedException(
 							"unknown time zone sensitivity value: " + serializedVal);
@@ -129,13 +129,13 @@ namespace oracle.adf.client.windows.excel.runtime.cache
 		protected override void Save()
 		{
 			TzSensitivity tzs = InternalTzSensitivity;
-			// Unlike the workbook item, this never clears the entry: NotSensitive is written out
+			// Unlike the workbook item, this never clears the entry: No is written out
 			// as its name.
 			FirstAtom.Write(TypeCodeTzSensitivity, ToSerializedString(tzs));
 		}
 
 		/// <summary>
-		/// Enum ToString gives the member name, for example "Requested"; ParseSerializedValue
+		/// Enum ToString gives the member name, for example "Unknown"; ParseSerializedValue
 		/// compares against exactly these strings.
 		/// </summary>
 		private string ToSerializedString(TzSensitivity tzs)

@@ -11,9 +11,7 @@ using oracle.adf.client.windows.common;
 using oracle.adf.client.windows.excel.common;
 using oracle.adf.client.windows.excel.common.compdef;
 using oracle.adf.client.windows.excel.common.expression;
-using oracle.adf.client.windows.excel.runtime.binding;
 using oracle.adf.client.windows.excel.runtime.cache;
-using oracle.adf.client.windows.excel.runtime.managedbean;
 using oracle.adf.client.windows.excel.runtime.res;
 using oracle.adf.client.windows.excel.runtime.uicomponent;
 
@@ -47,7 +45,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
 
    /// <summary>
    /// This controller-only constructor leaves the worksheet null. As a result, binding and
-   /// component parts are marked UNKNOWN in the loop below, and DIWorksheet returns null.
+   /// component parts are marked Unknown in the loop below, and DIWorksheet returns null.
    /// </summary>
    protected RTExpression(ExcelController controller,
                           object owner,
@@ -82,40 +80,40 @@ namespace oracle.adf.client.windows.excel.runtime.expression
     {
      ExpressionPart part = ExpressionParts[i];
 
-     if (part.Type == ExpressionPart.PartType.DAT_BINDING)
+     if (part.Type == ExpressionPart.PartType.ControlBinding)
      {
       if (m_diSheet == null)
       { // Some data items will only used for picklist, no need to create RTExpressionPartADFmBinding instance for them.
-       // An UNKNOWN part is neither a run-time part nor a textual item, so evaluating it later
+       // An Unknown part is neither a run-time part nor a textual item, so evaluating it later
        // yields the unrecognizable-part warning and false.
-       part.Type = ExpressionPart.PartType.UNKNOWN;
+       part.Type = ExpressionPart.PartType.Unknown;
       }
       else
       {
        ExpressionParts[i] = new RTExpressionPartADFmBinding(part);
       }
      }
-     else if (part.Type == ExpressionPart.PartType.UI_COMPONENT_CURRENT_ROW_VALUE ||
-      part.Type == ExpressionPart.PartType.UI_COMPONENT_COMPLETE_VALUE)
+     else if (part.Type == ExpressionPart.PartType.Component ||
+      part.Type == ExpressionPart.PartType.ThisComponent)
      {
       if (m_diSheet == null)
       { // Some data items will only used for picklist, no need to create RTExpressionPartUIComponent instance for them.
-       part.Type = ExpressionPart.PartType.UNKNOWN;
+       part.Type = ExpressionPart.PartType.Unknown;
       }
       else
       {
        ExpressionParts[i] = new RTExpressionPartUIComponent(part);
       }  
      }
-     else if(part.Type == ExpressionPart.PartType.RESOURCE)
+     else if(part.Type == ExpressionPart.PartType.Resource)
      {
       ExpressionParts[i] = new RTExpressionPartResource(part);
      }
-                    else if(part.Type == ExpressionPart.PartType.DEFAULT_WORKSHEET)
+                    else if(part.Type == ExpressionPart.PartType.Worksheet)
                     {                        
                         ExpressionParts[i] = new RTExpressionPartWorksheet(part);
                     }
-                    else if(part.Type == ExpressionPart.PartType.DEFAULT_WORKBOOK)
+                    else if(part.Type == ExpressionPart.PartType.Workbook)
                     {
                         ExpressionParts[i] = new RTExpressionPartWorkbook(part);
                     }
@@ -176,13 +174,13 @@ namespace oracle.adf.client.windows.excel.runtime.expression
   protected override bool EvaluateExpressionPart(ExpressionPart part, out object retVal) 
   {
    // Run-time parts evaluate themselves and textual items return their raw text. Anything else,
-   // including parts marked UNKNOWN, returns the warning text and false.
+   // including parts marked Unknown, returns the warning text and false.
    if(part is RTExpressionPart)
    {
     RTExpressionPart p = part as RTExpressionPart;
     return p.EvaluateValue(out retVal);
    }
-   else if(part.Type == ExpressionPart.PartType.TEXTUAL_ITEM)
+   else if(part.Type == ExpressionPart.PartType.Literal)
    {
     retVal = part.Value;
     return true;
@@ -259,7 +257,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
   public bool  IsRowSpecific()
   {
     // A literal has no parts that depend on a row, and an expression with no column context cannot
-    // depend on one. For example, a TABLE_ATTRIBUTE part owned by a column cell gives true, while
+    // depend on one. For example, a current-row-index part owned by a column cell gives true, while
     // the same part under a non-table owner gives false.
     if (IsLiteralExpression)
     {
@@ -283,34 +281,33 @@ namespace oracle.adf.client.windows.excel.runtime.expression
   {
     switch (part.Type)
     {
-      case ExpressionPart.PartType.DAT_BINDING:
+      case ExpressionPart.PartType.ControlBinding:
         return IsRowSpecificBindingPart(part);    
-      case ExpressionPart.PartType.UI_COMPONENT_CURRENT_ROW_VALUE:
-      case ExpressionPart.PartType.UI_COMPONENT_COMPLETE_VALUE:
+      case ExpressionPart.PartType.Component:
+      case ExpressionPart.PartType.ThisComponent:
         return IsRowSpecificComponentPart(part);
       default:
         return false;
     }      
   }
   /// <summary>
-  /// Binding parts depend on the row for transaction-row, data-control,
-  /// filter-component-current-row and parameter syntax. Filter-component, transaction and any other
-  /// syntax do not.
+  /// Binding parts depend on the row for row value, dynamic column, value and hint syntax. List
+  /// item count, table row count and any other syntax do not.
   /// </summary>
   private bool IsRowSpecificBindingPart(ExpressionPart part)
   {
     switch (part.Syntax)
     {
-      case ExpressionPart.SyntaxType.TRANSACTION_ROW:    
+      case ExpressionPart.SyntaxType.BindingsRowValue:    
         return true;
-      case ExpressionPart.SyntaxType.DATA_CONTROL: 
+      case ExpressionPart.SyntaxType.BindingsDynamicColumn: 
         return true;
-      case ExpressionPart.SyntaxType.FILTER_COMPONENT: 
-      case ExpressionPart.SyntaxType.TRANSACTION: 
+      case ExpressionPart.SyntaxType.BindingsListItemCount: 
+      case ExpressionPart.SyntaxType.BindingsTableRowCount: 
         return false;
-      case ExpressionPart.SyntaxType.FILTER_COMPONENT_CURRENT_ROW:
+      case ExpressionPart.SyntaxType.BindingsValue:
         return true;
-      case ExpressionPart.SyntaxType.PARAMETER:
+      case ExpressionPart.SyntaxType.BindingsHint:
         return true;
       default:
         break;
@@ -318,18 +315,18 @@ namespace oracle.adf.client.windows.excel.runtime.expression
     return false;
   }
   /// <summary>
-  /// Component parts depend on the row only for table-attribute, table-header-text and
-  /// column-header-text syntax.
+  /// Component parts depend on the row only for current row index, current row mode and column
+  /// read-only syntax.
   /// </summary>
   private bool IsRowSpecificComponentPart(ExpressionPart part)
   {
     switch (part.Syntax)
     {
-      case ExpressionPart.SyntaxType.TABLE_ATTRIBUTE: 
+      case ExpressionPart.SyntaxType.ComponentTableCurrentRowIndex: 
         return true;
-      case ExpressionPart.SyntaxType.TABLE_HEADER_TEXT: 
+      case ExpressionPart.SyntaxType.ComponentDegCurrentRowMode: 
         return true;
-      case ExpressionPart.SyntaxType.COLUMN_HEADER_TEXT: 
+      case ExpressionPart.SyntaxType.ComponentDegColumnReadOnly: 
         return true;
       default:
         break;

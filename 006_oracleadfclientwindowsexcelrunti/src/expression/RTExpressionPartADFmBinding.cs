@@ -113,7 +113,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
 
             // List-select parts skip the lookup because BindControlRowValue takes the binding from
             // the enclosing table instead of from particle 0.
-            if (this.Syntax != ExpressionPart.SyntaxType.PtSyntaxListSelect)
+            if (this.Syntax != ExpressionPart.SyntaxType.BindingsRowValue)
             {
                 // The first particle names the control; a missing control raises an exception
                 // carrying the part's text.
@@ -126,28 +126,28 @@ namespace oracle.adf.client.windows.excel.runtime.expression
 
             switch (Syntax)
             {
-                case ExpressionPart.SyntaxType.PtSyntaxValue:
+                case ExpressionPart.SyntaxType.BindingsValue:
                     BindControlValue();
                     break;
 
-                case ExpressionPart.SyntaxType.PtSyntaxListSelect:
+                case ExpressionPart.SyntaxType.BindingsRowValue:
                     BindControlRowValue();
                     break;
 
-                case ExpressionPart.SyntaxType.PtSyntaxHint:
-                case ExpressionPart.SyntaxType.PtSyntaxPopupHint:
+                case ExpressionPart.SyntaxType.BindingsLabel:
+                case ExpressionPart.SyntaxType.BindingsHint:
                     BindControlHintValue();
                     break;
 
-                case ExpressionPart.SyntaxType.PtSyntaxElemCount:
-                case ExpressionPart.SyntaxType.PtSyntaxRowDefinitionCount:
+                case ExpressionPart.SyntaxType.BindingsListItemCount:
+                case ExpressionPart.SyntaxType.BindingsTableRowCount:
                     // Count parts need nothing beyond the lookup; the binding's kind is checked
                     // only when the count is evaluated.
                     BindControlElemCount();
                     break;
 
-                case ExpressionPart.SyntaxType.PtSyntaxDynamicColumn:
-                case ExpressionPart.SyntaxType.PtSyntaxRowPopupValue:
+                case ExpressionPart.SyntaxType.BindingsDynamicColumnHint:
+                case ExpressionPart.SyntaxType.BindingsDynamicColumn:
                     // Dynamic-column and row-popup parts share one binder, which later makes only
                     // the row-popup kind writable.
                     BindDynamicColumn();
@@ -174,7 +174,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
             {
                 // Only value-like syntaxes have a data type; hint, count and dynamic-column parts
                 // always report null.
-                if (this.Syntax != ExpressionPart.SyntaxType.PtSyntaxValue && this.Syntax != ExpressionPart.SyntaxType.PtSyntaxListSelect && this.Syntax != ExpressionPart.SyntaxType.PtSyntaxRowPopupValue)
+                if (this.Syntax != ExpressionPart.SyntaxType.BindingsValue && this.Syntax != ExpressionPart.SyntaxType.BindingsRowValue && this.Syntax != ExpressionPart.SyntaxType.BindingsDynamicColumn)
                 {
                     return null;
                 }
@@ -379,14 +379,14 @@ namespace oracle.adf.client.windows.excel.runtime.expression
             DataManagerDataType type = DataUtils.GetTypeFromJavaClass(attrDef.DataType);
             switch (type)
             {
-                case DataManagerDataType.None: return DataTypeHintOther;
-                case DataManagerDataType.Text: return DataTypeHintString;
-                case DataManagerDataType.Date:
+                case DataManagerDataType.Unknown: return DataTypeHintOther;
+                case DataManagerDataType.String: return DataTypeHintString;
+                case DataManagerDataType.DateNoTime:
                 case DataManagerDataType.DateTime: return DataTypeHintDate;
-                case DataManagerDataType.Number:
+                case DataManagerDataType.Double:
                 case DataManagerDataType.Decimal:
-                case DataManagerDataType.Int: return DataTypeHintNumber;
-                case DataManagerDataType.Bool: return DataTypeHintBoolean;
+                case DataManagerDataType.Long: return DataTypeHintNumber;
+                case DataManagerDataType.Boolean: return DataTypeHintBoolean;
                 default: throw new System.ArgumentOutOfRangeException("attrDef");
             }
         }
@@ -467,11 +467,11 @@ namespace oracle.adf.client.windows.excel.runtime.expression
         /// </summary>
         private string GetHintName()
         {
-            if (this.Syntax == ExpressionPart.SyntaxType.PtSyntaxHint)
+            if (this.Syntax == ExpressionPart.SyntaxType.BindingsLabel)
             {
                 return "label";
             }
-            if (this.Syntax == ExpressionPart.SyntaxType.PtSyntaxPopupHint && Particles.Length == 3)
+            if (this.Syntax == ExpressionPart.SyntaxType.BindingsHint && Particles.Length == 3)
             {
                 return Particles[2];
             }
@@ -604,7 +604,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
             retVal = null;
 
             // this expression part type has no static value
-            if (Type != PartType.PtBinding)
+            if (Type != PartType.ControlBinding)
             {
                 return false;
             }
@@ -617,25 +617,25 @@ namespace oracle.adf.client.windows.excel.runtime.expression
 
             switch (Syntax)
             {
-                case ExpressionPart.SyntaxType.PtSyntaxElemCount:
+                case ExpressionPart.SyntaxType.BindingsListItemCount:
                     return EvaluateControlElemCount(out retVal);
 
-                case ExpressionPart.SyntaxType.PtSyntaxRowDefinitionCount:
+                case ExpressionPart.SyntaxType.BindingsTableRowCount:
                     return EvaluateControlElemCount(out retVal);
 
-                case ExpressionPart.SyntaxType.PtSyntaxValue:
+                case ExpressionPart.SyntaxType.BindingsValue:
                     return EvaluateControlValue(out retVal);
 
-                case ExpressionPart.SyntaxType.PtSyntaxRowPopupValue:
-                case ExpressionPart.SyntaxType.PtSyntaxListSelect:
+                case ExpressionPart.SyntaxType.BindingsDynamicColumn:
+                case ExpressionPart.SyntaxType.BindingsRowValue:
                     return EvaluateControlRowValue(out retVal);
 
-                case ExpressionPart.SyntaxType.PtSyntaxHint:
+                case ExpressionPart.SyntaxType.BindingsLabel:
                 // Dynamic-column parts are evaluated as hints; since their syntax is neither hint
                 // form, only the four- and five-particle layouts name a hint, and otherwise the
                 // label is returned.
-                case ExpressionPart.SyntaxType.PtSyntaxDynamicColumn:
-                case ExpressionPart.SyntaxType.PtSyntaxPopupHint:
+                case ExpressionPart.SyntaxType.BindingsDynamicColumnHint:
+                case ExpressionPart.SyntaxType.BindingsHint:
                     return EvaluateControlHintValue(out retVal);
 
                 default:
@@ -749,7 +749,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
 
             // Only row-popup parts in a writable table become writable; dynamic-column parts stay
             // read-only.
-            if (this.Syntax == ExpressionPart.SyntaxType.PtSyntaxRowPopupValue && !columnAssoc.Table.ReadOnly)
+            if (this.Syntax == ExpressionPart.SyntaxType.BindingsDynamicColumn && !columnAssoc.Table.ReadOnly)
             {
                 m_readOnly = false;
             }

@@ -3,7 +3,6 @@
  * controller for the string identified by the first two particles.
  */
 using oracle.adf.client.windows.excel.common.expression;
-using oracle.adf.client.windows.excel.common.expression.parser;
 using oracle.adf.client.windows.excel.runtime.uicomponent;
 
 namespace oracle.adf.client.windows.excel.runtime.expression

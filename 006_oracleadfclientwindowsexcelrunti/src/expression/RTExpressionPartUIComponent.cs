@@ -50,7 +50,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
         {
             // Only cold function calls resolve through an owning column; a component reference
             // names its target explicitly and gets null here.
-            if (Type != ExpressionPart.PartType.ColdFunctionCall)
+            if (Type != ExpressionPart.PartType.ThisComponent)
                 return null;
             RTExpression rtParent = Parent as RTExpression;
             if (rtParent.Owner == null)    // only supported at runtime
@@ -89,7 +89,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
             // A component reference carries the component id in Particles[0] and is looked up on
             // the expression's worksheet; every other part type uses the expression's owner
             // instead.
-            if (Type == ExpressionPart.PartType.ComponentReference)
+            if (Type == ExpressionPart.PartType.Component)
             {
                 comp = rtParent.DIWorksheet.FindRTComponent(Particles[0]);
             }
@@ -114,7 +114,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
             // Single-particle cold-call form: the expression must be owned by a column of a data
             // entry grid, and the answer is that column's current-row read-only flag; any other
             // owner gives a warning text.
-            if (Type == ExpressionPart.PartType.ColdFunctionCall && Particles.Length == 1)
+            if (Type == ExpressionPart.PartType.ThisComponent && Particles.Length == 1)
             {
                 if (rtParent.Owner == null || !(rtParent.Owner is RTColumn))
                 {
@@ -314,21 +314,21 @@ namespace oracle.adf.client.windows.excel.runtime.expression
             retVal = null;
             // Parts of any other type are rejected before Syntax is consulted, and an unrecognized
             // Syntax also returns false with retVal null.
-            if (Type != ExpressionPart.PartType.ComponentReference && Type != ExpressionPart.PartType.ColdFunctionCall)
+            if (Type != ExpressionPart.PartType.Component && Type != ExpressionPart.PartType.ThisComponent)
                 return false;
             switch (Syntax)
             {
-                case ExpressionPart.SyntaxType.DEGCurrentRowMode:
+                case ExpressionPart.SyntaxType.ComponentDegCurrentRowMode:
                     return EvaluateDEGCurrentRowMode(out retVal);
-                case ExpressionPart.SyntaxType.DEGColumnReadOnly:
+                case ExpressionPart.SyntaxType.ComponentDegColumnReadOnly:
                     return EvaluateDEGColumnReadOnly(out retVal);
-                case ExpressionPart.SyntaxType.TableCurrentRowIndex:
+                case ExpressionPart.SyntaxType.ComponentTableCurrentRowIndex:
                     return EvaluateTableCurrentRowIndex(out retVal);
-                case ExpressionPart.SyntaxType.TableRowCount:
+                case ExpressionPart.SyntaxType.ComponentTableRowCount:
                     return EvaluateTableRowCount(out retVal);
-                case ExpressionPart.SyntaxType.TableErrors:
+                case ExpressionPart.SyntaxType.ComponentTableErrors:
                     return EvaluateTableErrors(out retVal);
-                case ExpressionPart.SyntaxType.UIComponentReadOnly:
+                case ExpressionPart.SyntaxType.ComponentReadOnly:
                     return EvaluateReadOnly(out retVal);
                 default:
                     return false;

@@ -28,7 +28,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
         // Parts of any other syntax count as valid without being looked up. Only
         // workbook-parameter parts are checked, by really resolving them, and the resolved value
         // is thrown away.
-        if(Syntax != ExpressionPart.SyntaxType.WORKBOOK_PARAMETER)
+        if(Syntax != ExpressionPart.SyntaxType.WorkbookParameter)
         {
           return true;
         }
@@ -51,7 +51,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
     public override bool EvaluateValue(out object retVal) 
     {
       retVal = null;
-      if(Type != ExpressionPart.PartType.DEFAULT_WORKBOOK)
+      if(Type != ExpressionPart.PartType.Workbook)
       {
         retVal = StringHelper.SafeFormat(RTResources.MsgWarningInvalidWorkbookExpressionPart, this.Value);
         return false;
@@ -65,7 +65,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
       }
       switch(Syntax)
       {
-        case ExpressionPart.SyntaxType.WORKBOOK_PARAMETER:
+        case ExpressionPart.SyntaxType.WorkbookParameter:
           return EvaluateWorkbookParameter(out retVal);
         default:
           retVal = StringHelper.SafeFormat(RTResources.MsgWarningInvalidWorkbookExpressionPart, this.Value);

@@ -34,7 +34,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
     {
       retVal = null;
         
-      if (Type != ExpressionPart.PartType.DEFAULT_WORKSHEET)
+      if (Type != ExpressionPart.PartType.Worksheet)
       {
         retVal = StringHelper.SafeFormat(RTResources.MsgWarningInvalidWorksheetExpressionPart, this.Value);
         return false;
@@ -44,7 +44,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
       // as a part of the wrong type.
       switch(Syntax)
       {
-        case ExpressionPart.SyntaxType.WORKSHEET_ERRORS:
+        case ExpressionPart.SyntaxType.WorksheetErrors:
           return EvaluateWorksheetErrors(out retVal);
         default:
           retVal = StringHelper.SafeFormat(RTResources.MsgWarningInvalidWorksheetExpressionPart, this.Value);

@@ -38,7 +38,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
                 // if the Server binding is read-only
                 if (ExpressionParts.Count != 1)
                     return true;
-                RTExpressionPart part = ExpressionParts[0];
+                oracle.adf.client.windows.excel.common.expression.ExpressionPart part = ExpressionParts[0];
                 return (part is RTExpressionPartADFmBinding) ? 
                     (part as RTExpressionPartADFmBinding).ReadOnly : true;
             }
@@ -75,7 +75,7 @@ namespace oracle.adf.client.windows.excel.runtime.expression
                 // binding.
                 if (ExpressionParts.Count == 0)
                     return null;
-                RTExpressionPart ePart = ExpressionParts[0];
+                oracle.adf.client.windows.excel.common.expression.ExpressionPart ePart = ExpressionParts[0];
                 return (ePart is RTExpressionPartADFmBinding) ? 
                     (ePart as RTExpressionPartADFmBinding).DataType : null;
             }

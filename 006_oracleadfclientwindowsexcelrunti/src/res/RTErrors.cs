@@ -870,6 +870,28 @@ namespace oracle.adf.client.windows.excel.runtime.res
         }
 
         /// <summary>
+        /// No-argument exception for ADFDI-05567, the failure to restore a savepoint.
+        /// </summary>
+        internal sealed class RestoreSavepointException : XmrException
+        {
+            internal const string Code = "ADFDI-05567";
+            internal const string Key = "ErrorRestoreSavepoint";
+
+            internal RestoreSavepointException()
+                : this((Exception)null)
+            { }
+
+            internal RestoreSavepointException(Exception inner)
+                : base(RestoreSavepointException.Code, Text, inner, new object[0])
+            { }
+
+            internal static string Text
+            {
+                get { return RTErrorResources.ErrorRestoreSavepoint; }
+            }
+        }
+
+        /// <summary>
         /// Formatting warning entry for ADFDI-05568. Arguments are substituted through SafeFormat.
         /// </summary>
         internal static class WarningListCacheInitFailed

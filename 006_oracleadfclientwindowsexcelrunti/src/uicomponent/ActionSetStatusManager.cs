@@ -226,17 +226,17 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         case ActionSetStatusMode.Automatic:
           return CalculateProgressMode();
 
-        case ActionSetStatusMode.BothIncrementalProgressBars:
-          return ProgressDisplayMode.BothIncrementalProgressBars;
+        case ActionSetStatusMode.BothBarsAlways:
+          return ProgressDisplayMode.TwoBars;
 
-        case ActionSetStatusMode.DetailProgressBarOnly:
-          return ProgressDisplayMode.DetailProgressBarOnly;
+        case ActionSetStatusMode.DetailBarOnly:
+          return ProgressDisplayMode.DetailOnly;
 
-        case ActionSetStatusMode.MainProgressBarOnly:
-          return ProgressDisplayMode.MainProgressBarOnly;
+        case ActionSetStatusMode.MainBarOnly:
+          return ProgressDisplayMode.MainOnly;
 
-        case ActionSetStatusMode.Spinner:
-          return ProgressDisplayMode.Spinner;
+        case ActionSetStatusMode.MainMessageOnly:
+          return ProgressDisplayMode.MessageOnly;
 
         default:
           // A status mode added to the enum without a case here fails when the dialog opens rather
@@ -252,12 +252,12 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
     /// <returns>the ProgressDisplayMode</returns>
     private ProgressDisplayMode CalculateProgressMode()
     {
-      // If there are just 1 or 2 actions then always use the spinner mode. One proceeds so fast that
+      // If there are just 1 or 2 actions then always use the message-only mode. One proceeds so fast that
       // it doesn't have a chance to show up as incremental; two, well, it also proceeds far too
       // quickly for anyone to to keep track, so might as well use the spinner for this too.
       // Regardless, doesn't matter to real world actions.
       if (m_actionSet.Actions.Count < 3)
-        return ProgressDisplayMode.Spinner;
+        return ProgressDisplayMode.MessageOnly;
 
       // If just one action supports incremental progress (e.g. DownloadAction) then use that.
       foreach (RTAction action in m_actionSet.Actions)
@@ -265,11 +265,11 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         // The first supporting action decides: in a set of five actions where only the fourth
         // supports incremental progress, both bars are shown.
         if (action.SupportsIncrementalProgress)
-          return ProgressDisplayMode.BothIncrementalProgressBars;
+          return ProgressDisplayMode.TwoBars;
       }
 
       // if no action supports incremental progress (e.g. UploadAction), then show just the main progress bar
-      return ProgressDisplayMode.MainProgressBarOnly;
+      return ProgressDisplayMode.MainOnly;
     }
   }
 }

@@ -17,7 +17,6 @@ using oracle.adf.client.windows.common.logging;
 using oracle.adf.client.windows.common.ui;
 using oracle.adf.client.windows.datamanager;
 using oracle.adf.client.windows.excel.common.compdef;
-using oracle.adf.client.windows.excel.common.logging;
 using oracle.adf.client.windows.excel.common.util;
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.runtime.expression;
@@ -133,7 +132,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             ExcelApplication.Instance.Invoke(delegate
             {
                 m_diSheet.InvokeUnprotected(() => DoInvoke(parent));
-            }, AppInvokeFlags.Synchronous);
+            }, AppInvokeFlags.None);
         }
 
         private void DoInvoke(RTColumnCollection parent)
@@ -755,7 +754,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         {
             if (m_mdActionSet.Actions != null)
             {
-                foreach (Action action in m_mdActionSet.Actions)
+                foreach (oracle.adf.client.windows.excel.common.compdef.Action action in m_mdActionSet.Actions)
                 {
                     if (action is ADFmAction)
                     {

@@ -9,7 +9,6 @@
 using System;
 using oracle.adf.client.windows.common;
 using oracle.adf.client.windows.common.resources;
-using oracle.adf.client.windows.common.types.tz;
 using oracle.adf.client.windows.excel.common;
 using oracle.adf.client.windows.excel.om.api;
 

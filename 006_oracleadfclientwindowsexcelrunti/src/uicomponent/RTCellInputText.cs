@@ -138,9 +138,9 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
 			TzSensitivity sensitivity = m_inputText.CheckTzSensitivity();
 			// An empty cell has nothing to convert, so it defers even when the inner input is
 			// sensitive; an input that already defers stays that way.
-			if (sensitivity != TzSensitivity.DefersSensitivity && string.IsNullOrEmpty(Value))
+			if (sensitivity != TzSensitivity.No && string.IsNullOrEmpty(Value))
 			{
-				sensitivity = TzSensitivity.DefersSensitivity;
+				sensitivity = TzSensitivity.No;
 			}
 
 			return sensitivity;
@@ -148,8 +148,8 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
 
         public void ConvertTimeZoneSensitiveData(TimeZoneInfo previous, TimeZoneInfo current)
         {
-			// Only Sensitive leads to a conversion; every other result leaves the cell unchanged.
-			if (CheckTzSensitivity() != TzSensitivity.Sensitive)
+			// Only Yes leads to a conversion; every other result leaves the cell unchanged.
+			if (CheckTzSensitivity() != TzSensitivity.Yes)
 			{
 				return;
 			}

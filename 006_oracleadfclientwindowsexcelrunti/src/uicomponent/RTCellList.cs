@@ -5,18 +5,15 @@
  * transfer, and when the UI is initialized, the evaluated style and the list's read-only flag are
  * applied back to the cell. Read-only state comes only from the list, so a list marked read-only
  * by SetupDependentLOV also stops sheet values from reaching the model. A time-zone change
- * rewrites the cell only when the list reports itself exactly TZsensitive.
+ * rewrites the cell only when the list reports itself exactly Yes.
  */
 namespace oracle.adf.client.windows.excel.runtime.uicomponent
 {
     using oracle.adf.client.windows.excel.common;
     using oracle.adf.client.windows.excel.common.compdef;
-    using oracle.adf.client.windows.excel.common.objectmodel;
     using oracle.adf.client.windows.excel.common.uimetadata;
-    using oracle.adf.client.windows.excel.datamanager.diworksheet;
     using oracle.adf.client.windows.excel.om.api;
     using oracle.adf.client.windows.excel.runtime.expression;
-    using oracle.adf.client.windows.excel.runtime.sheet;
     using System;
 
     internal sealed class RTCellList : RTWorksheetComponent, ICellComponent, ITimeZoneSensitive
@@ -160,9 +157,9 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         /// <param name="current">Desired timezone to convert to</param>
         public void ConvertTimeZoneSensitiveData(TimeZoneInfo previous, TimeZoneInfo current)
         {
-            // Only an exact TZsensitive result converts; any other result, such as
-            // ExcludedTZsensitive, leaves the cell unchanged.
-            if (this.CheckTzSensitivity() != TzSensitivity.TZsensitive) 
+            // Only an exact Yes result converts; any other result, such as
+            // No, leaves the cell unchanged.
+            if (this.CheckTzSensitivity() != TzSensitivity.Yes) 
             {
                 return;
             }

@@ -11,12 +11,9 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
     using oracle.adf.client.windows.common_internal;
     using oracle.adf.client.windows.excel.common;
     using oracle.adf.client.windows.excel.common.compdef;
-    using oracle.adf.client.windows.excel.common.objectmodel;
     using oracle.adf.client.windows.excel.common.uimetadata;
-    using oracle.adf.client.windows.excel.datamanager.diworksheet;
     using oracle.adf.client.windows.excel.om.api;
     using oracle.adf.client.windows.excel.runtime.expression;
-    using oracle.adf.client.windows.excel.runtime.sheet;
     using System;
 
     internal sealed class RTCellOutputText : RTWorksheetComponent, ICellComponent, ITimeZoneSensitive, IEventListener
@@ -158,12 +155,12 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         public TzSensitivity CheckTzSensitivity()
         {
             TzSensitivity value = m_outputText.CheckTzSensitivity();
-            // Example: if the output text reports TZsensitive but Value is null or "", the result
-            // becomes ExcludedTZsensitive and ConvertTimeZoneSensitiveData then returns without
+            // Example: if the output text reports Yes but Value is null or "", the result
+            // becomes No and ConvertTimeZoneSensitiveData then returns without
             // changing the cell.
-            if ((value!= TzSensitivity.ExcludedTZsensitive) && String.IsNullOrEmpty(this.Value)) 
+            if ((value!= TzSensitivity.No) && String.IsNullOrEmpty(this.Value)) 
             {
-                value = TzSensitivity.ExcludedTZsensitive;
+                value = TzSensitivity.No;
             }
             return value;
         }
@@ -175,8 +172,8 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         /// <param name="current">Desired timezone to convert to</param>
         public void ConvertTimeZoneSensitiveData(TimeZoneInfo previous, TimeZoneInfo current)
         {
-            // Only an exact TZsensitive result, which needs non-empty text, leads to conversion.
-            if (this.CheckTzSensitivity() != TzSensitivity.TZsensitive) 
+            // Only an exact Yes result, which needs non-empty text, leads to conversion.
+            if (this.CheckTzSensitivity() != TzSensitivity.Yes) 
             {
                 return;
             }

@@ -561,6 +561,11 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
       return result;
     }
 
+    public void ConvertTimeZoneSensitiveData(TimeZoneInfo previous, TimeZoneInfo current)
+    {
+      throw new NotSupportedException();
+    }
+
     internal void CheckTzSensitivityOfComponents(
       ref TzSensitivity tzsUpdate,
       ref TzSensitivity tzsInsert)
@@ -571,12 +576,12 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
 
       if (this.InEditableTable)
       {
-        // The table mode decides which components count: UpdateOnly and Unknown check only the
+        // The table mode decides which components count: UpdateOnly and ReadOnly check only the
         // update component, InsertOnly only the insert component, and any other mode checks both.
         RTDataEntryGrid.TableMode mode = this.EditableTable.Mode;
 
         if ((mode == RTDataEntryGrid.TableMode.UpdateOnly)
-            || (mode == RTDataEntryGrid.TableMode.Unknown))
+            || (mode == RTDataEntryGrid.TableMode.ReadOnly))
         {
           SetComponentTzSensitivity(this.UpdateComponent, ref tzsUpdate);
         }

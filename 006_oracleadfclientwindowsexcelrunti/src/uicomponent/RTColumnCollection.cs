@@ -496,7 +496,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent {
                 this.m_diSheet.TerminateCheckDynamicColumnsBC();
 
                 //  Have the CDC binding re-fetch the latest from the server.
-                this.m_diSheet.CheckDynamicColumnsBindingContainer.ReloadMetadata();
+                this.m_diSheet.CheckDynamicColumnsBindingContainer.LoadMetadata();
 
                 System.Boolean hasChanged = false;
                 if (this.m_dynamicColumnsExpanded) {

@@ -6,16 +6,13 @@
  */
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.common;
-using oracle.adf.client.windows.excel.common.res.diex;
 using oracle.adf.client.windows.excel.common.uimetadata;
 using oracle.adf.client.windows.common;
 using oracle.adf.client.windows.datamanager;
 using oracle.adf.client.windows.excel.runtime.uicomponent;
 using oracle.adf.client.windows.excel.common.compdef;
-using oracle.adf.client.windows.excel.runtime.hesupport;
 using oracle.adf.client.windows.excel.runtime.expression;
 using oracle.adf.client.windows.excel.runtime.res;
-using oracle.adf.client.windows.common.types.tz;
 
 namespace oracle.adf.client.windows.excel.runtime.uicomponent
 {
@@ -38,6 +35,17 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
     {
       m_diSheet = diSheet;
       m_mdRow = mdRow;
+    }
+
+    /// <summary>
+    /// Invoke this component with specified action.
+    /// </summary>
+    /// <param name="rtAction">the action to invoke.</param>
+    /// <returns>the result of the invoked action.</returns>
+    public virtual RTAction.ActionResult Invoke(RTComponentAction rtAction)
+    {
+      // provides throw so that incomplete but wired components will fail
+      throw new System.NotSupportedException();
     }
 
     /// <summary>

@@ -14,8 +14,6 @@ using oracle.adf.client.windows.common.logging;
 using oracle.adf.client.windows.excel.common;
 using oracle.adf.client.windows.excel.common.compdef;
 using oracle.adf.client.windows.excel.common.uimetadata;
-using oracle.adf.client.windows.excel.runtime.common;
-using oracle.adf.client.windows.excel.runtime.resolver;
 using oracle.adf.client.windows.common_internal;
 using oracle.adf.client.windows.excel.om.api;
 
@@ -226,14 +224,14 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
                 if (comp is ITimeZoneSensitive)
                 {
                     tzSensitivity = (comp as ITimeZoneSensitive).CheckTzSensitivity();
-                    if (tzSensitivity == TzSensitivity.TimezoneSensitive)
+                    if (tzSensitivity == TzSensitivity.Yes)
                     {
                         Logger.CommonLogger.LogVerbose("component: {0} is time zone sensitive",comp.Id);
-                        return TzSensitivity.TimezoneSensitive;
+                        return TzSensitivity.Yes;
                     }
                 }
             }
-            return TzSensitivity.NotTimeZoneSensitive;
+            return TzSensitivity.No;
         }
 
         public void ConvertTimeZoneSensitiveData(TimeZoneInfo previous, TimeZoneInfo current)

@@ -6,12 +6,9 @@
  * PreDialog and PostDialog calls.
  */
 using System.Windows.Forms;
-using oracle.adf.client.windows.excel.runtime.common;
-using oracle.adf.client.windows.excel.runtime.datatransfer;
 using oracle.adf.client.windows.excel.runtime.expression;
 using oracle.adf.client.windows.excel.runtime.res;
 using oracle.adf.client.windows.excel.om.api;
-using oracle.adf.client.windows.excel.runtime.serverscript;
 using oracle.adf.client.windows.common.logging;
 using oracle.adf.client.windows.excel.common.compdef;
 using oracle.adf.client.windows.excel.common;

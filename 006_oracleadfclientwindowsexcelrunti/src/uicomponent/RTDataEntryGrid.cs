@@ -908,14 +908,14 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         #endregion
 
         /// <summary>
-        /// The as cast gives null when m_mdRow is not a TableMetadataSheetRow, and TableMetadata
-        /// would then throw.
+        /// The as cast gives null when m_mdRow is not the metadata of a data entry table, and
+        /// TableMetadata would then throw.
         /// </summary>
-        TableMetadataSheetRow MetadataSheetRow
+        oracle.adf.client.windows.excel.common.uimetadata.TableMetadata MetadataSheetRow
         {
             get
             {
-                return m_mdRow as TableMetadataSheetRow;
+                return m_mdRow as oracle.adf.client.windows.excel.common.uimetadata.TableMetadata;
             }
         }
 
@@ -946,7 +946,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             int originRow = tableArea.SheetOriginRow;
             int extentRow = tableArea.SheetExtentRow;
             ExcelRange insertCol = worksheet.GetRange(originRow, sheetColInsert, extentRow, sheetColInsert);
-            insertCol.Insert(ExcelInsertShiftDirection.Right);
+            insertCol.Insert(ExcelInsertShiftDirection.ShiftToRight);
 
             // clear contents in the original column
             insertCol = insertCol.GetOffset(0, -1);
@@ -984,7 +984,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             int originRow = tableArea.SheetOriginRow;
             int extentRow = tableArea.SheetExtentRow;
             ExcelRange delCol = m_diSheet.Worksheet.GetRange(originRow, sheetColumn, extentRow, sheetColumn);
-            delCol.Delete(ExcelDeleteShiftDirection.Left);
+            delCol.Delete(ExcelDeleteShiftDirection.ShiftToLeft);
             UpdateTableSize();
         }
 
@@ -1005,7 +1005,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             {
                 throw new RTErrors.ComponentsTableColRemoveFailException(e);
             }
-            delCol.Delete(ExcelDeleteShiftDirection.Left);
+            delCol.Delete(ExcelDeleteShiftDirection.ShiftToLeft);
             UpdateTableSize();
         }
 
@@ -1016,7 +1016,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             int extentCol = tableArea.SheetExtentColumn;
             int originRow = tableArea.SheetOriginRow;
             int extentRow = tableArea.SheetExtentRow;
-            ExcelRangeTracker rangeSet = new ExcelRangeTracker(oracle.adf.client.windows.excel.common.util.ExcelRangeTracker.RangeType.Multi);
+            ExcelRangeTracker rangeSet = new ExcelRangeTracker(oracle.adf.client.windows.excel.common.util.ExcelRangeTracker.RangeType.ByColumn);
             String op = "Insert";
             // All positions go into one multi-area range and are inserted in a single shift. The
             // upper bound grows by one for each requested column: with the table ending at F, a
@@ -1033,7 +1033,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             }
             ExcelWorksheet worksheet = m_diSheet.Worksheet;
             ExcelRange insertSet = rangeSet.GetRange(op, worksheet);
-            insertSet.Insert(ExcelInsertShiftDirection.Right);
+            insertSet.Insert(ExcelInsertShiftDirection.ShiftToRight);
 
             // shift and update table name range if necessary
             int namedExtentCol = GetNamedRangeArea().SheetExtentColumn;
@@ -1659,7 +1659,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
                     if (!origStr.Equals(currStr))
                     {
                         int sheetColumn = originColumn + column;
-                        ChangeTrackingHelper.HandleAreaChange(ExcelRangeStringUtils.RangeType.Area_Inside,
+                        ChangeTrackingHelper.HandleAreaChange(1,
                                                               originRow, extentRow, originColumn, extentColumn,
                                                               sheetRow, sheetRow, sheetColumn, sheetColumn);
                     }
@@ -2619,7 +2619,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             if ("_ADF_StatusColumn".Equals(metadata.ID))
             {
                 // setup actionset that would have been produced for this native component
-                String componentId = mdTable.Table.ComponentID;
+                String componentId = ((oracle.adf.client.windows.excel.common.uimetadata.TableMetadata)mdTable).Table.ComponentID;
                 // The status column's output text gets a double-click action set that invokes
                 // DisplayRowErrors on this table's component id.
                 ActionSet actionSet =

@@ -10,7 +10,6 @@ using System;
 using System.Diagnostics;
 using oracle.adf.client.windows.common.internet;
 using oracle.adf.client.windows.excel.common.compdef;
-using oracle.adf.client.windows.excel.runtime.common;
 using oracle.adf.client.windows.excel.runtime.expression;
 using oracle.adf.client.windows.common.logging;
 using oracle.adf.client.windows.excel.common;
@@ -133,7 +132,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
                 }
                 return true;
             }
-            else if (dialog.Target == DialogTarget.Dialog)
+            else if (dialog.Target == DialogTarget.Popup)
             {
                 // For the modal target the form is always disposed, and its Continue value decides
                 // whether the action set goes on.
@@ -173,7 +172,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
 
         /// <summary>
         /// Syncs the model before the page is shown, unless the page is a web application page in a
-        /// shared frame or the controller's tamper check status is anything other than NoCheck.
+        /// shared frame or the controller's tamper check status is anything other than Unknown.
         /// </summary>
         private void DoTamperCheckIfNeeded(string url, bool shareFrame, bool isWebAppUrl)
         {
@@ -181,7 +180,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
                 return;
 
             TamperCheckStatus status = m_diSheet.UIController.TamperCheckStatus;
-            if (status != TamperCheckStatus.NoCheck)
+            if (status != TamperCheckStatus.Unknown)
                 return;
 
             Logger.CommonLogger.LogVerbose("Need to check for tampering before showing dialog: {0}",

@@ -9,7 +9,6 @@ using System;
 using oracle.adf.client.windows.excel.common.compdef;
 using oracle.adf.client.windows.excel.common.uimetadata;
 using oracle.adf.client.windows.common.logging;
-using oracle.adf.client.windows.excel.runtime.common;
 
 namespace oracle.adf.client.windows.excel.runtime.uicomponent
 {

@@ -8,7 +8,6 @@
 using oracle.adf.client.windows.excel.common;
 using oracle.adf.client.windows.excel.common.compdef;
 using oracle.adf.client.windows.excel.om.api;
-using oracle.adf.client.windows.excel.runtime.common;
 using oracle.adf.client.windows.excel.runtime.expression;
 using oracle.adf.client.windows.excel.runtime.res;
 using oracle.adf.client.windows.common;
@@ -194,8 +193,14 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         {
             // Time zone sensitivity depends only on the value expression.
             if (TimeZoneComponentHelper.ExpressionHasTzsd(ValueExpression))
-                return TzSensitivity.TimezoneSensitive;
-            return TzSensitivity.NotTimeZoneSensitive;
+                return TzSensitivity.Yes;
+            return TzSensitivity.No;
+        }
+
+        public override void ConvertTimeZoneSensitiveData(System.TimeZoneInfo previous, System.TimeZoneInfo current)
+        {
+            // The owning cell component converts the cell at this input's CellOrigin.
+            throw new System.NotSupportedException();
         }
     }
 }

@@ -19,7 +19,6 @@ using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.runtime.cache;
 using oracle.adf.client.windows.excel.runtime.expression;
 using oracle.adf.client.windows.excel.runtime.uicomponent.table;
-using oracle.adf.client.windows.excel.runtime.util;
 using oracle.adf.client.windows.excel.runtime.res;
 
 namespace oracle.adf.client.windows.excel.runtime.uicomponent
@@ -930,17 +929,23 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
       if (!TimeZoneComponentHelper.DataTypeCanHaveTzsd(m_list.DataType))
       {
         // the data type is not time zone sensitive
-        return TzSensitivity.NotTzSensitive;
+        return TzSensitivity.No;
       }
 
       // check to see whether we actually have any cached items
       if (!(HasCachedItems()))
       {
         // we have no cached items, which means that we wouldn't have tz sensitive data.
-        return TzSensitivity.NotTzSensitive;
+        return TzSensitivity.No;
       }
 
-      return TzSensitivity.IsTzSensitive;
+      return TzSensitivity.Yes;
+    }
+
+    public override void ConvertTimeZoneSensitiveData(TimeZoneInfo previous, TimeZoneInfo current)
+    {
+      // The owning cell component converts the cell at this list's CellOrigin.
+      throw new NotSupportedException();
     }
 
     /// <summary>
@@ -1235,8 +1240,8 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         ExcelRange rowCacheRange = m_rowCacheRange.GetOffset(0, (m_sheetColumn - m_rowKeyColumn));
         m_columnReader = new ExcelRangeReader(rowCacheRange, 1000);
 
-        m_rtCellsConstrained = new ExcelRangeTracker(ExcelRangeTracker.RangeType.RT_SORTED_ROWS);
-        m_rtCellsChanged = new ExcelRangeTracker(ExcelRangeTracker.RangeType.RT_SORTED_ROWS);
+        m_rtCellsConstrained = new ExcelRangeTracker(ExcelRangeTracker.RangeType.ByColumn);
+        m_rtCellsChanged = new ExcelRangeTracker(ExcelRangeTracker.RangeType.ByColumn);
 
         if (m_dependentList.DependentLOVs != null && m_dependentList.DependentLOVs.Count > 0)
         {

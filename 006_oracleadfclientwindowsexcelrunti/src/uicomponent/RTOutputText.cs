@@ -27,8 +27,8 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
 
             if (owner is RTColumn)
             {
-                m_expression.ComponentId = OwnerColumn.Parent.Parent.Id;
-                m_expression.ColumnName = OwnerColumn.Id;
+                m_expression.ComponentId = ((RTColumn)owner).Parent.Parent.Id;
+                m_expression.ColumnName = ((RTColumn)owner).Id;
             }
             else
             {
@@ -182,14 +182,14 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
 
         public override TzSensitivity CheckTzSensitivity()
         {
-            // Sensitivity depends only on the value expression: the result is TIME_ZONE_SENSITIVE
-            // if the helper finds time zone sensitive data in it, and N_A otherwise.
+            // Sensitivity depends only on the value expression: the result is Yes
+            // if the helper finds time zone sensitive data in it, and No otherwise.
             if (TimeZoneComponentHelper.ExpressionHasTzsd(ValueExpression))
             {
-                return TzSensitivity.TIME_ZONE_SENSITIVE;
+                return TzSensitivity.Yes;
             }
 
-            return TzSensitivity.N_A;
+            return TzSensitivity.No;
         }
 
         public override void ConvertTimeZoneSensitiveData(TimeZoneInfo previous, TimeZoneInfo current)

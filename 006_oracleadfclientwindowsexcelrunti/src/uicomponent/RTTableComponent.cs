@@ -19,7 +19,6 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
     using oracle.adf.client.windows.common;
     using oracle.adf.client.windows.common.ui;
     using oracle.adf.client.windows.common.logging;
-    using oracle.adf.client.windows.common.session;
     using oracle.adf.client.windows.common_internal;
 
     using oracle.adf.client.windows.excel.common;
@@ -32,15 +31,11 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
     using oracle.adf.client.windows.datamanager;
     using oracle.adf.client.windows.datamanager.res;
 
-    using oracle.adf.client.windows.excel.runtime.dirty.region;
     using oracle.adf.client.windows.excel.runtime.expression;
     using oracle.adf.client.windows.excel.runtime.res;    
-    using oracle.adf.client.windows.excel.runtime.session;
     using oracle.adf.client.windows.excel.runtime.uicomponent.table;
-    using oracle.adf.client.windows.excel.runtime.util;
     using oracle.adf.client.windows.excel.runtime.validation;
 
-    using oracle.adf.client.windows.excel.runtime.uicomponent.workbook.sync;
     
     #region RTTableComponent
     /// <summary>
@@ -177,12 +172,12 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         public virtual TzSensitivity CheckTzSensitivity()
         {
             // Reset the status
-            TzSensitivity tzs = TzSensitivity.NONE;
+            TzSensitivity tzs = TzSensitivity.No;
 
             // Check the row count
             int rowCount = RowCount;
             // An empty table, including one that holds only the placeholder row, reports
-            // TzSensitivity.NONE without asking the columns. Otherwise the column collection
+            // TzSensitivity.No without asking the columns. Otherwise the column collection
             // decides the result.
             if(rowCount == 0) 
             {
@@ -394,12 +389,12 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             if (numRowsToDelete == 1)
             {
                 ExcelRange rowRange = m_diSheet.Worksheet.GetRowRange(tableStartRow);
-                rowRange.Delete(ExcelDeleteShiftDirection.XlShiftUp);
+                rowRange.Delete(ExcelDeleteShiftDirection.ShiftUp);
             }
             else
             {
                 ExcelRange rangeToDelete = m_diSheet.Worksheet.GetRowsRange(tableStartRow, tableStartRow + numRowsToDelete - 1);
-                rangeToDelete.Delete(ExcelDeleteShiftDirection.XlShiftUp);
+                rangeToDelete.Delete(ExcelDeleteShiftDirection.ShiftUp);
             }
 
             // UpdateSheetSize runs only after a real deletion. Calls that only cleared the
@@ -1083,7 +1078,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
                 int colCount = hiddenFilteredColumns.Count; 
 
                 // Scope ranges to a single row of unique-sheet-column instances
-                ExcelRangeTracker tracker = new ExcelRangeTracker(ExcelRangeTracker.RangeType.Disjoint);
+                ExcelRangeTracker tracker = new ExcelRangeTracker(ExcelRangeTracker.RangeType.ByRow);
 
                 // Each unique column adds a one-cell area on the header row to a disjoint range,
                 // so the columns do not need to be adjacent.
@@ -1208,7 +1203,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             // Builds one contiguous-mode range over the given sheet row covering every visible
             // column, and returns null when no column is visible. ClearData and ClearSheetRow use
             // it to clear contents.
-            ExcelRangeTracker rangeTracker = new ExcelRangeTracker(ExcelRangeTracker.RangeType.Contiguous);
+            ExcelRangeTracker rangeTracker = new ExcelRangeTracker(ExcelRangeTracker.RangeType.ByColumn);
             foreach (RTColumn col in m_columns.Columns)
             {
                 if (col.IsVisible)
@@ -1224,7 +1219,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
 
         private ExcelRange CreateRowRange(int sheetRow, Type componentType)
         {
-            ExcelRangeTracker rangeTracker = new ExcelRangeTracker(ExcelRangeTracker.RangeType.Contiguous);
+            ExcelRangeTracker rangeTracker = new ExcelRangeTracker(ExcelRangeTracker.RangeType.ByColumn);
             // The row mode is looked up once for this row, and then each visible column's cell
             // component for that mode is checked. Update rows and insert rows can therefore select
             // different columns.
@@ -1624,7 +1619,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
 
             int tableLastRow = tableArea.SheetExtentRow;
 
-            ExcelRangeTracker tracker = new ExcelRangeTracker(ExcelRangeTracker.RangeType.Contiguous);
+            ExcelRangeTracker tracker = new ExcelRangeTracker(ExcelRangeTracker.RangeType.ByColumn);
 
             //create a range for each column in the list
             foreach (int sheetColumn in sheetColumns)

@@ -1,7 +1,7 @@
 /*
  * Decides whether bindings or expressions can carry time-zone sensitive data, and converts
  * worksheet date values between zones. Every check reduces to DataTypeCanHaveTzsd, which accepts
- * only types mapping to DataType.DATETIME; trees are checked one attribute definition at a time.
+ * only types mapping to DataType.DateTime; trees are checked one attribute definition at a time.
  * Conversion reads a cell value as a date and moves it from the previous zone through UTC to the
  * current zone. It verifies the result by converting it back, then returns a serial date number,
  * or null when the value is left alone.
@@ -118,7 +118,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
       DataType asObject = DataUtils.GetTypeFromJavaClass(dataType);
       switch (asObject)
       {
-        case DataType.DATETIME:
+        case DataType.DateTime:
           return true;
       }
       return false;

@@ -43,14 +43,14 @@ namespace oracle.adf.client.windows.excel.runtime.validation
           // Unknown types pass rather than blocking entry, and only a verbose log records them.
           return true;
 
-        case oracle.adf.client.windows.datamanager.DataType.NoneType:
+        case oracle.adf.client.windows.datamanager.DataType.String:
           // Quietly ignore this
           return true;
 
         // There is no No-time date/date-time toggle control for setting the
         // type, so if the cell contains a valid Excel Date or DateTime type
         // consider this valid
-        case oracle.adf.client.windows.datamanager.DataType.Date:
+        case oracle.adf.client.windows.datamanager.DataType.DateNoTime:
         case oracle.adf.client.windows.datamanager.DataType.DateTime:
           // The initial value only satisfies the ref parameter; only the success flag of the
           // conversion is used.
@@ -59,7 +59,7 @@ namespace oracle.adf.client.windows.excel.runtime.validation
           {
             // The type is mapped again to choose between date and date-time wording for the
             // message.
-            if (DataType.Date.Equals(DataUtils.GetTypeFromJavaClass(attrDef.DataType)))
+            if (DataType.DateNoTime.Equals(DataUtils.GetTypeFromJavaClass(attrDef.DataType)))
             {
               m_msgText = res.DataValidationResources.InvalidValueTypeDate;
               m_actionText = res.DataValidationResources.InvalidValueTypeDateAction;
@@ -74,12 +74,12 @@ namespace oracle.adf.client.windows.excel.runtime.validation
 
         // Numeric types - validating a Whole Number could check for recognizeable native value types;
         // we consider whole numbers to be either Long or integral Decimal/Double values
-        case oracle.adf.client.windows.datamanager.DataType.Number:
-        case oracle.adf.client.windows.datamanager.DataType.Currency:
+        case oracle.adf.client.windows.datamanager.DataType.Decimal:
+        case oracle.adf.client.windows.datamanager.DataType.Double:
           retVal = IsNumber(value);
           break;
 
-        case oracle.adf.client.windows.datamanager.DataType.WholeNumber:
+        case oracle.adf.client.windows.datamanager.DataType.Long:
           retVal = IsWholeNumber(value);
           break;
 

@@ -21,7 +21,6 @@ using oracle.adf.client.windows.excel.common.util;
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.runtime;
 using oracle.adf.client.windows.excel.runtime.cache;
-using oracle.adf.client.windows.excel.runtime.metadata;
 
 namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
 {
@@ -305,9 +304,9 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
                 return true;
             }
 
-            // The change indicator is copied from the row cache only for InsertOrUpdate rows that
+            // The change indicator is copied from the row cache only for UpdateOnly rows that
             // changed, and only when an indicator attribute is configured.
-            if ( hasChanges && ( rowStatus.RowMode == RTTableComponent.RowMode.InsertOrUpdate ) )
+            if ( hasChanges && ( rowStatus.RowMode == RTTableComponent.RowMode.UpdateOnly ) )
             {
                 String rci = m_deg.ChangeIndicatorAttributeId;
 
@@ -410,8 +409,8 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
             {
                 // PostProcessRow appends to these trackers, so they are created before
                 // base.EndBatch and discarded in the finally block.
-                m_rtChanged = new ExcelRangeTracker( ExcelRangeTracker.RangeType.NonEmpty );
-                m_rtRowCache = new ExcelRangeTracker( ExcelRangeTracker.RangeType.NonEmpty );
+                m_rtChanged = new ExcelRangeTracker( ExcelRangeTracker.RangeType.ByColumn );
+                m_rtRowCache = new ExcelRangeTracker( ExcelRangeTracker.RangeType.ByColumn );
 
                 bool result = base.EndBatch( batchRows );
 
@@ -467,7 +466,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
                 if ( rowStatus.RowMode == RTTableComponent.RowMode.InsertOnly )
                 {
                     // Batch actions are needed when an insert row can still be inserted, or when
-                    // any row is InsertOrUpdate.
+                    // any row is UpdateOnly.
                     if ( !rowStatus.RowCache.Uploaded || m_deg.InsertRowsAfterUploadEnabled )
                     {
                         m_fireBatchActions = true;
@@ -477,7 +476,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
                 }
                 else
                 {
-                    if ( rowStatus.RowMode == RTTableComponent.RowMode.InsertOrUpdate )
+                    if ( rowStatus.RowMode == RTTableComponent.RowMode.UpdateOnly )
                     {
                         m_fireBatchActions = true;
                     }

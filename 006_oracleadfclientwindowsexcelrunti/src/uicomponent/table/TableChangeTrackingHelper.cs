@@ -211,7 +211,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
         {
             // Builds a one-column range of the row cache cells for the given rows through a
             // tracker keyed by the shared constant.
-            common.util.ExcelRangeTracker rangeTracker = new common.util.ExcelRangeTracker(common.util.ExcelRangeTracker.RangeType.Row);
+            common.util.ExcelRangeTracker rangeTracker = new common.util.ExcelRangeTracker(common.util.ExcelRangeTracker.RangeType.ByColumn);
             rangeTracker.AppendRange(TableChangeTrackingHelper.RangeTracker, m_rowCacheColumn, sheetRowStart, sheetRowEnd);
             return rangeTracker.GetRange(TableChangeTrackingHelper.RangeTracker, m_sheet);
         }
@@ -552,7 +552,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
             if (!grid.ChangedColumn.IsActive())
                 return null;
             m_degChangedColumn = grid.ChangedColumn.SheetOriginColumn;
-            return new common.util.ExcelRangeTracker(common.util.ExcelRangeTracker.RangeType.Row);
+            return new common.util.ExcelRangeTracker(common.util.ExcelRangeTracker.RangeType.ByColumn);
         }
 
         /// <summary>

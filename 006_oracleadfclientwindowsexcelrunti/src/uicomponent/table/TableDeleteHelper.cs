@@ -105,7 +105,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
 
             if (m_deg.SetModelRowOffset(true, rowStatus.RowCache)) 
             {
-                if (m_diSheet.BindingContainer.HasExceptions || m_deg.RowDeleteAction() != RTAction.ActionResult.Succeeded)
+                if (m_diSheet.BindingContainer.HasExceptions || m_deg.RowDeleteAction.Invoke() != RTAction.ActionResult.Succeeded)
                 {
                     rowStatus.Status = RowStatus.OperationStatus.Failed;
                     rowStatus.Message = GetDefaultRowFailureMessage(rowStatus);
@@ -230,7 +230,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
             }
 
             ExcelRange rangeDeletes = m_sheet.GetRange(listRangeAddress);
-            rangeDeletes.Delete(ExcelDeleteShiftDirection.Up);
+            rangeDeletes.Delete(ExcelDeleteShiftDirection.ShiftUp);
 
             m_diSheet.UpdateSheetSize();
         }

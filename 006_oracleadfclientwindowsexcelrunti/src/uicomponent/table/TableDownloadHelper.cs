@@ -15,8 +15,6 @@ using Logger = oracle.adf.client.windows.common.logging.Logger;
 
 using oracle.adf.client.windows.common;
 using oracle.adf.client.windows.datamanager;
-using oracle.adf.client.windows.excel.common.model;
-using oracle.adf.client.windows.excel.common.render;
 using oracle.adf.client.windows.excel.common.util;
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.runtime.cache;
@@ -801,7 +799,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
       ExcelRange rngNewRows = m_sheet.GetRowsRange(rowStart, rowEnd);
 
       // bug 6027662 - correctly copy all the cells below existing cells to the new cells
-      rngNewRows.Insert(ExcelInsertShiftDirection.Down);
+      rngNewRows.Insert(ExcelInsertShiftDirection.ShiftDown);
 
       // select the inserted rows after inserting
       rngNewRows = m_sheet.GetRowsRange(rowStart, rowEnd);
@@ -1142,7 +1140,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
 
       // Otherwise a multi-area range is built with one column strip per visible column, in the
       // same order as the writer columns.
-      ExcelRangeTracker builder = new ExcelRangeTracker(ExcelRangeTracker.RangeType.MultiArea);
+      ExcelRangeTracker builder = new ExcelRangeTracker(ExcelRangeTracker.RangeType.ByColumn);
 
       // some number of visible cols contiguous with the key col on the left
       for (int i = 0; i < cCols; i++)
@@ -1187,7 +1185,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
 
         // build a2*b2 range ourselves - based on the existing 
         // flagged-rows range and visible columns
-        ExcelRangeTracker builder = new ExcelRangeTracker(ExcelRangeTracker.RangeType.MultiArea);
+        ExcelRangeTracker builder = new ExcelRangeTracker(ExcelRangeTracker.RangeType.ByColumn);
 
         foreach (ColumnOptimization colOpt in m_helper.ColumnOptimizations)
         {

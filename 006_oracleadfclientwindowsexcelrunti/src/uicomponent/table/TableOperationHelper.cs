@@ -15,7 +15,6 @@ using oracle.adf.client.windows.datamanager;
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.runtime.cache;
 using oracle.adf.client.windows.excel.runtime.res;
-using oracle.adf.client.windows.excel.runtime.workbook;
 
 namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
 {
@@ -155,7 +154,7 @@ protected RTAction.ActionResult Run(RTColumn rtColumnFlaggedOrChanged, int cRows
         {
             // Call tableFailureActionBinding
             if (m_deg.FailureAction != null)
-                m_deg.FailureAction();
+                m_deg.FailureAction.Invoke();
 
             m_deg.ReportError(m_syncErrorMessageList, m_operation);
         }
@@ -179,7 +178,7 @@ protected RTAction.ActionResult Run(RTColumn rtColumnFlaggedOrChanged, int cRows
             if (m_deg.StartBatchAction == null || !m_fireBatchActions)
                 return;
 
-            if (m_deg.StartBatchAction() != RTAction.ActionResult.Succeeded)
+            if (m_deg.StartBatchAction.Invoke() != RTAction.ActionResult.Succeeded)
             {
                 // take the error from the binding container's sync error processor if available,
                 // if not we generate one
@@ -211,7 +210,7 @@ protected RTAction.ActionResult Run(RTColumn rtColumnFlaggedOrChanged, int cRows
 
             if (m_deg.CommitBatchAction != null && m_fireBatchActions)
             {
-                endBatchSucceeded = (m_deg.CommitBatchAction() == RTAction.ActionResult.Succeeded);
+                endBatchSucceeded = (m_deg.CommitBatchAction.Invoke() == RTAction.ActionResult.Succeeded);
 
                 if (!endBatchSucceeded)
                 {

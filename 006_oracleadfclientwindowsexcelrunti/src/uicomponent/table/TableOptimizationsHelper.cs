@@ -94,7 +94,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
             get
             {
                 if (null == m_listRanges)
-                    m_listRanges = new ExcelRangeTracker(ExcelRangeTracker.RangeType.Row);
+                    m_listRanges = new ExcelRangeTracker(ExcelRangeTracker.RangeType.ByColumn);
                 return m_listRanges;
             }
         }
@@ -123,7 +123,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
             get
             {
                 if (null == m_styleRanges)
-                    m_styleRanges = new ExcelRangeTracker(ExcelRangeTracker.RangeType.Row);
+                    m_styleRanges = new ExcelRangeTracker(ExcelRangeTracker.RangeType.ByColumn);
                 return m_styleRanges;
             }
         }
@@ -133,7 +133,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
             get
             {
                 if (null == m_lockedRanges)
-                    m_lockedRanges = new ExcelRangeTracker(ExcelRangeTracker.RangeType.Row);
+                    m_lockedRanges = new ExcelRangeTracker(ExcelRangeTracker.RangeType.ByColumn);
                 return m_lockedRanges;
             }
         }
@@ -245,7 +245,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
             if (!((RTDataEntryGrid)table).RowModeEnabled(rowMode))
                 return;
 
-            ExcelRangeTracker tracker = new ExcelRangeTracker(ExcelRangeTracker.RangeType.Row);
+            ExcelRangeTracker tracker = new ExcelRangeTracker(ExcelRangeTracker.RangeType.ByColumn);
 
             foreach (ColumnOptimization colOpt in ColumnOptimizations)
             {

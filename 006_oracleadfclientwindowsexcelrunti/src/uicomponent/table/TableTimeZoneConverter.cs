@@ -340,7 +340,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
       RTTableComponent.RowMode rowMode = cache.RowMode;
       switch (rowMode)
       {
-        case RTTableComponent.RowMode.Update:
+        case RTTableComponent.RowMode.UpdateOnly:
         case RTTableComponent.RowMode.InsertOnly:
           return rowMode;
       }
@@ -388,7 +388,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
         return false;
       }
 
-      TzSensitivity testMe = (rowMode == RTTableComponent.RowMode.Update)
+      TzSensitivity testMe = (rowMode == RTTableComponent.RowMode.UpdateOnly)
         ? tzCol.UpdateSensitivity
         : tzCol.InsertSensitivity;
 
