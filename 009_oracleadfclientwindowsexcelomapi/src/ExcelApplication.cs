@@ -1319,12 +1319,6 @@ namespace oracle.adf.client.windows.excel.om.api
 		}
 
 		/// <summary>
-		/// Determines whether a cell value is an Excel error value; errors arrive from Value2 as
-		/// Int32 codes.
-		/// </summary>
-		public static bool IsErrorValue(object val) => val as int? != null;
-
-		/// <summary>
 		/// Flushes caches on all cached objects having this application parent.
 		/// </summary>
 		internal void InvalidateCachedInfo()

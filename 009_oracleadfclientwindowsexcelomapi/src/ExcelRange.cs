@@ -1191,33 +1191,7 @@ namespace oracle.adf.client.windows.excel.om.api {
             return (range == null) ? null : new ExcelRange(range);
         }
 
-        #region Members taken from the later version (their callers in the runtime use them)
-
-        /// <summary>
-        /// Border positions; RemoveBorder maps each value to the interop index at the same place in
-        /// BordersIndexCollection.
-        /// </summary>
-        public enum BordersIndex {
-            DiagonalDown = 0,
-            DiagonalUp = 1,
-            EdgeBottom = 2,
-            EdgeLeft = 3,
-            EdgeRight = 4,
-            EdgeTop = 5,
-            InsideHorizontal = 6,
-            InsideVertical = 7,
-        }
-
-        private static readonly xl.XlBordersIndex[] BordersIndexCollection = {
-            xl.XlBordersIndex.xlDiagonalDown,
-            xl.XlBordersIndex.xlDiagonalUp,
-            xl.XlBordersIndex.xlEdgeBottom,
-            xl.XlBordersIndex.xlEdgeLeft,
-            xl.XlBordersIndex.xlEdgeRight,
-            xl.XlBordersIndex.xlEdgeTop,
-            xl.XlBordersIndex.xlInsideHorizontal,
-            xl.XlBordersIndex.xlInsideVertical
-        };
+        #region Members taken from the later version (RangeFormPositioner and the runtime use them)
 
         /// <summary>
         /// Gets the left border x coordinate in points.
@@ -1248,55 +1222,6 @@ namespace oracle.adf.client.windows.excel.om.api {
         }
 
         /// <summary>
-        /// Gets a location where this range can be displayed that is in view.
-        /// </summary>
-        /// <param name="form"></param>
-        /// <param name="lowerLeft">true to give preference to displaying the form at the lower left corner of this range</param>
-        /// <returns>the top left corner for displaying the form</returns>
-        public System.Drawing.Point GetFormLocation(System.Windows.Forms.Form form, bool lowerLeft) {
-            var positioner = new RangeFormPositioner(this, form);
-            return positioner.GetBestLocation(lowerLeft);
-        }
-
-        /// <summary>
-        /// Gets a location where this range can be displayed that is in view.
-        /// The form's lower left corner is given priority
-        /// </summary>
-        /// <param name="form"></param>
-        /// <returns>the top left corner for displaying the form</returns>
-        public System.Drawing.Point GetFormLocation(System.Windows.Forms.Form form) {
-            return GetFormLocation(form, true);
-        }
-
-        /// <summary>
-        /// Gets or sets the width of all columns in the range. If the range is not a column or a group 
-        /// and not all columns have the same width, then this property will be Nothing.
-        /// </summary> 
-        /// <remarks> 
-        /// One unit of column width is equal to the width of one character in the Normal 
-        /// style. For proportional fonts, the width of the character 0 (zero) is used. 
-        /// </remarks> 
-        public double ColumnWidth {
-            get { return InteropRange.ColumnWidth; }
-            set {
-                if (value <= 0 || value > 255) {
-                    throw new ArgumentOutOfRangeException("value", value, @"value must be > 0 and <= 255");
-                }
-                InteropRange.ColumnWidth = value;
-            }
-        }
-
-        /// <summary>
-        /// Returns the name of the style for the range.
-        /// </summary>
-        public string StyleName {
-            get {
-                xl.Style interopStyle = InteropRange.Style;
-                return interopStyle != null ? interopStyle.Name : null;
-            }
-        }
-
-        /// <summary>
         /// Applies a border to the Excel Range
         /// </summary>
         public void ApplyBorder(int color, ExcelBorderWeight weight, ExcelLineStyle lineStyle) {
@@ -1306,97 +1231,6 @@ namespace oracle.adf.client.windows.excel.om.api {
             // aligned.
             borders.Weight = (xl.XlBorderWeight)weight;
             borders.LineStyle = (xl.XlLineStyle)lineStyle;
-        }
-
-        /// <summary>
-        /// Applies the specified style and a border to the Excel Range.
-        /// </summary>
-        public void ApplyStyleWithBorders(string styleName) {
-            InteropRange.Borders.LineStyle = xl.XlLineStyle.xlLineStyleNone;
-            if (styleName != null)
-                ApplyStyle(styleName);
-        }
-
-        /// <summary>
-        /// Applies the specified style and Center across selection to the Excel Range.
-        /// </summary>
-        public void ApplyStyleWithCenterAcrossSelection(string styleName) {
-            ApplyStyle(styleName);
-            InteropRange.HorizontalAlignment = xl.XlHAlign.xlHAlignCenterAcrossSelection;
-        }
-
-        /// <summary>
-        /// Removes a specified border to the Excel Range
-        /// </summary>
-        public void RemoveBorder(BordersIndex borderIndex) {
-            InteropRange.Borders[BordersIndexCollection[(int)borderIndex]].LineStyle = xl.XlLineStyle.xlLineStyleNone;
-        }
-
-        /// <summary>
-        /// Automatically adjust the width of the columns of this range so that all cells are visible (does not wrap).
-        /// </summary>
-        public void AutoFitColumns() {
-            InteropRange.Columns.AutoFit();
-        }
-
-        /// <summary>
-        /// Adds or replaces a cell comment for this range that must be a single cell.
-        /// </summary>
-        /// <param name="text">comment text</param>
-        public void AddOrReplaceComment(string text) {
-            if (String.IsNullOrWhiteSpace(text)) {
-                throw new ArgumentException("text may not be null, empty, or whitespace only");
-            }
-
-            xl.Comment comment = InteropRange.Comment;
-            // Comment is null for a range that has no comment yet.
-            if (comment == null) {
-                InteropRange.AddComment(text);
-            }
-            else {
-                comment.Text(text, System.Type.Missing, System.Type.Missing);
-            }
-        }
-
-        /// <summary>
-        /// Adds or replaces a cell comment for this range that must be a single cell.
-        /// </summary>
-        /// <param name="text">comment text</param>
-        /// <param name="style">ADFDI comment style</param>
-        public void AddOrReplaceComment(string text, ExcelFrameStyle style) {
-            AddOrReplaceComment(text);
-            ApplyCommentStyle(style);
-        }
-
-        /// <summary>
-        /// Applies the given comment style to this range's comment.
-        /// </summary>
-        /// <param name="style"></param>
-        public void ApplyCommentStyle(ExcelFrameStyle style) {
-            if (style == null) {
-                throw new ArgumentNullException("style");
-            }
-
-            xl.Comment comment = InteropRange.Comment;
-            if (comment == null)
-                return;
-            FrameStyleFormatter.ApplyFormat(comment.Shape, style);
-        }
-
-        /// <summary>
-        /// Remove the comment.
-        /// </summary>
-        public void ClearComments() {
-            InteropRange.ClearComments();
-        }
-
-        ///<summary>
-        /// Enables auto filter
-        /// </summary>
-        public void EnableAutoFilter() {
-            int column = 1;
-            InteropRange.AutoFilter(column, System.Type.Missing, xl.XlAutoFilterOperator.xlAnd);
-            Logger.CommonLogger.LogVerbose("Enabled AutoFilter at: {0}.", Address);
         }
 
         #endregion

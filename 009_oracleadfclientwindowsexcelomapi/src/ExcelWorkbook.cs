@@ -197,28 +197,6 @@ namespace oracle.adf.client.windows.excel.om.api
             }
         }
 
-        private object m_protectStructurePassword;
-
-        /// <summary>
-        /// Protects the workbook structure; ExcelWorksheet.DisableEdits calls it.
-        /// </summary>
-        internal void ProtectStructure(string password)
-        {
-            m_protectStructurePassword = string.IsNullOrEmpty(password) ? NA : password;
-            InteropWorkbook.Protect(m_protectStructurePassword, true, System.Type.Missing);
-        }
-
-        /// <summary>
-        /// Removes the structure protection set by ProtectStructure; ExcelWorksheet.EnableEdits
-        /// calls it.
-        /// </summary>
-        internal void UnprotectStructure()
-        {
-            var pw = m_protectStructurePassword == null ? NA : m_protectStructurePassword;
-            m_protectStructurePassword = null;
-            InteropWorkbook.Unprotect(pw);
-        }
-
         /// <summary>
         /// Closes the workbook.
         /// </summary>

@@ -166,5 +166,99 @@ namespace Tests.Part009
             sheet.InteropWorksheet.Range["B3"].Value2 = 6;
             Assert.Single(targets);
         }
+
+        [Fact]
+        public void CancelSetByHandlersGoesBackToExcel()
+        {
+            Excel.Application app;
+            ExcelWorksheet sheet = NewSheet(out app);
+            ExcelWorkbook workbook = sheet.Workbook;
+            var host = (Excel.ApplicationClass)app;
+            Excel.Range cell = sheet.InteropWorksheet.Range["C3"];
+
+            Assert.False(host.UserDoubleClick(cell));
+            EventHandler<CancelRangeEventArgs> onDoubleClick = (s, e) => e.Cancel = e.Target.Address == "C3";
+            workbook.SheetBeforeDoubleClick += onDoubleClick;
+            Assert.True(host.UserDoubleClick(cell));
+            Assert.False(host.UserDoubleClick(sheet.InteropWorksheet.Range["C4"]));
+            workbook.SheetBeforeDoubleClick -= onDoubleClick;
+            Assert.False(host.UserDoubleClick(cell));
+
+            workbook.BeforeClose += (s, e) => e.Cancel = true;
+            workbook.InteropWorkbook.Close(false);
+            Assert.Same(workbook, ExcelApplication.Instance.ActiveWorkbook);
+        }
+
+        private sealed class TestContextMenu : CellContextMenu
+        {
+            internal readonly List<string> Invoked = new List<string>();
+
+            internal TestContextMenu(ExcelWorkbook workbook) : base(workbook) { }
+
+            protected override void AddMenuItems() { AddContextMenuItem("_test_cmd", "Test"); }
+
+            protected override bool IsMenuAppropriate(ExcelRange target) { return target.Address == "B2"; }
+
+            protected override void InvokeCommand(string commandName) { Invoked.Add(commandName); }
+        }
+
+        [Fact]
+        public void RightClickShowsTheWorkbooksMenuItemsWhereAppropriate()
+        {
+            Excel.Application app;
+            ExcelWorksheet sheet = NewSheet(out app);
+            var host = (Excel.ApplicationClass)app;
+            var menu = new TestContextMenu(sheet.Workbook);
+            var button = (Microsoft.Office.Core.CommandBarButton)app.CommandBars["Cell"].FindControl(Tag: "_test_cmd");
+
+            host.UserRightClick(sheet.InteropWorksheet.Range["B2"]);
+            Assert.True(button.Visible);
+            host.UserRightClick(sheet.InteropWorksheet.Range["C:C"]);   // whole columns are ignored
+            Assert.True(button.Visible);
+            host.UserRightClick(sheet.InteropWorksheet.Range["C3"]);
+            Assert.False(button.Visible);
+
+            menu.Terminate();
+            host.UserRightClick(sheet.InteropWorksheet.Range["B2"]);
+            Assert.False(button.Visible);
+        }
+
+        [Fact]
+        public void RuntimeShutdownOfAWorkbookReachesItsSubscribers()
+        {
+            Excel.Application app;
+            ExcelWorksheet sheet = NewSheet(out app);
+            ExcelApplication.Instance.SetVstoFactory(new Microsoft.Office.Tools.Excel.ApplicationFactoryClass());
+            ExcelWorkbook workbook = sheet.Workbook;
+            var closed = new List<ExcelWorkbook>();
+            workbook.VstoShutdownEvent += (s, e) => closed.Add(e.Workbook);
+
+            workbook.InteropWorkbook.Close(false);
+
+            Assert.Equal(new[] { workbook }, closed);
+        }
+
+        [Fact]
+        public void SheetButtonsAreReplacedByIdAndReportTheirClicks()
+        {
+            Excel.Application app;
+            ExcelWorksheet sheet = NewSheet(out app);
+            ExcelApplication.Instance.SetVstoFactory(new Microsoft.Office.Tools.Excel.ApplicationFactoryClass());
+            var clicked = new List<ExcelButton>();
+            EventHandler<ExcelButtonEventArgs> onClick = (s, e) => clicked.Add((ExcelButton)s);
+
+            sheet.Buttons.AddOrReplaceButton(sheet.GetRange("B2"), "btn1", "First", onClick);
+            ExcelButton button = sheet.Buttons.AddOrReplaceButton(sheet.GetRange("C3"), "btn1", "Again", onClick);
+
+            Assert.Same(button, sheet.Buttons.FindButtonById("btn1"));
+            Assert.Equal(1, sheet.VstoWorksheet.Controls.Count);
+            Assert.Equal("C3", button.TopLeftCell.Address);
+            button.VstoButton.PerformClick();
+            Assert.Equal(new[] { button }, clicked);
+
+            button.Remove();
+            Assert.Null(sheet.Buttons.FindButtonById("btn1"));
+            Assert.Equal(0, sheet.VstoWorksheet.Controls.Count);
+        }
     }
 }
