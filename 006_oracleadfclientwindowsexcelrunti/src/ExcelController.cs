@@ -896,6 +896,14 @@ namespace oracle.adf.client.windows.excel.runtime
         {
             get { return m_startupInfo; }
         }
+
+        /// <summary>
+        /// gets the <see cref="WorkbookSettings"/>; null before the first InitializeSettings.
+        /// </summary>
+        internal WorkbookSettings Settings
+        {
+            get { return m_workbookSettings; }
+        }
         #endregion
 
         #region Public Methods

@@ -7,7 +7,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Web;
 using System.Windows.Forms;
-using oracle.adf.client.windows.common.logging.Logger;
+using static oracle.adf.client.windows.common.logging.Logger;
 
 namespace oracle.adf.client.windows.excel.runtime.automation
 {

@@ -106,6 +106,15 @@ namespace oracle.adf.client.windows.excel.runtime.res {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Choose a date.
+        /// </summary>
+        internal static string InputDateDialogText {
+            get {
+                return ResourceManager.GetString("InputDateDialogText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Login successful: {0}.
         /// </summary>
         internal static string LoginSuccessful {

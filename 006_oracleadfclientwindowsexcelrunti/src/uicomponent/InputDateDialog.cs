@@ -89,7 +89,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
       // The value goes through three conversions: DateTime to a spreadsheet serial number, then to
       // a canonical string for m_dataType, then to a US-format string, which is what is handed to
       // SetValue.
-      var newValue = CellValueHelper.GetUSString(CellValueHelper.GetCanonicalStringFromCellValue(CellValueHelper.GetExcelSerialDate(newDateTime), m_dataType), m_dataType, null);
+      var newValue = CellValueHelper.GetUSString(CellValueHelper.GetCanonicalStringFromCellValue(CellValueHelper.GetExcelSerialDate(newDateTime), m_dataType), m_dataType);
       UnhookEvents();
       try
       {

@@ -6,10 +6,7 @@
  * DialogValuesMap report the subclass's result. Dispose and the finalizer share one guarded
  * Dispose(bool), so cleanup logic runs once.
  */
-using oracle.adf.client.windows.common.exception;
 using oracle.adf.client.windows.common.logging;
-using oracle.adf.client.windows.excel.runtime.common;
-using oracle.adf.client.windows.excel.runtime.dataoperation;
 using System;
 using System.Collections;
 using System.Diagnostics.CodeAnalysis;

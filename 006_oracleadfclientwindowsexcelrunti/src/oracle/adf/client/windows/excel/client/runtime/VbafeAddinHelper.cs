@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using oracle.adf.client.windows.common;
 using oracle.adf.client.windows.common.ui;
+using oracle.adf.client.windows.common_internal;
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.runtime.res;
 using oracle.adf.client.windows.common.logging;
@@ -57,7 +58,7 @@ namespace oracle.adf.client.windows.excel.client.runtime
             RTResources.DownloadVbafeAddinWindowPrompt,
             new object[2] { workbookName, VbafeAddinName });
           string title = RTResources.DownloadVbafeAddinWindowTitle;
-          DialogResult dlgResult = MsgUtils.ShowMessageInForeground(message, title, MessageBoxButtons.YesNo,
+          DialogResult dlgResult = DialogHelper.TryToShowMessageInForeground(message, title, MessageBoxButtons.YesNo,
             MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
           if (dlgResult == DialogResult.Yes)
           {
@@ -67,7 +68,7 @@ namespace oracle.adf.client.windows.excel.client.runtime
         else
         {
           Logger.CommonLogger.LogInfo("Found add-in installed: {0}: {1} (enabled: {2})",
-            VbafeAddinId, VbafeAddin.Description, VbafeAddin.Connect);
+            VbafeAddinId, VbafeAddin.Description, VbafeAddin.Enabled);
         }
       }
       catch (Exception ex)
