@@ -609,7 +609,7 @@ namespace oracle.adf.client.windows.excel.designtime
 
       try
       {
-        ParentWindow parent = ParentWindow.GetInstance;
+        System.Windows.Forms.IWin32Window parent = ParentWindow.GetInstance;
         if (dialog.ShowDialog(parent) != System.Windows.Forms.DialogResult.OK)
         {
           item = null;

@@ -39,7 +39,7 @@ namespace oracle.adf.client.windows.excel.designtime
 
     protected override bool IsMenuAppropriate(ExcelRange target)
     {
-      if (this.m_designer.Mode == StartupMode.Design)
+      if (this.m_designer.Mode == StartupMode.Designtime)
       {
         if(target.IsInMergedArea)
         {

@@ -134,7 +134,7 @@ namespace oracle.adf.client.windows.excel.designtime {
       
       string msg2 = DTResources.AuthoringPaneMultipleComponentsDeleteDone;
       msg2 = StringHelper.SafeFormat(msg2, componentCount);
-      MsgUtils.ReportInfo(title, msg2);
+      MsgUtils.ReportInfo(title, msg2, (Exception)null);
       Logger.CommonLogger.LogVerbose("exit");
     }
 

@@ -47,7 +47,7 @@ namespace oracle.adf.client.windows.excel.designtime {
 
     protected override void ReportSuccess() {
       MsgUtils.ReportInfo(DTResources.DesignerPublishStatusTitle,
-        DTResources.DesignerPublishStatusOk);
+        DTResources.DesignerPublishStatusOk, (System.Exception)null);
     }
 
     private WorkbookDesigner m_designer;

@@ -43,21 +43,21 @@ namespace oracle.adf.client.windows.excel.designtime {
 
     private void HookEvents() {
       WorkbookEventManager.Instance.AddWorkbookEventHandler(m_workbook,
-                                                            WorkbookEventType.WorkbookActivate,
+                                                            WorkbookEventType.Activate,
                                                             HandleWorkbookActivate);
 
       WorkbookEventManager.Instance.AddWorkbookEventHandler(m_workbook,
-                                                            WorkbookEventType.WorkbookDeactivate,
+                                                            WorkbookEventType.Deactivate,
                                                             HandleWorkbookDeactivate);
     }
 
     private void UnhookEvents() {
       WorkbookEventManager.Instance.RemoveWorkbookEventHandler(m_workbook,
-                                                            WorkbookEventType.WorkbookActivate,
+                                                            WorkbookEventType.Activate,
                                                             HandleWorkbookActivate);
 
       WorkbookEventManager.Instance.RemoveWorkbookEventHandler(m_workbook,
-                                                            WorkbookEventType.WorkbookDeactivate,
+                                                            WorkbookEventType.Deactivate,
                                                             HandleWorkbookDeactivate);
     }
 

@@ -3,13 +3,12 @@
  * against the page definitions the designer loads, throwing ValidationException when a referenced
  * item is missing. Every check gets its page definition through GetPageDef, which remembers the
  * last id and result so repeated checks on one worksheet share a single lookup.
- * ValidateControlBinding finds the binding by its type, replaces an UNSUPPORTED type with the kind
+ * ValidateControlBinding finds the binding by its type, replaces an Unknown type with the kind
  * actually found, and then runs the per-type checks. When the page definition or workspace is
  * itself invalid, checks return or skip instead of failing.
  */
 using System;
 using oracle.adf.client.windows.common.logging;
-using oracle.adf.client.windows.common_internal.exception.delegation;
 using oracle.adf.client.windows.common_internal.validation;
 using oracle.adf.client.windows.common_internal.validation.rules;
 using oracle.adf.client.windows.excel.common;
@@ -54,12 +53,12 @@ namespace oracle.adf.client.windows.excel.designtime {
         private PageDefBinding FindBinding(PageDef pageDef, ControlBindingMD cbMD) {
             switch (cbMD.BindingType) {
                 case ControlBindingType.Action: return pageDef.FindBinding(cbMD.Id, typeof(PageDefBindingAction));
-                case ControlBindingType.AttributeValues: return pageDef.FindBinding(cbMD.Id, typeof(PageDefBindingAttributeValues));
+                case ControlBindingType.Attribute: return pageDef.FindBinding(cbMD.Id, typeof(PageDefBindingAttributeValues));
                 case ControlBindingType.List: return pageDef.FindBinding(cbMD.Id, typeof(PageDefBindingList));
                 case ControlBindingType.Tree: return pageDef.FindBinding(cbMD.Id, typeof(PageDefBindingTree));
                 case ControlBindingType.TreeNode: return pageDef.FindBinding(cbMD.Parent.Id, typeof(PageDefBindingTree));
                 case ControlBindingType.TreeNodeAttribute: return pageDef.FindBinding(cbMD.Parent.Parent.Id, typeof(PageDefBindingTree));
-                case ControlBindingType.UNSUPPORTED: return pageDef.FindBinding(cbMD.Id, null);
+                case ControlBindingType.Unknown: return pageDef.FindBinding(cbMD.Id, null);
                 // Returning null makes ValidateControlBinding report the binding as not found.
                 default: Logger.CommonLogger.LogVerbose("Unsupported control binding type: " + cbMD.BindingType); return null;
             }
@@ -72,12 +71,12 @@ namespace oracle.adf.client.windows.excel.designtime {
         private void ValidatePageDefBinding(PageDefBinding pdBinding, ControlBindingMD cbMD) {
             switch (cbMD.BindingType) {
                 case ControlBindingType.Action: break;
-                case ControlBindingType.AttributeValues: break;
+                case ControlBindingType.Attribute: break;
                 case ControlBindingType.List: break;
                 case ControlBindingType.Tree: break;
                 case ControlBindingType.TreeNode: ((PageDefBindingTree)pdBinding).ValidateTreeNode(cbMD as TreeNodeMD); break;
                 case ControlBindingType.TreeNodeAttribute: ((PageDefBindingTree)pdBinding).ValidateTreeNodeAttributeMD(cbMD as TreeNodeAttributeMD); break;
-                case ControlBindingType.UNSUPPORTED: break;
+                case ControlBindingType.Unknown: break;
                 default: throw new ValidationException(ExcelValidationResources.UnsupportedControlBindingTypeError, cbMD.BindingType.ToString());
             }
         }
@@ -90,11 +89,11 @@ namespace oracle.adf.client.windows.excel.designtime {
             PageDefBinding binding = FindBinding(pageDef, cbMD);
             if (binding == null) throw new ValidationException(ExcelValidationResources.ControlBindingNotFoundInPageDefError, cbMD.Id);
 
-            // The metadata is changed in place: an UNSUPPORTED binding found as a
+            // The metadata is changed in place: an Unknown binding found as a
             // PageDefBindingList becomes List, and ValidatePageDefBinding then passes it
             // unchanged.
-            if (cbMD.BindingType == ControlBindingType.UNSUPPORTED) {
-                if (binding is PageDefBindingAction) { cbMD.BindingType = ControlBindingType.Action; } else if (binding is PageDefBindingAttributeValues) { cbMD.BindingType = ControlBindingType.AttributeValues; } else if (binding is PageDefBindingList) { cbMD.BindingType = ControlBindingType.List; } else if (binding is PageDefBindingTree) { cbMD.BindingType = ControlBindingType.Tree; } else { throw new ValidationException(ExcelValidationResources.UnsupportedControlBindingTypeError, cbMD.BindingType.ToString()); }
+            if (cbMD.BindingType == ControlBindingType.Unknown) {
+                if (binding is PageDefBindingAction) { cbMD.BindingType = ControlBindingType.Action; } else if (binding is PageDefBindingAttributeValues) { cbMD.BindingType = ControlBindingType.Attribute; } else if (binding is PageDefBindingList) { cbMD.BindingType = ControlBindingType.List; } else if (binding is PageDefBindingTree) { cbMD.BindingType = ControlBindingType.Tree; } else { throw new ValidationException(ExcelValidationResources.UnsupportedControlBindingTypeError, cbMD.BindingType.ToString()); }
             }
 
             ValidatePageDefBinding(binding, cbMD);

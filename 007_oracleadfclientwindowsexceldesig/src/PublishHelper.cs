@@ -125,9 +125,10 @@ namespace oracle.adf.client.windows.excel.designtime {
       wb.ApplicationHomeFolder = string.Empty;
       wb.Project.Value = string.Empty;
 
-      // reset workspace root if it is sensitive
+      // reset workspace root if it is sensitive; on the definition, since
+      // SetWorkbookDefAfterEditing below takes the root from it
       if (IsWebAppRootSensitive(m_workbookSettings.WebAppRoot)) {
-        m_workbookSettings.WebAppRoot = string.Empty;
+        wb.WebAppRoot = string.Empty;
       }
 
       // clear websheets folder, since it will be discovered
@@ -144,7 +145,7 @@ namespace oracle.adf.client.windows.excel.designtime {
         });
 
       WorkbookStartupInfo startupInfo = new WorkbookStartupInfo(m_targetWorkbook);
-      startupInfo.Mode = StartupMode.NONE;
+      startupInfo.Mode = StartupMode.None;
       SetPublishedVersion(m_targetWorkbook, startupInfo);
 
       // Reserved sheets are very-hidden last, after all content and settings edits, and only then
@@ -159,7 +160,7 @@ namespace oracle.adf.client.windows.excel.designtime {
         ExcelWorksheet ws = m_targetWorkbook.GetWorksheetByName(sheetName);
 
         if (ws != null) {
-          ws.Visibility = ExcelWorksheetVisibility.VERYHIDDEN;
+          ws.Visibility = ExcelWorksheetVisibility.VeryHidden;
         }
       }
     }

@@ -22,6 +22,7 @@ namespace oracle.adf.client.windows.excel.designtime
     using oracle.adf.client.windows.excel.common.uimetadata;
     using oracle.adf.client.windows.excel.common.validation;
     using oracle.adf.client.windows.excel.om.api;
+    using Button = System.Windows.Forms.Button;
 
 	internal sealed class ValidationConsole : Form
 	{

@@ -28,6 +28,7 @@ using oracle.adf.client.windows.excel.designtime.propertysheet;
 using oracle.adf.client.windows.excel.designtime.res;
 using oracle.adf.client.windows.excel.designtime.uicomponent;
 using oracle.adf.client.windows.excel.om.api;
+using Action = System.Action;
 
 namespace oracle.adf.client.windows.excel.designtime
 {
@@ -236,7 +237,7 @@ namespace oracle.adf.client.windows.excel.designtime
       Terminate();
       
       // change startup mode to test mode, and re-enter startup procedure for workbook
-      m_startupInfo.Mode = StartupMode.TestMode;
+      m_startupInfo.Mode = StartupMode.Test;
       // Runs last, after Terminate has removed the pane and unhooked the workbook handlers; Mode
       // was set on the shared startup info just before this call.
       EnterTestModeCallback();
@@ -697,7 +698,7 @@ namespace oracle.adf.client.windows.excel.designtime
         // An unset startup mode is reported as NoTestMode, so callers never see None.
         StartupMode mode = m_startupInfo.Mode;
         if (mode == StartupMode.None)
-          mode = StartupMode.NoTestMode;
+          mode = StartupMode.Designtime;
         return mode;
       }
     }

@@ -13,6 +13,9 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using oracle.adf.client.windows.common.logging;
+using oracle.adf.client.windows.common_internal.validation;
+using oracle.adf.client.windows.excel.common.res;
+using oracle.adf.client.windows.excel.common.validation;
 
 namespace oracle.adf.client.windows.excel.designtime.pagedef
 {
@@ -239,6 +242,44 @@ namespace oracle.adf.client.windows.excel.designtime.pagedef
       // The XmlAttributeCollection indexer matches the qualified name exactly, with case, and
       // returns null when no such attribute exists.
       return node.Attributes[attribute];
+    }
+
+    #endregion
+
+    #region Validation
+
+    /// <summary>
+    /// A tree node of the workbook metadata needs nothing beyond its tree binding, which the
+    /// caller has already found; like the runtime check, it passes.
+    /// </summary>
+    internal void ValidateTreeNode(TreeNodeMD treeNodeMD)
+    {
+    }
+
+    /// <summary>
+    /// Throws when no node definition of this tree lists the attribute in its AttrNames, naming
+    /// the attribute and the tree.
+    /// </summary>
+    internal void ValidateTreeNodeAttributeMD(TreeNodeAttributeMD treeNodeAttrMD)
+    {
+      if (m_nodeDefinitions != null)
+      {
+        foreach (TreeNodeDefinition nodeDef in m_nodeDefinitions)
+        {
+          if (nodeDef.Items == null)
+          {
+            continue;
+          }
+          foreach (TreeNodeAttrNamesItem item in nodeDef.Items)
+          {
+            if (item.Value == treeNodeAttrMD.Id)
+            {
+              return;
+            }
+          }
+        }
+      }
+      throw new ValidationException(ExcelValidationResources.TreeAttributeNotFoundError, treeNodeAttrMD.Id, Id);
     }
 
     #endregion

@@ -158,7 +158,7 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
       if (table == null || table.TreeID == null || string.IsNullOrEmpty(table.TreeID.ID))
       {
         // Gripe:
-        MsgUtils.ReportInfo(PropertySheetUtils.GetPropertyDisplayName(context), DTResources.EditorsMustChooseTree, null);
+        MsgUtils.ReportInfo(PropertySheetUtils.GetPropertyDisplayName(context), DTResources.EditorsMustChooseTree, (Exception)null);
         return false;
       }
       return true;

@@ -4,6 +4,9 @@
  */
 namespace oracle.adf.client.windows.excel.designtime.propertysheet
 {
+  /// <summary>
+  /// Enumeration of the possible node types in the Excel EB property sheet.
+  /// </summary>
   internal enum EBTreeNodeType
   {
     Unknown,

@@ -41,11 +41,11 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
     /// <returns>True if the expression is syntactically correct, false otherwise.</returns>
     public bool IsSyntaxCorrect()
     {
-      // Scans the parts the base class parsed. The first ErrorPart found settles the answer, and a
-      // list with no parts counts as correct.
+      // Scans the parts the base class parsed. The first part of Unknown type (a token that is no
+      // known expression) settles the answer, and a list with no parts counts as correct.
       foreach (ExpressionPart part in ExpressionParts)
       {
-        if (part.Type == ExpressionPart.PartType.ErrorPart)
+        if (part.Type == ExpressionPart.PartType.Unknown)
         {
           return false;
         }

@@ -21,6 +21,7 @@ using oracle.adf.client.windows.excel.common.workbook;
 using oracle.adf.client.windows.excel.designtime.pagedef;
 using oracle.adf.client.windows.excel.designtime.propertysheet.converter;
 using oracle.adf.client.windows.excel.designtime.res;
+using Action = oracle.adf.client.windows.excel.common.compdef.Action;
 
 namespace oracle.adf.client.windows.excel.designtime.propertysheet
 {

@@ -20,9 +20,10 @@ using oracle.adf.client.windows.common.resources;
 using oracle.adf.client.windows.excel.common.compdef;
 using oracle.adf.client.windows.excel.common.uimetadata;
 using oracle.adf.client.windows.excel.designtime.pagedef;
-using oracle.adf.client.windows.excel.designtime.propertysheet.parsenodes;
 using oracle.adf.client.windows.excel.designtime.res;
 using oracle.adf.client.windows.common.ui;
+using Button = System.Windows.Forms.Button;
+using Action = System.Action;
 
 namespace oracle.adf.client.windows.excel.designtime.propertysheet
 {

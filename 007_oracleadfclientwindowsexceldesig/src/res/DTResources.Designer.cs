@@ -281,6 +281,12 @@ namespace oracle.adf.client.windows.excel.designtime.res {
             }
         }
         
+        internal static string DesignerInitBanner {
+            get {
+                return ResourceManager.GetString("DesignerInitBanner", resourceCulture);
+            }
+        }
+        
         internal static string DialogsExpressionbuilderBindings {
             get {
                 return ResourceManager.GetString("DialogsExpressionbuilderBindings", resourceCulture);
@@ -338,6 +344,12 @@ namespace oracle.adf.client.windows.excel.designtime.res {
         internal static string DialogsExpressionbuilderStyles {
             get {
                 return ResourceManager.GetString("DialogsExpressionbuilderStyles", resourceCulture);
+            }
+        }
+        
+        internal static string DialogsExpressionbuilderSyntaxError {
+            get {
+                return ResourceManager.GetString("DialogsExpressionbuilderSyntaxError", resourceCulture);
             }
         }
         
@@ -404,6 +416,12 @@ namespace oracle.adf.client.windows.excel.designtime.res {
         internal static string EditorsExpressionEditTitle {
             get {
                 return ResourceManager.GetString("EditorsExpressionEditTitle", resourceCulture);
+            }
+        }
+        
+        internal static string EditorsExpressionEditPrompt {
+            get {
+                return ResourceManager.GetString("EditorsExpressionEditPrompt", resourceCulture);
             }
         }
         
@@ -536,6 +554,12 @@ namespace oracle.adf.client.windows.excel.designtime.res {
         internal static string WorkbookParamsPromptTitle {
             get {
                 return ResourceManager.GetString("WorkbookParamsPromptTitle", resourceCulture);
+            }
+        }
+        
+        internal static string WorksheetInsertButtonComponent {
+            get {
+                return ResourceManager.GetString("WorksheetInsertButtonComponent", resourceCulture);
             }
         }
     }

@@ -13,16 +13,10 @@ using System.Collections.Generic;
 using System.Globalization;
 
 using oracle.adf.client.windows.excel.common.compdef;
-using oracle.adf.client.windows.excel.common.Constant;
-using oracle.adf.client.windows.excel.common.formula;
-using oracle.adf.client.windows.excel.common.fragment;
-using oracle.adf.client.windows.excel.common.logging;
 using oracle.adf.client.windows.excel.common.util;
 using oracle.adf.client.windows.excel.common.uimetadata;
-using oracle.adf.client.windows.excel.designtime.common;
 using oracle.adf.client.windows.excel.designtime.pagedef;
 using oracle.adf.client.windows.excel.designtime.uicomponent;
-using oracle.adf.client.windows.excel.designtime.uicomponentpalette;
 using oracle.adf.client.windows.excel.om.api;
 
 namespace oracle.adf.client.windows.excel.designtime.uicomponent

@@ -5,16 +5,11 @@
  * lives in a CellLabelMetadata row, and Draw renders the label expression with its style at the
  * origin cell.
  */
-using oracle.adf.client.windows.common.request;
-using oracle.adf.client.windows.common_internal.definition.bindinfo;
 using oracle.adf.client.windows.excel.common;
 using oracle.adf.client.windows.excel.common.compdef;
-using oracle.adf.client.windows.excel.common.Constant;
-using oracle.adf.client.windows.excel.common.logging;
 using oracle.adf.client.windows.excel.common.uimetadata;
 using oracle.adf.client.windows.excel.common.util;
 using oracle.adf.client.windows.excel.designtime.uicomponent;
-using oracle.adf.client.windows.excel.designtime.uicomponentpalette;
 using oracle.adf.client.windows.excel.designtime.pagedef;
 using oracle.adf.client.windows.excel.om.api;
 

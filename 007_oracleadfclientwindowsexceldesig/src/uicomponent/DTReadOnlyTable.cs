@@ -14,7 +14,6 @@ using oracle.adf.client.windows.common.logging;
 using oracle.adf.client.windows.excel.common.compdef;
 using oracle.adf.client.windows.excel.common.uimetadata;
 using oracle.adf.client.windows.excel.common.util;
-using oracle.adf.client.windows.excel.common.xmlmodel;
 using oracle.adf.client.windows.excel.designtime.pagedef;
 using oracle.adf.client.windows.excel.designtime.res;
 using oracle.adf.client.windows.excel.om.api;
@@ -79,11 +78,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
             readOnlyColumn.HeaderLabel.Value = ExpressionUtils.ConstructBindingHintsLabelExpression(treeId, colName);
             readOnlyColumn.ID = colName;
             readOnlyColumn.OutputText = XmlComponentUtils.CreateOutputText();
-            readOnlyColumn.OutputText.Value.Value = ExpressionUtils.ConstructRowBindingExpression(
-                new object[1]
-                {
-                    (object) colName
-                });
+            readOnlyColumn.OutputText.Value.Value = ExpressionUtils.ConstructRowBindingExpression(colName);
             return (Column) readOnlyColumn;
         }
 

@@ -9,7 +9,6 @@ using oracle.adf.client.windows.common.logging;
 using oracle.adf.client.windows.excel.common;
 using oracle.adf.client.windows.excel.common.uimetadata;
 using oracle.adf.client.windows.excel.common.util;
-using oracle.adf.client.windows.excel.common.xmlmodel;
 using oracle.adf.client.windows.excel.designtime.pagedef;
 using oracle.adf.client.windows.excel.om.api;
 using oracle.adf.client.windows.excel.common.compdef;
@@ -36,6 +35,32 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
                 return false;
             this.SaveNewCommand(commandDef);
             return true;
+        }
+
+        // Ribbon commands live in the worksheet's command list, not in cells, so these do nothing.
+        internal override void Edit()
+        {
+            // UNUSED
+        }
+
+        internal override void SilentDelete()
+        {
+            // UNUSED
+        }
+
+        internal override void Delete()
+        {
+            // UNUSED
+        }
+
+        internal override void DirectEdit(ExcelRange cell)
+        {
+            // UNUSED
+        }
+
+        internal override void Draw()
+        {
+            // UNUSED
         }
 
         private void SaveNewCommand(WorksheetMenuItem commandDef)

@@ -419,7 +419,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
 
             // select a range of n columns starting at origin and then insert it
             ExcelRange insertRangeLeft = origin.Worksheet.GetRange(origin, origin[1, Math.Max(0, numCols - 2)]);
-            insertRangeLeft.Insert(ExcelInsertShiftDirection.EXCEL_INSERT_SHIFT_RIGHT);
+            insertRangeLeft.Insert(ExcelInsertShiftDirection.ShiftToRight);
 
             // reset where origin is (since it may have changed after the insert)
             // NOTE, if you are doing multiple insert/deletes over same cell; origin row/column lookups
@@ -500,7 +500,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
                         // Deletes both rows of the column and shifts the cells to the right
                         // leftward.
                         ExcelRange colRange = colCell.Worksheet.GetRange(colCell, colCell[1, 0]);
-                        colRange.Delete(ExcelDeleteShiftDirection.EXCEL_DELETE_SHIFT_LEFT);
+                        colRange.Delete(ExcelDeleteShiftDirection.ShiftToLeft);
                     }
                     else
                     {

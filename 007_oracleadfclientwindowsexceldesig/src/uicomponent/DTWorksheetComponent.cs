@@ -558,7 +558,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
                 // Runs the same teardown used for non-interactive deletes, then confirms the
                 // result to the author.
                 SilentDelete();
-                MsgUtils.ReportInfo(title, DTResources.AuthoringPaneComponentsDeleteDone);
+                MsgUtils.ReportInfo(title, DTResources.AuthoringPaneComponentsDeleteDone, (Exception)null);
             }
         }
         #endregion

@@ -8,7 +8,6 @@ using oracle.adf.client.windows.excel.common.compdef;
 using oracle.adf.client.windows.excel.common.uimetadata;
 using oracle.adf.client.windows.excel.designtime.res;
 using oracle.adf.client.windows.common.resources;
-using oracle.adf.client.windows.excel.common.xmlmodel;
 
 namespace oracle.adf.client.windows.excel.designtime.uicomponent
 {

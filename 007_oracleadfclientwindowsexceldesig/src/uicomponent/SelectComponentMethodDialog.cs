@@ -17,7 +17,6 @@ using oracle.adf.client.windows.excel.common.compdef;
 using oracle.adf.client.windows.excel.common.uimetadata;
 using oracle.adf.client.windows.excel.designtime.res;
 using oracle.adf.client.windows.common.resources;
-using oracle.adf.client.windows.excel.common.xmlmodel;
 using oracle.adf.client.windows.excel.om.api;
 
 namespace oracle.adf.client.windows.excel.designtime.uicomponent
