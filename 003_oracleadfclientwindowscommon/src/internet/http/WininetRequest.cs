@@ -132,6 +132,12 @@ namespace oracle.adf.client.windows.common.internet.http
         /// </summary>
         public override void Close(bool abort)
         {
+            // Closing without abort ends the writing only: the handles are still needed to send the
+            // request and are handed to the response.
+            if (!abort)
+            {
+                return;
+            }
             if (m_request != IntPtr.Zero)
             {
                 Wininet.InternetCloseHandle(m_request);
