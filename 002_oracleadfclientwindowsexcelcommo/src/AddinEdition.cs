@@ -13,6 +13,10 @@ namespace oracle.adf.client.windows.excel.common
 		/// <summary>
 		/// The addin is the runtime build.
 		/// </summary>
-		Runtime
+		Runtime,
+		/// <summary>
+		/// The addin is the engine build, without design tools.
+		/// </summary>
+		Engine
 	}
 }

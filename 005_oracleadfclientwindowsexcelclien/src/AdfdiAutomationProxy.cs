@@ -2,7 +2,7 @@
  * Exposes a COM automation object through which outside scripts drive the Excel add-in: session,
  * button and worksheet-command calls are forwarded through SafeExcelEventHandler to the current
  * workbook's runtime automation proxy. The RTProxy getter is the shared gate for those calls: it
- * needs an active workbook, no pending headless errors, and metadata or runtime mode. Headless
+ * needs an active workbook, no pending headless errors, and test or runtime mode. Headless
  * settings and error counts live on ClientInfo.Instance and work even with no workbook open. Test
  * mode is started through the workbook's designer. WorkbookReady is raised internally and shields
  * the add-in from subscriber exceptions.
@@ -14,11 +14,6 @@ using Microsoft.Office.Tools.Excel;
 using System.Runtime.InteropServices;
 using Excel = Microsoft.Office.Interop.Excel;
 using oracle.adf.client.windows.excel.om.api;
-using WorkbookManager = oracle.adf.client.windows.excel.om.runtime.MultiWkbkMgrREntry;
-using AdfdiWorkbook = oracle.adf.client.windows.excel.om.runtime.AdfdiWorkbookREntry;
-using WidgetMapping = oracle.adf.client.windows.excel.om.runtime.WidgetMappingREntry;
-using TableMapping = oracle.adf.client.windows.excel.om.runtime.TableMappingREntry;
-using CellBinding = oracle.adf.client.windows.excel.bindings.cell.CellBindingREntry;
 using oracle.adf.client.windows.excel.runtime;
 using oracle.adf.client.windows.common;
 using oracle.adf.client.windows.common.logging;
@@ -28,11 +23,7 @@ using oracle.adf.client.windows.excel.common.res;
 using oracle.adf.client.windows.excel.common.workbook;
 using oracle.adf.client.windows.excel.designtime.res;
 using oracle.adf.client.windows.excel.designtime;
-using oracle.adf.client.windows.excel.runtime.support;
 using System.Runtime.InteropServices.ComTypes;
-using oracle.adf.client.windows.excel.om.runtime;
-using oracle.adf.client.windows.excel.runtime.dirtydata;
-using oracle.adf.client.windows.common.connectivity;
 
 namespace oracle.adf.client.windows.excel.client
 {
@@ -187,10 +178,11 @@ namespace oracle.adf.client.windows.excel.client
                 // including Logout and StopTestMode.
                 AssertNoHeadlessErrors();
 
-                // Test mode is rejected here, which is why StartTestMode reads the workbook
-                // directly instead of using this property.
-                if (wkbk.WorkbookMode != StartupMode.METADATAMODE &&
-                    wkbk.WorkbookMode != StartupMode.RUNTIMEMODE)
+                // Only test-time and run-time workbooks have the runtime controller whose proxy is
+                // returned; a design-time workbook is rejected, which is why StartTestMode reads
+                // the workbook directly instead of using this property.
+                if (wkbk.WorkbookMode != StartupMode.Test &&
+                    wkbk.WorkbookMode != StartupMode.Runtime)
                 {
                     throw new RTErrors.UnexpectedAutomationErrorException(
                         "Unexpected workbook mode: " + wkbk.WorkbookMode);
@@ -219,9 +211,9 @@ namespace oracle.adf.client.windows.excel.client
                     "There is no active ADFdi-enabled workbook.");
             }
 
-            // Test mode can only start from TESTMODE; any other mode throws, naming both the mode
-            // and the workbook.
-            if (wkbk.WorkbookMode != StartupMode.TESTMODE)
+            // Test mode can only start from design time, the one mode with a designer; any other
+            // mode throws, naming both the mode and the workbook.
+            if (wkbk.WorkbookMode != StartupMode.Designtime)
             {
                 // Workbook can be null even when the wrapper exists, so the literal "null" keeps
                 // message formatting from failing.
@@ -235,7 +227,7 @@ namespace oracle.adf.client.windows.excel.client
                     UnexpectedAutomationErrorException(msg);
             }
             // Starting goes through the designer, not the runtime controller, because the runtime
-            // proxy is unavailable in TESTMODE.
+            // proxy is unavailable at design time.
             SafeExcelEventHandler.Invoke(wkbk.Designer.TestWorkbook);
         }
 
@@ -245,7 +237,7 @@ namespace oracle.adf.client.windows.excel.client
         public void StopTestMode()
         {
             // Unlike StartTestMode, stopping goes through RTProxy, so the workbook must then be in
-            // metadata or runtime mode and free of headless errors. The stop label resource is
+            // test or runtime mode and free of headless errors. The stop label resource is
             // passed as the argument.
             SafeExcelEventHandler.
                 Invoke<string>(RTProxy.StopTestMode, 

@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using Action = System.Action;
 using Microsoft.Office.Tools.Ribbon;
 using oracle.adf.client.windows.common;
 using oracle.adf.client.windows.common.logging;
@@ -262,7 +263,7 @@ namespace oracle.adf.client.windows.excel.client
         // Each button is shown only when the helper returns a label for its method. The connection
         // group is then shown only if at least one of its three buttons survived.
         ConfigWorkbookButton(m_logoutButton, WorkbookMethod.Logout);
-        ConfigWorkbookButton(m_webAppButton, WorkbookMethod.Options);
+        ConfigWorkbookButton(m_webAppButton, WorkbookMethod.EditOptions);
         m_connectGroup.Visible = m_loginButton.Visible || m_logoutButton.Visible || m_webAppButton.Visible;
 
         // Only show clear data controls if enabled.
@@ -271,7 +272,7 @@ namespace oracle.adf.client.windows.excel.client
         // visibility simply follows that button's.
         m_clearDataGroup.Visible = m_clearAllDataButton.Visible;
 
-        ConfigWorkbookButton(m_rtAboutButton, WorkbookMethod.About);
+        ConfigWorkbookButton(m_rtAboutButton, WorkbookMethod.ViewAboutDialog);
         m_runtimeAboutGroup.Visible = m_rtAboutButton.Visible;
         
         UpdateRuntimeWorksheetActions();

@@ -40,7 +40,7 @@ namespace oracle.adf.client.windows.excel.client
         /// This stays DesignTime until Startup reads the stored mode. Cleanup and a failed start
         /// set it to NonIntegrated.
         /// </summary>
-        private oracle.adf.client.windows.excel.common.workbook.StartupMode m_workbookMode = oracle.adf.client.windows.excel.common.workbook.StartupMode.DesignTime;
+        private oracle.adf.client.windows.excel.common.workbook.StartupMode m_workbookMode = oracle.adf.client.windows.excel.common.workbook.StartupMode.Designtime;
         private oracle.adf.client.windows.excel.common.workbook.WorkbookStartupInfo m_startupInfo;
         /// <summary>
         /// Both callbacks are built once in the constructor and handed to the designer or
@@ -112,13 +112,13 @@ namespace oracle.adf.client.windows.excel.client
                 // non-integrated ribbon.
                 switch (this.WorkbookMode)
                 {
-                    case oracle.adf.client.windows.excel.common.workbook.StartupMode.DesignTime:
+                    case oracle.adf.client.windows.excel.common.workbook.StartupMode.Designtime:
                         return RibbonState.DesignTimeWorkbook;
-                    case oracle.adf.client.windows.excel.common.workbook.StartupMode.TestTime:
+                    case oracle.adf.client.windows.excel.common.workbook.StartupMode.Test:
                         return RibbonState.TestTimeWorkbook;
-                    case oracle.adf.client.windows.excel.common.workbook.StartupMode.RunTime:
+                    case oracle.adf.client.windows.excel.common.workbook.StartupMode.Runtime:
                         return RibbonState.RunTimeWorkbook;
-                    case oracle.adf.client.windows.excel.common.workbook.StartupMode.NonIntegrated:
+                    case oracle.adf.client.windows.excel.common.workbook.StartupMode.None:
                         return RibbonState.NonIntegratedWorkbook;
                     default:
                         return RibbonState.NonIntegratedWorkbook;
@@ -147,7 +147,7 @@ namespace oracle.adf.client.windows.excel.client
                 this.CompatibilityManager = new oracle.adf.client.windows.excel.common.workbook.ClientCompatibilty(this.Workbook, m_startupInfo);
 
                 // Initialize for Shared Mode
-                StartupWorkbookForMode(oracle.adf.client.windows.excel.common.workbook.StartupMode.NonIntegrated);
+                StartupWorkbookForMode(oracle.adf.client.windows.excel.common.workbook.StartupMode.None);
                 // StartupWorkbookForMode catches failures of the designer or controller itself and
                 // falls back to NonIntegrated, so such failures still reach this line.
                 IsStarted = true;   // the workbook has successfully started up
@@ -175,8 +175,8 @@ namespace oracle.adf.client.windows.excel.client
             // notice. Design-time workbooks go straight to Cleanup.
             if (m_controller !=null)
             {
-                if (m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.RunTime ||
-                    m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.TestTime)
+                if (m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Runtime ||
+                    m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Test)
                 {
                     m_controller.HandleWorkbookShutdown(lastAdfdiWorkbook);
                 }
@@ -199,12 +199,12 @@ namespace oracle.adf.client.windows.excel.client
             // The finally block guarantees Cleanup even if the designer or controller throws
             // during its own orphan cleanup.
             try {
-                if (WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.RunTime ||
-                            WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.TestTime) {
+                if (WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Runtime ||
+                            WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Test) {
                     if (m_controller != null) {
                         m_controller.CleanupOrphan();
                     }
-                } else if (WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.DesignTime) {
+                } else if (WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Designtime) {
                     if (m_designer != null) {
                         m_designer.CleanupOrphan();
                     }
@@ -223,16 +223,16 @@ namespace oracle.adf.client.windows.excel.client
         /// </summary>
         private void HookEvents()
         {
-            oracle.adf.client.windows.excel.common.workbook.WorkbookEventManager.Instance.AddWorkbookEventHandler(this.Workbook, oracle.adf.client.windows.excel.common.workbook.WorkbookEventType.ACTIVATE, new EventHandler<WorkbookEventArgs>(this.HandleActivate));
-            oracle.adf.client.windows.excel.common.workbook.WorkbookEventManager.Instance.AddWorkbookEventHandler(this.Workbook, oracle.adf.client.windows.excel.common.workbook.WorkbookEventType.BEFORECLOSE, new EventHandler<WorkbookEventArgs>(this.HandleBeforeClose));
+            oracle.adf.client.windows.excel.common.workbook.WorkbookEventManager.Instance.AddWorkbookEventHandler(this.Workbook, oracle.adf.client.windows.excel.common.workbook.WorkbookEventType.Activate, new EventHandler<WorkbookEventArgs>(this.HandleActivate));
+            oracle.adf.client.windows.excel.common.workbook.WorkbookEventManager.Instance.AddWorkbookEventHandler(this.Workbook, oracle.adf.client.windows.excel.common.workbook.WorkbookEventType.BeforeClose, new EventHandler<WorkbookEventArgs>(this.HandleBeforeClose));
             // HandleBeforeSave takes plain EventArgs, which delegate contravariance allows for a
             // CancelWorkbookEventArgs handler.
             this.Workbook.BeforeSave +=new EventHandler<CancelWorkbookEventArgs>(HandleBeforeSave);
         }
 
         private void UnhookEvents() {
-            oracle.adf.client.windows.excel.common.workbook.WorkbookEventManager.Instance.RemoveWorkbookEventHandler(this.Workbook, oracle.adf.client.windows.excel.common.workbook.WorkbookEventType.ACTIVATE, new EventHandler<WorkbookEventArgs>(this.HandleActivate));
-            oracle.adf.client.windows.excel.common.workbook.WorkbookEventManager.Instance.RemoveWorkbookEventHandler(this.Workbook, oracle.adf.client.windows.excel.common.workbook.WorkbookEventType.BEFORECLOSE, new EventHandler<WorkbookEventArgs>(this.HandleBeforeClose));
+            oracle.adf.client.windows.excel.common.workbook.WorkbookEventManager.Instance.RemoveWorkbookEventHandler(this.Workbook, oracle.adf.client.windows.excel.common.workbook.WorkbookEventType.Activate, new EventHandler<WorkbookEventArgs>(this.HandleActivate));
+            oracle.adf.client.windows.excel.common.workbook.WorkbookEventManager.Instance.RemoveWorkbookEventHandler(this.Workbook, oracle.adf.client.windows.excel.common.workbook.WorkbookEventType.BeforeClose, new EventHandler<WorkbookEventArgs>(this.HandleBeforeClose));
             // A newly built delegate with the same target and method equals the one that was
             // added, so this removal matches the subscription.
             this.Workbook.BeforeSave -= new EventHandler<CancelWorkbookEventArgs>(HandleBeforeSave);
@@ -248,14 +248,14 @@ namespace oracle.adf.client.windows.excel.client
                 // A stored mode of NonIntegrated, or any exception while reading it, becomes
                 // DesignTime. After this method the mode is therefore never NonIntegrated.
                 m_workbookMode = m_startupInfo.Mode;
-                if (m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.NonIntegrated)
+                if (m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.None)
                 {
-                    m_workbookMode = oracle.adf.client.windows.excel.common.workbook.StartupMode.DesignTime;
+                    m_workbookMode = oracle.adf.client.windows.excel.common.workbook.StartupMode.Designtime;
                 }
             }
             catch (Exception)
             {
-                m_workbookMode = oracle.adf.client.windows.excel.common.workbook.StartupMode.DesignTime;
+                m_workbookMode = oracle.adf.client.windows.excel.common.workbook.StartupMode.Designtime;
             }
         }
 
@@ -275,12 +275,12 @@ namespace oracle.adf.client.windows.excel.client
                 ExcelApplication.Instance.CompactMemory(true);
             }
             try {
-                if (m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.DesignTime)
+                if (m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Designtime)
                 {
                     CreateDesigner();
                 }
-                else if (m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.RunTime || 
-                         m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.TestTime)
+                else if (m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Runtime || 
+                         m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Test)
                 {
                     // The controller is created and installed as Current before Initialize runs.
                     // If Initialize then fails, the catch block still has a controller to release
@@ -308,8 +308,8 @@ namespace oracle.adf.client.windows.excel.client
                 // A failed switch from design time into test mode reports the error and asks the
                 // controller to exit test mode. The return skips both the NonIntegrated fallback
                 // below and the ribbon refresh.
-                if (this.m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.TestTime &&
-                    oldMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.DesignTime)
+                if (this.m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Test &&
+                    oldMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Designtime)
                 {
                     title = oracle.adf.client.windows.excel.common.res.ExcelCommonResources.CannotToggleModeTitle;
                     oracle.adf.client.windows.common.ui.MsgUtils.ReportError(title, oracle.adf.client.windows.excel.common.res.ExcelCommonErrors.ErrorCannotToggleModeToTest.Message, exception);
@@ -322,12 +322,12 @@ namespace oracle.adf.client.windows.excel.client
                 // If current mode is manual/test mode, keep current mode and current cached controller, otherwise
                 // use ad-hoc mode whenever any exception occurrs.
                 string errorMessage;
-                if (this.m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.DesignTime)
+                if (this.m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Designtime)
                 {
                     errorMessage = oracle.adf.client.windows.excel.common.res.ExcelCommonErrors.ErrorDtInitFailed.Message;
                 }
-                else if (this.m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.RunTime ||
-                                this.m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.TestTime)
+                else if (this.m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Runtime ||
+                                this.m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Test)
                 {
                     errorMessage = oracle.adf.client.windows.excel.common.res.ExcelCommonErrors.ErrorRtInitFailed.Message;
                 }
@@ -339,12 +339,12 @@ namespace oracle.adf.client.windows.excel.client
 
                 // This leaves the workbook NonIntegrated with no designer or controller, so the
                 // ribbon refresh below shows the non-integrated state.
-                this.m_workbookMode = oracle.adf.client.windows.excel.common.workbook.StartupMode.NonIntegrated;
+                this.m_workbookMode = oracle.adf.client.windows.excel.common.workbook.StartupMode.None;
             }
             // This branch runs only after a successful return from test time to design time. A
             // failure sets the mode to NonIntegrated, so the branch is skipped.
-            if (this.m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.DesignTime &&
-                oldMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.TestTime)
+            if (this.m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Designtime &&
+                oldMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Test)
             {
                 // if we are exiting test-time to adt-time, renew adt-related assembly.
                 this.m_designer.Reinitialize();
@@ -385,12 +385,12 @@ namespace oracle.adf.client.windows.excel.client
         /// </summary>
         private void EnterTestMode()
         {
-            this.ChangeMode(oracle.adf.client.windows.excel.common.workbook.StartupMode.DesignTime);
+            this.ChangeMode(oracle.adf.client.windows.excel.common.workbook.StartupMode.Designtime);
         }
 
         private void ExitTestMode()
         {
-            this.ChangeMode(oracle.adf.client.windows.excel.common.workbook.StartupMode.TestTime);
+            this.ChangeMode(oracle.adf.client.windows.excel.common.workbook.StartupMode.Test);
         }
 
         /// <summary>
@@ -418,13 +418,13 @@ namespace oracle.adf.client.windows.excel.client
         private void SetCurrentContext()
         {
             oracle.adf.client.windows.excel.common.workbook.StartupMode mode = this.WorkbookMode;
-            if (mode == oracle.adf.client.windows.excel.common.workbook.StartupMode.RunTime ||
-                mode == oracle.adf.client.windows.excel.common.workbook.StartupMode.TestTime)
+            if (mode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Runtime ||
+                mode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Test)
             {
                 RTWorkbookContext.Current = m_rtContext;
                 oracle.adf.client.windows.excel.designtime.DTWorkbookContext.Current = null;
             }
-            else if (mode == oracle.adf.client.windows.excel.common.workbook.StartupMode.DesignTime)
+            else if (mode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Designtime)
             {
                 RTWorkbookContext.Current = null;
                 oracle.adf.client.windows.excel.designtime.DTWorkbookContext.Current = m_dtContext;
@@ -440,8 +440,8 @@ namespace oracle.adf.client.windows.excel.client
         private void HandleBeforeClose(Object sender, WorkbookEventArgs e)
         {
             // Design-time and non-integrated workbooks take no action before close.
-            if (WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.TestTime || 
-                WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.RunTime)
+            if (WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Test || 
+                WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Runtime)
                 this.RuntimeController.HandleWorkbookClose();
         }
 
@@ -459,7 +459,7 @@ namespace oracle.adf.client.windows.excel.client
 
             ReleaseDesignerController();
             m_workbook = null;
-            m_workbookMode = oracle.adf.client.windows.excel.common.workbook.StartupMode.NonIntegrated;
+            m_workbookMode = oracle.adf.client.windows.excel.common.workbook.StartupMode.None;
             IsStarted = false;
             this.IsCleanedUp = true;
         }
@@ -551,9 +551,9 @@ namespace oracle.adf.client.windows.excel.client
         {
             // A fatal error in test mode is ignored. Only a run-time workbook is handed to
             // WorkbookManager, and other modes do nothing.
-            if (m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.TestTime)
+            if (m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Test)
                 return;
-            if (m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.RunTime) {
+            if (m_workbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Runtime) {
                 WorkbookManager.Instance.ProcessFatalWorkbookError(this);
             }
         }

@@ -20,6 +20,11 @@ namespace oracle.adf.client.windows.excel.client
   {
     #region ThisRibbonCollection : API
 
+    internal ThisRibbonCollection(Microsoft.Office.Tools.Ribbon.RibbonFactory factory)
+      : base(factory)
+    {
+    }
+
     internal AdfdiRibbon AdfdiRibbon
     {
       get  { return this.GetRibbon<AdfdiRibbon>(); }

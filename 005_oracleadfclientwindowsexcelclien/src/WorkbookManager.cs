@@ -169,7 +169,7 @@ namespace oracle.adf.client.windows.excel.client
       // NonIntegrated mode because no workbook has been classified yet.
       oracle.adf.client.windows.common.ui.MsgUtils.ProcessUIPrefs();
       InitializeLocale();
-      oracle.adf.client.windows.excel.common.util.DialogUtils.UpdateCulture(oracle.adf.client.windows.excel.common.workbook.StartupMode.NonIntegrated);
+      oracle.adf.client.windows.excel.common.util.DialogUtils.UpdateCulture(oracle.adf.client.windows.excel.common.workbook.StartupMode.None);
 
       // With the Runtime edition and more than one edition installed, an error is reported, the
       // ribbon is disabled and Startup returns early. No events are hooked, no workbook is tracked
@@ -415,7 +415,7 @@ namespace oracle.adf.client.windows.excel.client
         );
 
       // see if deactivating because of Automation (runtime) workbook close
-      oracle.adf.client.windows.excel.om.api.ExcelApplication.Instance.CompactMemory(ensureFull:true); // bug 9142364 - cleanup as much memory as possible after deactivation
+      oracle.adf.client.windows.excel.om.api.ExcelApplication.Instance.CompactMemory(forceGC:true); // bug 9142364 - cleanup as much memory as possible after deactivation
       oracle.adf.client.windows.excel.om.api.ExcelWorkbook[] workbooks = oracle.adf.client.windows.excel.om.api.ExcelApplication.Instance.GetWorkbooks();
       // When exactly one workbook remains open and it is not tracked, the ribbon is reset to
       // NoWorkbook. With two or more open workbooks, or a tracked survivor, the ribbon is left
@@ -481,8 +481,8 @@ namespace oracle.adf.client.windows.excel.client
       // gets isRuntimeShutdown false and the second gets true.
       AdfdiWorkbook daw = UnregisterWorkbook(e.Workbook);
 
-      bool isRuntimeShutdown = ((daw.WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.RunTime) ||
-          (daw.WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.TestTime)) && (!HaveAnyRTWorkbooks());
+      bool isRuntimeShutdown = ((daw.WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Runtime) ||
+          (daw.WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Test)) && (!HaveAnyRTWorkbooks());
       // DesignTime workbooks always get false; RunTime and TestTime workbooks get true only when
       // they were the last of either mode.
       daw.Shutdown(isRuntimeShutdown);
@@ -520,13 +520,13 @@ namespace oracle.adf.client.windows.excel.client
         return;
       }
       
-      if (type == oracle.adf.client.windows.excel.common.workbook.WorkbookTypeValue.DLS)
+      if (type == oracle.adf.client.windows.excel.common.workbook.WorkbookTypeValue.Dls)
       {
         OpenOrActivateDlsWorkbook(workbook);
         return;
       }
 
-      if (type == oracle.adf.client.windows.excel.common.workbook.WorkbookTypeValue.ALAI)
+      if (type == oracle.adf.client.windows.excel.common.workbook.WorkbookTypeValue.Alai)
       {
         OpenOrActivateAlaiWorkbook(workbook, wt.StartupInfo);
         return;
@@ -629,8 +629,8 @@ namespace oracle.adf.client.windows.excel.client
       {
         // we don't care if it's design mode. once a designtime user workbook is activated,
         // the host will go into visible mode.
-        if (daw.WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.RunTime || 
-          daw.WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.TestTime )
+        if (daw.WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Runtime || 
+          daw.WorkbookMode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Test )
         {
           oracle.adf.client.windows.common.logging.Logger.CommonLogger.LogVerbose(
             "FindRTWorkbooks - found one, total: " + m_adfdiWorkbooks.Count, new object[] { });
@@ -648,7 +648,7 @@ namespace oracle.adf.client.windows.excel.client
       // Clears the current workbook and switches dialogs to NonIntegrated mode; used both for
       // plain workbooks and for rejected DLS or ALAI ones.
       CurrentAdfdiWorkbook = null;
-      oracle.adf.client.windows.excel.common.util.DialogUtils.UpdateCulture(oracle.adf.client.windows.excel.common.workbook.StartupMode.NonIntegrated);
+      oracle.adf.client.windows.excel.common.util.DialogUtils.UpdateCulture(oracle.adf.client.windows.excel.common.workbook.StartupMode.None);
     }
 
     private static void LogEvent(string eventName, oracle.adf.client.windows.excel.om.api.ExcelWorkbook workbook)
@@ -695,7 +695,7 @@ namespace oracle.adf.client.windows.excel.client
       }
 
       // Runtime edition handles runtime workbooks
-      if (wsi.Mode == oracle.adf.client.windows.excel.common.workbook.StartupMode.RunTime)
+      if (wsi.Mode == oracle.adf.client.windows.excel.common.workbook.StartupMode.Runtime)
       {
         return true;
       }
@@ -876,7 +876,7 @@ namespace oracle.adf.client.windows.excel.client
 
       // ReportReleaseNumberIncompatibility receives whether the workbook is outside RunTime mode;
       // when it returns true, the workbook is accepted despite the mismatch.
-      bool isNotRunTime = startupInfo.Mode != oracle.adf.client.windows.excel.common.workbook.StartupMode.RunTime;
+      bool isNotRunTime = startupInfo.Mode != oracle.adf.client.windows.excel.common.workbook.StartupMode.Runtime;
       bool mitigate = msgRules.ReportReleaseNumberIncompatibility(isNotRunTime);
       if (mitigate)
       {
