@@ -61,7 +61,7 @@ namespace Tests.Part007
                 sheet.Worksheet = def;
                 Assert.Contains(Validate(designer, sheet), m => m.Contains("view_missingPageDef"));
 
-                def.PageDef = new PageDefFile { PageDef = "view_empPageDef" };
+                def.PageDef = new PageDefFile { PageDef = "view_EmployeesPageDef" };
                 sheet.Worksheet = def;
                 Assert.DoesNotContain(Validate(designer, sheet), m => m.Contains("view_"));
             }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -10,13 +11,28 @@ namespace Tests.Part007
     /// <summary>
     /// The designer reads a development project from disk: the .jws names the .jpr, the .jpr the
     /// binding source folder, adfm.xml the .cpx registry, and the registry the page definition
-    /// file of each usage id (data/SampleApp).
+    /// file of each usage id (the server stand-in's sample project).
     /// </summary>
     public class PageDefinitionTests
     {
+        /// <summary>
+        /// The sample project the server stand-in ships (stubs/server/sample): found above the test
+        /// output, or above this source file when the output is built elsewhere.
+        /// </summary>
         internal static string SampleAppHome([CallerFilePath] string here = null)
         {
-            return Path.Combine(Path.GetDirectoryName(here), "data", "SampleApp");
+            foreach (string start in new[] { AppDomain.CurrentDomain.BaseDirectory, Path.GetDirectoryName(here) })
+            {
+                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+                {
+                    string sample = Path.Combine(dir.FullName, "stubs", "server", "sample");
+                    if (Directory.Exists(sample))
+                    {
+                        return sample;
+                    }
+                }
+            }
+            throw new DirectoryNotFoundException("stubs/server/sample");
         }
 
         private static JdevProject OpenProject()
@@ -32,20 +48,28 @@ namespace Tests.Part007
         {
             JdevProject project = OpenProject();
             Assert.True(project.IsValid);
-            Assert.Equal("view_empPageDef", project.GetUsageList().Single().Id);
+            Assert.Equal(new[] { "view_DepartmentsPageDef", "view_EmployeesPageDef" }, project.GetUsageList().Select(u => u.Id).OrderBy(id => id));
 
-            PageDef pageDef = project.GetPageDefinition("view_empPageDef");
+            PageDef pageDef = project.GetPageDefinition("view_EmployeesPageDef");
             Assert.True(pageDef.IsValid);
-            Assert.Equal(new[] { "Ename", "Commit", "Job", "EmpView1" }, pageDef.Bindings.Select(b => b.Id));
-            Assert.Equal("10", pageDef.Parameters.Single(p => p.Id == "deptId").Value);
+            Assert.Equal(new[] { "EmployeesView1", "LastName", "Salary", "HireDate", "DepartmentId", "CreateInsert", "Delete", "Commit" }, pageDef.Bindings.Select(b => b.Id));
+            Assert.Equal("0", pageDef.Parameters.Single(p => p.Id == "MinSalary").Value);
 
             // Ids match ignoring case, types exactly.
-            PageDefBindingTree tree = (PageDefBindingTree)pageDef.FindBinding("empview1", typeof(PageDefBindingTree));
-            Assert.Equal("model.EmpView", tree.NodeDefinitions.Single().DefName);
-            Assert.Equal(new[] { "Empno", "Ename" }, tree.NodeDefinitions.Single().Items.Select(i => i.Value));
-            Assert.Equal(new[] { "CLERK", "MANAGER" }, ((PageDefBindingList)pageDef.FindBinding("Job", typeof(PageDefBindingList))).List);
-            Assert.Equal("Ename", ((PageDefBindingAttributeValues)pageDef.FindBinding("Ename", typeof(PageDefBindingAttributeValues))).Value);
-            Assert.Null(pageDef.FindBinding("Job", typeof(PageDefBindingAction)));
+            PageDefBindingTree tree = (PageDefBindingTree)pageDef.FindBinding("employeesview1", typeof(PageDefBindingTree));
+            Assert.Equal("model.EmployeesView", tree.NodeDefinitions.Single().DefName);
+            Assert.Equal(new[] { "EmployeeId", "LastName", "Salary", "HireDate", "DepartmentId" }, tree.NodeDefinitions.Single().Items.Select(i => i.Value));
+            // A list fed by an iterator has its attribute but no static values.
+            PageDefBindingList departments = (PageDefBindingList)pageDef.FindBinding("DepartmentId", typeof(PageDefBindingList));
+            Assert.Equal(new[] { "DepartmentId" }, departments.AttrNames);
+            Assert.Null(departments.List);
+            Assert.Equal("Salary", ((PageDefBindingAttributeValues)pageDef.FindBinding("Salary", typeof(PageDefBindingAttributeValues))).Value);
+            Assert.Null(pageDef.FindBinding("Salary", typeof(PageDefBindingAction)));
+
+            // Table bindings are known but not loaded.
+            PageDef departmentsPage = project.GetPageDefinition("view_DepartmentsPageDef");
+            Assert.True(departmentsPage.IsValid);
+            Assert.Equal(new[] { "CreateInsert", "Delete", "Commit" }, departmentsPage.Bindings.Select(b => b.Id));
         }
 
         [Fact]
