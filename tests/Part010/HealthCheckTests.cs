@@ -120,7 +120,7 @@ namespace Tests.Part010
             string disabledItems = OfficeKey + @"\Excel\Resiliency\DisabledItems";
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(disabledItems))
             {
-                byte[] item = System.Text.Encoding.Unicode.GetBytes(@"c:\addins\oracle adf desktop integration add-in for excel.vsto");
+                byte[] item = System.Text.Encoding.Unicode.GetBytes(@"c:\addins\" + AdfdiInstallationChecker.ProductNameForSearch[0].ToLowerInvariant() + ".vsto");
                 key.SetValue("1A2B", item, RegistryValueKind.Binary);
             }
             HealthCheckReport report = new HealthCheckReport();
