@@ -135,6 +135,8 @@ namespace oracle.adf.client.windows.excel.client
         {
             SafeExcelEventHandler.Invoke<string>(
                 RTProxy.SetWebAppRoot, webAppRoot);
+            // The workbook was initialized again: the runtime tab is rebuilt, as after the Settings command.
+            Globals.Ribbons.AdfdiRibbon.Refresh(WorkbookManager.Instance.GetRibbonState());
         }
 
         /// <summary>

@@ -145,7 +145,7 @@ namespace oracle.adf.client.windows.excel.designtime {
         });
 
       WorkbookStartupInfo startupInfo = new WorkbookStartupInfo(m_targetWorkbook);
-      startupInfo.Mode = StartupMode.None;
+      startupInfo.Mode = StartupMode.Runtime;
       SetPublishedVersion(m_targetWorkbook, startupInfo);
 
       // Reserved sheets are very-hidden last, after all content and settings edits, and only then

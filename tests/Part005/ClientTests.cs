@@ -24,8 +24,20 @@ namespace Tests.Part005
         public readonly Microsoft.Office.Tools.AddInBase AddIn;
         public readonly RibbonBase Ribbon;
 
+        /// <summary>The add-in loaded first: every test class that asks for the fixture shares it, as Globals hold one ribbon.</summary>
+        private static AddInFixture s_loaded;
+
         public AddInFixture()
         {
+            if (s_loaded != null)
+            {
+                App = s_loaded.App;
+                Factory = s_loaded.Factory;
+                AddIn = s_loaded.AddIn;
+                Ribbon = s_loaded.Ribbon;
+                return;
+            }
+            s_loaded = this;
             // Excel's Hwnd is its main window, the owner of the add-in's dialogs.
             App.Hwnd = new Form().Handle.ToInt32();
             AddIn = new ThisAddIn(Factory, App);

@@ -67,7 +67,7 @@ namespace Tests.Part007
 
                 ExcelWorkbook published = ExcelApplication.Instance.OpenWorkbook(target, true);
                 WorkbookStartupInfo info = new WorkbookStartupInfo(published);
-                Assert.Equal(StartupMode.None, info.Mode);
+                Assert.Equal(StartupMode.Runtime, info.Mode);
                 Assert.False(string.IsNullOrEmpty(info.PublishedVersion));
                 WorkbookSettings settings = new WorkbookSettings(new UIMetadataMgr(published).FindWorkbookMetadataItem(), info);
                 Assert.Equal(string.Empty, settings.ApplicationHomeFolder ?? string.Empty);

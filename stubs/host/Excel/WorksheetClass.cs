@@ -488,7 +488,7 @@ namespace Microsoft.Office.Interop.Excel
             Tidy(r, c);
         }
 
-        private static readonly string[] DateInputs = { "yyyy-MM-dd", "yyyy-MM-dd HH:mm", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-ddTHH:mm:ss", "M/d/yyyy", "M/d/yyyy H:mm", "M/d/yyyy H:mm:ss" };
+        private static readonly string[] DateInputs = { "yyyy-MM-dd", "yyyy-MM-dd HH:mm", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-ddTHH:mm:ss", "M/d/yyyy", "M/d/yyyy H:mm", "M/d/yyyy H:mm:ss", "M/d/yyyy h:mm tt", "M/d/yyyy h:mm:ss tt" };
 
         /// <summary>A cell formatted as text ("@") keeps what is written into it as text, as in Excel.</summary>
         private bool IsTextFormatted(int r, int c) => (Fmt(r, c, x => x.NumberFormat) ?? Book.StyleOf(Fmt(r, c, x => x.Style)).NumberFormat) == "@";
