@@ -10,6 +10,7 @@
 #define _GNU_SOURCE
 #include <ctype.h>
 #include <errno.h>
+#include <poll.h>
 #include <netdb.h>
 #include <pthread.h>
 #include <stdint.h>
@@ -305,6 +306,18 @@ EXPORT BOOL InternetCloseHandle(handle *h)
 
 /* ---- one exchange ---- */
 
+/* Mono interrupts threads with signals (garbage collection): an interrupted connect goes on in
+   the background, and an interrupted send or recv is simply tried again. */
+static int connect_finished(int fd)
+{
+    if (errno != EINTR) return 0;
+    struct pollfd p = { fd, POLLOUT, 0 };
+    int n, soerr = 0;
+    socklen_t len = sizeof soerr;
+    do { n = poll(&p, 1, 120000); } while (n < 0 && errno == EINTR);
+    return n == 1 && getsockopt(fd, SOL_SOCKET, SO_ERROR, &soerr, &len) == 0 && soerr == 0;
+}
+
 static int connect_to(const char *host, unsigned port, int *err)
 {
     struct addrinfo hints, *res, *ai;
@@ -317,7 +330,7 @@ static int connect_to(const char *host, unsigned port, int *err)
     int fd = -1;
     for (ai = res; ai && fd < 0; ai = ai->ai_next) {
         fd = socket(ai->ai_family, ai->ai_socktype, ai->ai_protocol);
-        if (fd >= 0 && connect(fd, ai->ai_addr, ai->ai_addrlen) != 0) { close(fd); fd = -1; }
+        if (fd >= 0 && connect(fd, ai->ai_addr, ai->ai_addrlen) != 0 && !connect_finished(fd)) { close(fd); fd = -1; }
     }
     freeaddrinfo(res);
     if (fd < 0) { *err = ERROR_INTERNET_CANNOT_CONNECT; return -1; }
@@ -411,6 +424,7 @@ EXPORT BOOL HttpSendRequestW(handle *h, const WCHAR *headers, int headersLength,
     if (fd < 0) { free(req.p); errno = err; return 0; }
     for (size_t sent = 0; sent < req.len;) {
         ssize_t n = send(fd, req.p + sent, req.len - sent, MSG_NOSIGNAL);
+        if (n < 0 && errno == EINTR) continue;
         if (n <= 0) { close(fd); free(req.p); errno = ERROR_INTERNET_CONNECTION_RESET; return 0; }
         sent += (size_t)n;
     }
@@ -420,6 +434,7 @@ EXPORT BOOL HttpSendRequestW(handle *h, const WCHAR *headers, int headersLength,
     char chunk[8192];
     for (;;) {
         ssize_t n = recv(fd, chunk, sizeof chunk, 0);
+        if (n < 0 && errno == EINTR) continue;
         if (n == 0) break;
         if (n < 0) {
             int timeout = errno == EAGAIN || errno == EWOULDBLOCK;
