@@ -43,14 +43,6 @@ namespace oracle.adf.client.windows.common
         }
 
         /// <summary>
-        /// Short product name, e.g. for the browser control's data folder.
-        /// </summary>
-        public virtual string ProductShortName
-        {
-            get { return AdfdiConstants.AdfdiProductShortName; }
-        }
-
-        /// <summary>
         /// Whether dialogs take the updated look (AdfdiForm.ApplyUpdatedLook). The base class keeps
         /// the classic look; subclasses override this to change it.
         /// </summary>

@@ -4,7 +4,6 @@
  * form was shown).
  */
 using System.Collections.Generic;
-using System.Globalization;
 
 namespace oracle.adf.client.windows.common
 {
@@ -26,49 +25,6 @@ namespace oracle.adf.client.windows.common
             {
                 m_values[name] = value;
             }
-        }
-
-        /// <summary>
-        /// True if the property has been set.
-        /// </summary>
-        public bool Exists(string name)
-        {
-            lock (m_values)
-            {
-                return m_values.ContainsKey(name);
-            }
-        }
-
-        /// <summary>
-        /// The value, or null if the property has not been set.
-        /// </summary>
-        public string GetValue(string name)
-        {
-            string value;
-            TryGetValue(name, out value);
-            return value;
-        }
-
-        /// <summary>
-        /// Gets the value if the property has been set.
-        /// </summary>
-        public bool TryGetValue(string name, out string value)
-        {
-            lock (m_values)
-            {
-                return m_values.TryGetValue(name, out value);
-            }
-        }
-
-        /// <summary>
-        /// Gets the value as an integer if it has been set and is one.
-        /// </summary>
-        public bool TryGetInt(string name, out int value)
-        {
-            string text;
-            value = 0;
-            return TryGetValue(name, out text) &&
-                int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
         }
     }
 }
