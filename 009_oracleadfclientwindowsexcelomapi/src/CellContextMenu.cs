@@ -5,7 +5,8 @@
  * Activation hooks per-workbook events, while deactivation unhooks them and hides the buttons.
  * HandleSheetBeforeRightClick sets visibility from IsMenuAppropriate, and
  * HandleCommandBarButtonClick passes a button's tag to InvokeCommand only while this workbook is
- * active. Terminate unhooks everything and hides the buttons but leaves them on the menu.
+ * active; AddContextMenuItem joins it to each button's Click. Terminate unhooks everything, the
+ * Click handlers too, and hides the buttons but leaves them on the menu.
  */
 using System;
 using System.Collections.Generic;
@@ -96,6 +97,11 @@ namespace oracle.adf.client.windows.excel.om.api
             // Unhooking first stops further activation events; DeactivateContextMenu then hides
             // the buttons, which stay on the command bar.
             DeactivateContextMenu();
+            // A later menu for the same workbook reuses the buttons and joins its own handler.
+            foreach (CommandBarButton item in m_componentContextMenuItems)
+            {
+                item.Click -= HandleCommandBarButtonClick;
+            }
 
             Logger.CommonLogger.LogVerbose("Terminated context menu");
         }
@@ -243,6 +249,7 @@ namespace oracle.adf.client.windows.excel.om.api
 
             if(item != null)
             {
+                item.Click += HandleCommandBarButtonClick;
                 m_componentContextMenuItems.Add(item);
                 return;
             }
@@ -254,6 +261,7 @@ namespace oracle.adf.client.windows.excel.om.api
             item.Tag = commandName;
             item.Caption = caption;
             item.Style = MsoButtonStyle.msoButtonCaption;
+            item.Click += HandleCommandBarButtonClick;
             m_componentContextMenuItems.Add(item);
 
             Logger.CommonLogger.LogVerbose("Added cell context menu item: {0}", commandName);

@@ -221,8 +221,7 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
                   // VSTA leftover key value
                   if (productNameValue.IndexOf(ProductNameForSearch[i]) >= 0)
                   {
-                    HealthCheckLogger.Logger.LogToReport(
-                      StringHelper.SafeFormat("Leftover key found: {0} with ProductName={1}", childKey.Name, productNameValue));
+                    HealthCheckLogger.Logger.LogToReport("Leftover key found: {0} with ProductName={1}", childKey.Name, productNameValue);
 
                     // VSTA leftover key found add into found list
                     foundKeys.Add(currChildKeyName);

@@ -224,6 +224,25 @@ namespace Tests.Part009
         }
 
         [Fact]
+        public void ClickingTheMenuItemInvokesItsCommandOnceOnTheLiveMenu()
+        {
+            Excel.Application app;
+            ExcelWorksheet sheet = NewSheet(out app);
+            var first = new TestContextMenu(sheet.Workbook);
+            var button = (Microsoft.Office.Core.CommandBarButtonClass)app.CommandBars["Cell"].FindControl(Tag: "_test_cmd");
+
+            button.PerformClick();
+            Assert.Equal(new[] { "_test_cmd" }, first.Invoked);
+
+            // A new menu for the same workbook (as after test mode) reuses the button.
+            first.Terminate();
+            var second = new TestContextMenu(sheet.Workbook);
+            button.PerformClick();
+            Assert.Single(first.Invoked);
+            Assert.Equal(new[] { "_test_cmd" }, second.Invoked);
+        }
+
+        [Fact]
         public void RuntimeShutdownOfAWorkbookReachesItsSubscribers()
         {
             Excel.Application app;

@@ -30,6 +30,7 @@ namespace Tests.Part010
             Registry.LocalMachine.DeleteSubKeyTree(OfficeKey, false);
             Registry.CurrentUser.DeleteSubKeyTree(OfficeKey, false);
             Registry.CurrentUser.DeleteSubKeyTree(AddinKey, false);
+            Registry.CurrentUser.DeleteSubKeyTree(VstaKey, false);
             Directory.Delete(m_dir, true);
         }
 
@@ -64,6 +65,18 @@ namespace Tests.Part010
             string report = WriteReport();
             Assert.StartsWith("...Succeeded", ResultOf(report, "Microsoft .NET Framework 4"));
             Assert.Contains("4.8 or later", report);
+        }
+
+        private const string VstaKey = @"Software\Microsoft\VSTA\Solutions";
+
+        [Fact]
+        public void ReportFindsALeftoverKeyWhoseNameHasBraces()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(VstaKey + @"\{1A2B3C4D-0000-0000-0000-000000000000}"))
+            {
+                key.SetValue("ProductName", AdfdiInstallationChecker.ProductNameForSearch[0]);
+            }
+            Assert.Equal("...Failed\tLeftover registry keys found", ResultOf(WriteReport(), "Oracle ADF Desktop Integration Add-in for Excel installed"));
         }
 
         private const string AddinKey = @"Software\Microsoft\Office\Excel\Addins\Oracle.AdfdiExcelAddin";
