@@ -4,7 +4,8 @@
  * row of each iterator per binding container, and its savepoints. A binding container is answered
  * from its page definition: metadata, data (the current row of each row binding), list data, and
  * the changes a request carries (current row, attribute values, list selections, actions: create
- * and delete a row, commit, rollback, navigation), in the order they come. Values travel URL-encoded.
+ * and delete a row, commit, rollback, navigation), in the order they come, then checks the rows it
+ * changed (mandatory attributes, keys) and answers their errors. Values travel URL-encoded.
  */
 using System;
 using System.Collections.Generic;
@@ -103,6 +104,7 @@ namespace ServerStandIn
         private readonly PageDefinition m_pageDef;
         private readonly string m_id;
         private readonly List<XElement> m_errors = new List<XElement>();
+        private readonly List<KeyValuePair<ViewObject, Row>> m_changedRows = new List<KeyValuePair<ViewObject, Row>>();
 
         public BindingContainerHandler(SampleModel model, Session session, string bcId)
         {
@@ -426,6 +428,7 @@ namespace ServerStandIn
             {
                 row.Values[attrId] = canonical;
                 m_session.Dirty = true;
+                m_changedRows.Add(new KeyValuePair<ViewObject, Row>(vo, row));
             }
         }
 
@@ -564,14 +567,37 @@ namespace ServerStandIn
             }
         }
 
+        private void CheckMandatory(ViewObject vo, Row row)
+        {
+            foreach (AttrDef a in vo.Attributes.Where(a => a.Mandatory && row.Get(a.Id) == null))
+                AddError(JboValidationException, "Attribute " + a.Id + " in " + vo.Name + " is required.", row, a.Id);
+        }
+
+        /// <summary>Validates the rows a request changed, as the server does before it answers: each row's errors come back with its own reply.</summary>
+        private void ValidateChangedRows()
+        {
+            foreach (var changed in m_changedRows.Distinct())
+            {
+                ViewObject vo = changed.Key;
+                Row row = changed.Value;
+                if (!vo.Rows.Contains(row) || m_session.View(m_model, vo.Name) != vo)
+                    continue;
+                CheckMandatory(vo, row);
+                string key = vo.KeyAttribute == null ? null : row.Get(vo.KeyAttribute);
+                if (key != null && vo.Rows.Any(r => r != row && r.Get(vo.KeyAttribute) == key))
+                    AddError("oracle.jbo.TooManyObjectsException", "Another row of " + vo.Name + " has the key " + key + ".", row, vo.KeyAttribute);
+            }
+            m_changedRows.Clear();
+        }
+
         private void Commit()
         {
+            m_changedRows.Clear();
             int errors = m_errors.Count;
             foreach (ViewObject vo in m_session.Working.Values)
             {
                 foreach (Row row in vo.Rows)
-                    foreach (AttrDef a in vo.Attributes.Where(a => a.Mandatory && row.Get(a.Id) == null))
-                        AddError(JboValidationException, "Attribute " + a.Id + " in " + vo.Name + " is required.", row, a.Id);
+                    CheckMandatory(vo, row);
                 var keys = new HashSet<string>();
                 foreach (Row row in vo.Rows.Where(r => vo.KeyAttribute != null && r.Get(vo.KeyAttribute) != null))
                     if (!keys.Add(row.Get(vo.KeyAttribute)))
@@ -622,6 +648,7 @@ namespace ServerStandIn
                         break;
                 }
             }
+            ValidateChangedRows();
         }
 
         /// <summary>The items of the lists a list-data request names: row key and display value.</summary>
