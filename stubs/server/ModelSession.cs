@@ -172,6 +172,20 @@ namespace ServerStandIn
             return b;
         }
 
+        /// <summary>The list of a tree attribute: the list binding its Item Binds, over the tree's current row.</summary>
+        private PageBinding TreeList(PageBinding tree, string attrId)
+        {
+            string listId;
+            if (attrId == null || !tree.AttrLists.TryGetValue(attrId, out listId))
+                throw new ServletException("oracle.jbo.NoDefException", "List binding not found: " + tree.Id + "." + attrId);
+            PageBinding list = Binding(listId, "List");
+            return new PageBinding
+            {
+                Kind = "list", Id = attrId, Iterator = tree.Iterator, ListIterator = list.ListIterator, HasNullValue = list.HasNullValue,
+                AttrNames = new List<string> { attrId }, ListAttrNames = list.ListAttrNames, ListDisplayAttrNames = list.ListDisplayAttrNames,
+            };
+        }
+
         #endregion
 
         #region metadata
@@ -216,20 +230,29 @@ namespace ServerStandIn
                         bc.Add(new XElement("Table", new XAttribute("id", b.Id), new XElement("Attributes", AttrMetadata(b.Iterator, b.AttrNames))));
                         break;
                     case "tree":
-                        bc.Add(new XElement("Tree", new XAttribute("id", b.Id),
-                            new XElement("TreeNode", new XAttribute("id", b.NodeId), new XElement("Attributes", AttrMetadata(b.Iterator, b.AttrNames)))));
+                        var node = new XElement("TreeNode", new XAttribute("id", b.NodeId), new XElement("Attributes", AttrMetadata(b.Iterator, b.AttrNames)));
+                        foreach (XElement attr in node.Element("Attributes").Elements().Where(a => b.AttrLists.ContainsKey((string)a.Attribute("id"))))
+                            attr.Add(new XAttribute("hasLov", "true"));
+                        if (b.AttrLists.Count > 0)
+                            node.Add(new XElement("Region", new XAttribute("id", b.NodeId), b.AttrLists.Keys.Select(a => ListMetadata(TreeList(b, a)))));
+                        bc.Add(new XElement("Tree", new XAttribute("id", b.Id), node));
                         break;
                     case "list":
-                        var list = new XElement("List", new XAttribute("id", b.Id),
-                            new XElement("Attributes", AttrMetadata(b.ListIterator, b.ListAttrNames.Take(1))),
-                            new XElement("SourceAttributes", AttrMetadata(b.Iterator, b.AttrNames.Take(1))));
-                        if (b.HasNullValue)
-                            list.Add(new XAttribute("hasNullValue", "true"));
-                        bc.Add(list);
+                        bc.Add(ListMetadata(b));
                         break;
                 }
             }
             return bc;
+        }
+
+        private XElement ListMetadata(PageBinding b)
+        {
+            var list = new XElement("List", new XAttribute("id", b.Id),
+                new XElement("Attributes", AttrMetadata(b.ListIterator, b.ListAttrNames.Take(1))),
+                new XElement("SourceAttributes", AttrMetadata(b.Iterator, b.AttrNames.Take(1))));
+            if (b.HasNullValue)
+                list.Add(new XAttribute("hasNullValue", "true"));
+            return list;
         }
 
         #endregion
@@ -636,7 +659,11 @@ namespace ServerStandIn
                     case "Tree":
                         PageBinding tree = Binding(id, "Tree");
                         foreach (XElement node in e.Elements("TreeNode"))
+                        {
                             ApplyRange(node, tree);
+                            foreach (XElement treeList in node.Elements("Region").Elements("List"))
+                                ApplyList(treeList, TreeList(tree, (string)treeList.Attribute("id")));
+                        }
                         break;
                     case "List":
                         PageBinding list = Binding(id, "List");
@@ -657,7 +684,8 @@ namespace ServerStandIn
             var bc = new XElement("BindingContainer", new XAttribute("id", m_id));
             foreach (XElement e in request.Elements("List"))
             {
-                PageBinding b = Binding((string)e.Attribute("id"), "List");
+                XElement tree = e.Element("Tree");
+                PageBinding b = tree == null ? Binding((string)e.Attribute("id"), "List") : TreeList(Binding((string)tree.Attribute("id"), "Tree"), (string)e.Attribute("id"));
                 CheckRowLimit(e, b.ListIterator);
                 ViewObject vo = IteratorView(b.ListIterator);
                 List<string> display = b.ListDisplayAttrNames.Count > 0 ? b.ListDisplayAttrNames : b.ListAttrNames;

@@ -66,6 +66,7 @@ namespace ServerStandIn
         public List<string> AttrNames = new List<string>();
         public List<string> ListAttrNames = new List<string>();
         public List<string> ListDisplayAttrNames = new List<string>();
+        public Dictionary<string, string> AttrLists = new Dictionary<string, string>();   // tree attribute -> list binding it Binds
     }
 
     /// <summary>A page definition: the binding container a client works with.</summary>
@@ -179,6 +180,8 @@ namespace ServerStandIn
                             AttrNames = Items(e, "AttrNames"),
                             ListAttrNames = Items(e, "ListAttrNames"),
                             ListDisplayAttrNames = Items(e, "ListDisplayAttrNames"),
+                            AttrLists = node == null ? new Dictionary<string, string>() : node.Descendants().Where(i => i.Name.LocalName == "Item" && i.Attribute("Binds") != null)
+                                .ToDictionary(i => (string)i.Attribute("Value"), i => (string)i.Attribute("Binds")),
                         });
                     }
                 }

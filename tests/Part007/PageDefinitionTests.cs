@@ -66,10 +66,10 @@ namespace Tests.Part007
             Assert.Equal("Salary", ((PageDefBindingAttributeValues)pageDef.FindBinding("Salary", typeof(PageDefBindingAttributeValues))).Value);
             Assert.Null(pageDef.FindBinding("Salary", typeof(PageDefBindingAction)));
 
-            // Table bindings are known but not loaded.
+            // The departments are a tree as well.
             PageDef departmentsPage = project.GetPageDefinition("view_DepartmentsPageDef");
             Assert.True(departmentsPage.IsValid);
-            Assert.Equal(new[] { "CreateInsert", "Delete", "Commit" }, departmentsPage.Bindings.Select(b => b.Id));
+            Assert.Equal(new[] { "DepartmentsView1", "CreateInsert", "Delete", "Commit" }, departmentsPage.Bindings.Select(b => b.Id));
         }
 
         [Fact]
