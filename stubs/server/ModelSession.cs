@@ -2,7 +2,8 @@
  * Stand-in for the server web application (stubs/server): one user session and the binding
  * containers it serves. A session works on its own copies of the view objects, keeps the current
  * row of each iterator per binding container, and its savepoints. A binding container is answered
- * from its page definition: metadata, data (the current row of each row binding), list data, and
+ * from its page definition: metadata, data (the current row of each row binding), list data (of the
+ * list bindings, and of tree attributes whose Item Binds a list binding), and
  * the changes a request carries (current row, attribute values, list selections, actions: create
  * and delete a row, commit, rollback, navigation), in the order they come, then checks the rows it
  * changed (mandatory attributes, keys) and answers their errors. Values travel URL-encoded.
@@ -326,22 +327,30 @@ namespace ServerStandIn
                         bc.Add(RangeXml("Table", b.Id, b));
                         break;
                     case "tree":
-                        bc.Add(new XElement("Tree", new XAttribute("id", b.Id), RangeXml("TreeNode", b.NodeId, b)));
+                        XElement node = RangeXml("TreeNode", b.NodeId, b);
+                        if (b.AttrLists.Count > 0)
+                            node.Add(new XElement("Region", new XAttribute("id", b.NodeId), b.AttrLists.Keys.Select(a => ListXml(TreeList(b, a)))));
+                        bc.Add(new XElement("Tree", new XAttribute("id", b.Id), node));
                         break;
                     case "list":
-                        ViewObject listVo = IteratorView(b.ListIterator);
-                        int index = ListIndex(b);
-                        var list = new XElement("List", new XAttribute("id", b.Id),
-                            new XAttribute("rowCount", listVo.Rows.Count.ToString(CultureInfo.InvariantCulture)),
-                            new XAttribute("currentRow", index.ToString(CultureInfo.InvariantCulture)));
-                        if (index >= 0)
-                            list.Add(RowXml(listVo.Rows[index], b.ListAttrNames.Take(1)));
-                        bc.Add(list);
+                        bc.Add(ListXml(b));
                         break;
                 }
             }
             bc.Add(m_errors);
             return bc;
+        }
+
+        private XElement ListXml(PageBinding b)
+        {
+            ViewObject listVo = IteratorView(b.ListIterator);
+            int index = ListIndex(b);
+            var list = new XElement("List", new XAttribute("id", b.Id),
+                new XAttribute("rowCount", listVo.Rows.Count.ToString(CultureInfo.InvariantCulture)),
+                new XAttribute("currentRow", index.ToString(CultureInfo.InvariantCulture)));
+            if (index >= 0)
+                list.Add(RowXml(listVo.Rows[index], b.ListAttrNames.Take(1)));
+            return list;
         }
 
         #endregion

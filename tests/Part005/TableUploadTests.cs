@@ -1,0 +1,143 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Office.Tools.Ribbon;
+using oracle.adf.client.windows.excel.client;
+using oracle.adf.client.windows.excel.common;
+using oracle.adf.client.windows.excel.common.compdef;
+using oracle.adf.client.windows.excel.designtime;
+using oracle.adf.client.windows.excel.designtime.pagedef;
+using oracle.adf.client.windows.excel.designtime.propertysheet;
+using oracle.adf.client.windows.excel.om.api;
+using oracle.adf.client.windows.excel.runtime.uicomponent;
+using Xunit;
+using Action = System.Action;
+
+namespace Tests.Part005
+{
+    /// <summary>
+    /// Uploads of a table against the server stand-in, on workbooks designed and published with the
+    /// end-to-end tests' helpers: one the server rejects, and one with a column bound to a list.
+    /// </summary>
+    [Collection("ExcelApplication")]
+    public class TableUploadTests : IClassFixture<AddInFixture>, IClassFixture<ServerProcess>
+    {
+        private readonly AddInFixture m_addIn;
+        private readonly ServerProcess m_server;
+
+        public TableUploadTests(AddInFixture addIn, ServerProcess server)
+        {
+            m_addIn = addIn;
+            m_server = server;
+        }
+
+        private static object Call(object target, string method, params object[] args) =>
+            typeof(EndToEndTests).GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic).Invoke(target, args);
+
+        private static Func<Form, DialogResult> Edit<T>(Action<T> edit) =>
+            (Func<Form, DialogResult>)typeof(EndToEndTests).GetMethod("Edit", BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(typeof(T)).Invoke(null, new object[] { edit });
+
+        private static void Answering(Action action, Func<Form, DialogResult> answer) => Call(null, "Answering", action, answer);
+
+        private static string Cell(string address) => Convert.ToString(ExcelApplication.Instance.ActiveSheet.GetRange(address).Value2);
+
+        /// <summary>Clicks a runtime tab button in headless mode, where an error is counted, not shown; asserts there was none if asked.</summary>
+        private void Click(string label, bool noErrors = true)
+        {
+            object id = AddinConfiguration.AdfdiExcelAddinIdRuntime;
+            var automation = (IAdfdiAutomationProxy)m_addIn.App.COMAddIns.Item(ref id).Object;
+            automation.SetHeadlessMode(true);
+            try
+            {
+                automation.ResetHeadlessErrorCount();
+                ((RibbonButtonClass)m_addIn.Ribbon.Tabs.SelectMany(t => t.Groups).SelectMany(g => g.Items).OfType<RibbonButton>()
+                    .Single(b => b.Visible && b.Label == label)).PerformClick();
+                if (noErrors)
+                    automation.AssertNoHeadlessErrors();
+            }
+            finally
+            {
+                automation.ResetHeadlessErrorCount();
+                automation.SetHeadlessMode(false);
+            }
+        }
+
+        [Fact]
+        public void ARejectedUploadNamesTheServersReasonOnTheRowAndTheTable()
+        {
+            using (var e2e = new EndToEndTests(m_addIn, m_server))
+            {
+                Call(e2e, "OpenPublished", true);
+                Click("Download");
+                Assert.Equal("Kochhar", Cell("F4"));
+
+                m_addIn.App.UserEdit(m_addIn.App.ActiveSheet.Range["F4"], null);
+                Click("Upload", false);
+
+                Assert.Equal("Row update failed.", Cell("D4"));
+                var grid = (RTDataEntryGrid)WorkbookManager.Instance.CurrentAdfdiWorkbook.RuntimeController.GetActiveDIWorksheet().SheetComponents.Tables.Single();
+                grid.SetRowOffset(1);
+                Assert.Contains(grid.RowErrorsCache.GetCurrentRowSyncErrors(), m => m.Summary.Contains("LastName") && m.Summary.Contains("required"));
+                Assert.NotNull(grid.RowErrorsCache.TableErrors);
+                Assert.Contains(grid.RowErrorsCache.TableErrors, m => m.Summary.Contains("LastName") && m.Summary.Contains("required"));
+            }
+        }
+
+        [Fact]
+        public void ATableColumnBoundToAListDownloadsShowsTheListAndUploadsAPickedValue()
+        {
+            using (var e2e = new EndToEndTests(m_addIn, m_server))
+            {
+                // As the end-to-end tests design their table, with the DepartmentId column a list.
+                string dir = (string)typeof(EndToEndTests).GetField("m_dir", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(e2e);
+                Call(null, "CopyTree", Tests.Part007.PageDefinitionTests.SampleAppHome(), dir);
+                m_addIn.App.Workbooks.Add();
+                Action<string, Func<Form, DialogResult>> click = (name, answer) => Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>(name)).PerformClick, answer);
+                click("m_workbookPropsButton", Edit<Workbook>(w =>
+                {
+                    w.ApplicationHomeFolder = dir;
+                    w.Project.Value = "ViewController";
+                    w.WebPagesFolder = Path.Combine("ViewController", "public_html");
+                    w.WebAppRoot = m_server.WebAppRoot;
+                }));
+                WorkbookDesigner designer = WorkbookManager.Instance.CurrentAdfdiWorkbook.Designer;
+                click("m_worksheetPropsButton", Edit<Worksheet>(w => w.PageDef = new PageDefFile { PageDef = "view_EmployeesPageDef" }));
+                ExcelRange origin = ExcelApplication.Instance.ActiveSheet.GetRange("B2");
+                origin.Select();
+                var pickTable = (Func<Form, DialogResult>)typeof(EndToEndTests).GetProperty("PickTable", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                Answering(() => designer.ComponentManager.InsertBinding(origin, designer.CurrentPageDef.FindBinding("EmployeesView1", typeof(PageDefBindingTree))), f =>
+                {
+                    var table = f is BasePropertyEditorDialog ? ((BasePropertyEditorDialog)f).SelectedObject as Table : null;
+                    if (table != null)
+                    {
+                        table.Columns.Single(c => c.ID == "DepartmentId").UpdateComponent = new TreeNodeList
+                        {
+                            List = new TreeNodeAttributeExpression { Value = "#{row.bindings.DepartmentId.inputValue}" },
+                            ReadOnly = new BooleanExpression { Value = BooleanExpression.FalseValue },
+                        };
+                    }
+                    return pickTable(f);
+                });
+                string tableId = designer.ComponentManager.FindIntersectingComponentsByRange(origin).Single().Id;
+                click("m_worksheetPropsButton", Edit<Worksheet>(w => w.MenuItems = new[] { "Download", "Upload" }.Select(m => (WorksheetMenuItem)Call(null, "MenuItem", tableId, m)).ToArray()));
+                string published = Path.Combine(dir, "published.xlsx");
+                Answering(new CommandLinePublishHelper(ExcelApplication.Instance.ActiveWorkbook, published).Publish, f => DialogResult.OK);
+                Answering(() => m_addIn.App.Workbooks.Open(published), f => f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.OK);
+
+                Click("Download");
+                Assert.Equal("60", Cell("I5"));
+                Assert.StartsWith("=LOV_", (string)m_addIn.App.ActiveSheet.Range["I5"].Validation.Formula1);
+
+                m_addIn.App.UserEdit(m_addIn.App.ActiveSheet.Range["I5"], "Executive");
+                Click("Upload");
+                Assert.Equal("Row updated.", Cell("D5"));
+                Click("Logout");
+                ExcelApplication.Instance.ActiveSheet.GetRange("I5").Value2 = null;
+                Click("Download");
+                Assert.Equal("90", Cell("I5"));
+            }
+        }
+    }
+}
