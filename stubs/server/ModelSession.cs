@@ -2,9 +2,11 @@
  * Stand-in for the server web application (stubs/server): one user session and the binding
  * containers it serves. A session works on its own copies of the view objects, keeps the current
  * row of each iterator per binding container, and its savepoints. A binding container is answered
- * from its page definition: metadata, data (the current row of each row binding), list data, and
+ * from its page definition: metadata, data (the current row of each row binding), list data (of the
+ * list bindings, and of tree attributes whose Item Binds a list binding), and
  * the changes a request carries (current row, attribute values, list selections, actions: create
- * and delete a row, commit, rollback, navigation), in the order they come. Values travel URL-encoded.
+ * and delete a row, commit, rollback, navigation), in the order they come, then checks the rows it
+ * changed (mandatory attributes, keys) and answers their errors. Values travel URL-encoded.
  */
 using System;
 using System.Collections.Generic;
@@ -103,6 +105,7 @@ namespace ServerStandIn
         private readonly PageDefinition m_pageDef;
         private readonly string m_id;
         private readonly List<XElement> m_errors = new List<XElement>();
+        private readonly List<KeyValuePair<ViewObject, Row>> m_changedRows = new List<KeyValuePair<ViewObject, Row>>();
 
         public BindingContainerHandler(SampleModel model, Session session, string bcId)
         {
@@ -170,6 +173,20 @@ namespace ServerStandIn
             return b;
         }
 
+        /// <summary>The list of a tree attribute: the list binding its Item Binds, over the tree's current row.</summary>
+        private PageBinding TreeList(PageBinding tree, string attrId)
+        {
+            string listId;
+            if (attrId == null || !tree.AttrLists.TryGetValue(attrId, out listId))
+                throw new ServletException("oracle.jbo.NoDefException", "List binding not found: " + tree.Id + "." + attrId);
+            PageBinding list = Binding(listId, "List");
+            return new PageBinding
+            {
+                Kind = "list", Id = attrId, Iterator = tree.Iterator, ListIterator = list.ListIterator, HasNullValue = list.HasNullValue,
+                AttrNames = new List<string> { attrId }, ListAttrNames = list.ListAttrNames, ListDisplayAttrNames = list.ListDisplayAttrNames,
+            };
+        }
+
         #endregion
 
         #region metadata
@@ -214,20 +231,29 @@ namespace ServerStandIn
                         bc.Add(new XElement("Table", new XAttribute("id", b.Id), new XElement("Attributes", AttrMetadata(b.Iterator, b.AttrNames))));
                         break;
                     case "tree":
-                        bc.Add(new XElement("Tree", new XAttribute("id", b.Id),
-                            new XElement("TreeNode", new XAttribute("id", b.NodeId), new XElement("Attributes", AttrMetadata(b.Iterator, b.AttrNames)))));
+                        var node = new XElement("TreeNode", new XAttribute("id", b.NodeId), new XElement("Attributes", AttrMetadata(b.Iterator, b.AttrNames)));
+                        foreach (XElement attr in node.Element("Attributes").Elements().Where(a => b.AttrLists.ContainsKey((string)a.Attribute("id"))))
+                            attr.Add(new XAttribute("hasLov", "true"));
+                        if (b.AttrLists.Count > 0)
+                            node.Add(new XElement("Region", new XAttribute("id", b.NodeId), b.AttrLists.Keys.Select(a => ListMetadata(TreeList(b, a)))));
+                        bc.Add(new XElement("Tree", new XAttribute("id", b.Id), node));
                         break;
                     case "list":
-                        var list = new XElement("List", new XAttribute("id", b.Id),
-                            new XElement("Attributes", AttrMetadata(b.ListIterator, b.ListAttrNames.Take(1))),
-                            new XElement("SourceAttributes", AttrMetadata(b.Iterator, b.AttrNames.Take(1))));
-                        if (b.HasNullValue)
-                            list.Add(new XAttribute("hasNullValue", "true"));
-                        bc.Add(list);
+                        bc.Add(ListMetadata(b));
                         break;
                 }
             }
             return bc;
+        }
+
+        private XElement ListMetadata(PageBinding b)
+        {
+            var list = new XElement("List", new XAttribute("id", b.Id),
+                new XElement("Attributes", AttrMetadata(b.ListIterator, b.ListAttrNames.Take(1))),
+                new XElement("SourceAttributes", AttrMetadata(b.Iterator, b.AttrNames.Take(1))));
+            if (b.HasNullValue)
+                list.Add(new XAttribute("hasNullValue", "true"));
+            return list;
         }
 
         #endregion
@@ -301,22 +327,30 @@ namespace ServerStandIn
                         bc.Add(RangeXml("Table", b.Id, b));
                         break;
                     case "tree":
-                        bc.Add(new XElement("Tree", new XAttribute("id", b.Id), RangeXml("TreeNode", b.NodeId, b)));
+                        XElement node = RangeXml("TreeNode", b.NodeId, b);
+                        if (b.AttrLists.Count > 0)
+                            node.Add(new XElement("Region", new XAttribute("id", b.NodeId), b.AttrLists.Keys.Select(a => ListXml(TreeList(b, a)))));
+                        bc.Add(new XElement("Tree", new XAttribute("id", b.Id), node));
                         break;
                     case "list":
-                        ViewObject listVo = IteratorView(b.ListIterator);
-                        int index = ListIndex(b);
-                        var list = new XElement("List", new XAttribute("id", b.Id),
-                            new XAttribute("rowCount", listVo.Rows.Count.ToString(CultureInfo.InvariantCulture)),
-                            new XAttribute("currentRow", index.ToString(CultureInfo.InvariantCulture)));
-                        if (index >= 0)
-                            list.Add(RowXml(listVo.Rows[index], b.ListAttrNames.Take(1)));
-                        bc.Add(list);
+                        bc.Add(ListXml(b));
                         break;
                 }
             }
             bc.Add(m_errors);
             return bc;
+        }
+
+        private XElement ListXml(PageBinding b)
+        {
+            ViewObject listVo = IteratorView(b.ListIterator);
+            int index = ListIndex(b);
+            var list = new XElement("List", new XAttribute("id", b.Id),
+                new XAttribute("rowCount", listVo.Rows.Count.ToString(CultureInfo.InvariantCulture)),
+                new XAttribute("currentRow", index.ToString(CultureInfo.InvariantCulture)));
+            if (index >= 0)
+                list.Add(RowXml(listVo.Rows[index], b.ListAttrNames.Take(1)));
+            return list;
         }
 
         #endregion
@@ -426,6 +460,7 @@ namespace ServerStandIn
             {
                 row.Values[attrId] = canonical;
                 m_session.Dirty = true;
+                m_changedRows.Add(new KeyValuePair<ViewObject, Row>(vo, row));
             }
         }
 
@@ -564,14 +599,37 @@ namespace ServerStandIn
             }
         }
 
+        private void CheckMandatory(ViewObject vo, Row row)
+        {
+            foreach (AttrDef a in vo.Attributes.Where(a => a.Mandatory && row.Get(a.Id) == null))
+                AddError(JboValidationException, "Attribute " + a.Id + " in " + vo.Name + " is required.", row, a.Id);
+        }
+
+        /// <summary>Validates the rows a request changed, as the server does before it answers: each row's errors come back with its own reply.</summary>
+        private void ValidateChangedRows()
+        {
+            foreach (var changed in m_changedRows.Distinct())
+            {
+                ViewObject vo = changed.Key;
+                Row row = changed.Value;
+                if (!vo.Rows.Contains(row) || m_session.View(m_model, vo.Name) != vo)
+                    continue;
+                CheckMandatory(vo, row);
+                string key = vo.KeyAttribute == null ? null : row.Get(vo.KeyAttribute);
+                if (key != null && vo.Rows.Any(r => r != row && r.Get(vo.KeyAttribute) == key))
+                    AddError("oracle.jbo.TooManyObjectsException", "Another row of " + vo.Name + " has the key " + key + ".", row, vo.KeyAttribute);
+            }
+            m_changedRows.Clear();
+        }
+
         private void Commit()
         {
+            m_changedRows.Clear();
             int errors = m_errors.Count;
             foreach (ViewObject vo in m_session.Working.Values)
             {
                 foreach (Row row in vo.Rows)
-                    foreach (AttrDef a in vo.Attributes.Where(a => a.Mandatory && row.Get(a.Id) == null))
-                        AddError(JboValidationException, "Attribute " + a.Id + " in " + vo.Name + " is required.", row, a.Id);
+                    CheckMandatory(vo, row);
                 var keys = new HashSet<string>();
                 foreach (Row row in vo.Rows.Where(r => vo.KeyAttribute != null && r.Get(vo.KeyAttribute) != null))
                     if (!keys.Add(row.Get(vo.KeyAttribute)))
@@ -610,7 +668,11 @@ namespace ServerStandIn
                     case "Tree":
                         PageBinding tree = Binding(id, "Tree");
                         foreach (XElement node in e.Elements("TreeNode"))
+                        {
                             ApplyRange(node, tree);
+                            foreach (XElement treeList in node.Elements("Region").Elements("List"))
+                                ApplyList(treeList, TreeList(tree, (string)treeList.Attribute("id")));
+                        }
                         break;
                     case "List":
                         PageBinding list = Binding(id, "List");
@@ -622,6 +684,7 @@ namespace ServerStandIn
                         break;
                 }
             }
+            ValidateChangedRows();
         }
 
         /// <summary>The items of the lists a list-data request names: row key and display value.</summary>
@@ -630,7 +693,8 @@ namespace ServerStandIn
             var bc = new XElement("BindingContainer", new XAttribute("id", m_id));
             foreach (XElement e in request.Elements("List"))
             {
-                PageBinding b = Binding((string)e.Attribute("id"), "List");
+                XElement tree = e.Element("Tree");
+                PageBinding b = tree == null ? Binding((string)e.Attribute("id"), "List") : TreeList(Binding((string)tree.Attribute("id"), "Tree"), (string)e.Attribute("id"));
                 CheckRowLimit(e, b.ListIterator);
                 ViewObject vo = IteratorView(b.ListIterator);
                 List<string> display = b.ListDisplayAttrNames.Count > 0 ? b.ListDisplayAttrNames : b.ListAttrNames;
