@@ -82,7 +82,7 @@ namespace Tests.Part005
     {
         private readonly AddInFixture m_addIn;
         private readonly ServerProcess m_server;
-        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "e2e-" + Guid.NewGuid().ToString("N"));
+        internal readonly string m_dir = Path.Combine(Path.GetTempPath(), "e2e-" + Guid.NewGuid().ToString("N"));
 
         public EndToEndTests(AddInFixture addIn, ServerProcess server)
         {
@@ -108,7 +108,7 @@ namespace Tests.Part005
         }
 
         /// <summary>Runs the action while a timer answers each modal dialog it shows with the answer given for its type.</summary>
-        private static void Answering(Action action, Func<Form, DialogResult> answer)
+        internal static void Answering(Action action, Func<Form, DialogResult> answer)
         {
             var timer = new Timer { Interval = 200 };
             timer.Tick += (s, e) =>
@@ -130,7 +130,7 @@ namespace Tests.Part005
         }
 
         /// <summary>Edits the object a property dialog shows, as a user does in its grid, and OKs it; Yes to questions.</summary>
-        private static Func<Form, DialogResult> Edit<T>(Action<T> edit) where T : class =>
+        internal static Func<Form, DialogResult> Edit<T>(Action<T> edit) where T : class =>
             f =>
             {
                 var dialog = f as BasePropertyEditorDialog;
@@ -142,7 +142,7 @@ namespace Tests.Part005
                 return f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.Cancel;
             };
 
-        private static Func<Form, DialogResult> PickTable =>
+        internal static Func<Form, DialogResult> PickTable =>
             f =>
             {
                 if (f is SelectUIComponentDialog)
@@ -164,7 +164,7 @@ namespace Tests.Part005
         private static IEnumerable<Control> AllControls(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
 
-        private static void CopyTree(string from, string to)
+        internal static void CopyTree(string from, string to)
         {
             Directory.CreateDirectory(to);
             foreach (string file in Directory.GetFiles(from))
@@ -177,7 +177,7 @@ namespace Tests.Part005
             Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>(name)).PerformClick, answer);
 
         /// <summary>A worksheet command, made as the menu items editor makes it, that runs a method of the table.</summary>
-        private static WorksheetMenuItem MenuItem(string tableId, string method)
+        internal static WorksheetMenuItem MenuItem(string tableId, string method)
         {
             WorksheetMenuItem item = XmlComponentUtils.CreateWorksheetMenuItem();
             item.ID = method;
@@ -229,7 +229,7 @@ namespace Tests.Part005
         private static string Cell(string address) => Convert.ToString(ExcelApplication.Instance.ActiveSheet.GetRange(address).Value2);
 
         /// <summary>Opens the published workbook; its sheet's first load asks to log in, and the user agrees or not.</summary>
-        private void OpenPublished(bool login)
+        internal void OpenPublished(bool login)
         {
             string published = DesignAndPublish();
             Answering(() => m_addIn.App.Workbooks.Open(published),

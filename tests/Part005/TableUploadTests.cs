@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Office.Tools.Ribbon;
 using oracle.adf.client.windows.excel.client;
@@ -33,14 +32,6 @@ namespace Tests.Part005
             m_server = server;
         }
 
-        private static object Call(object target, string method, params object[] args) =>
-            typeof(EndToEndTests).GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic).Invoke(target, args);
-
-        private static Func<Form, DialogResult> Edit<T>(Action<T> edit) =>
-            (Func<Form, DialogResult>)typeof(EndToEndTests).GetMethod("Edit", BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(typeof(T)).Invoke(null, new object[] { edit });
-
-        private static void Answering(Action action, Func<Form, DialogResult> answer) => Call(null, "Answering", action, answer);
-
         private static string Cell(string address) => Convert.ToString(ExcelApplication.Instance.ActiveSheet.GetRange(address).Value2);
 
         /// <summary>Clicks a runtime tab button in headless mode, where an error is counted, not shown; asserts there was none if asked.</summary>
@@ -69,7 +60,7 @@ namespace Tests.Part005
         {
             using (var e2e = new EndToEndTests(m_addIn, m_server))
             {
-                Call(e2e, "OpenPublished", true);
+                e2e.OpenPublished(true);
                 Click("Download");
                 Assert.Equal("Kochhar", Cell("F4"));
 
@@ -91,11 +82,11 @@ namespace Tests.Part005
             using (var e2e = new EndToEndTests(m_addIn, m_server))
             {
                 // As the end-to-end tests design their table, with the DepartmentId column a list.
-                string dir = (string)typeof(EndToEndTests).GetField("m_dir", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(e2e);
-                Call(null, "CopyTree", Tests.Part007.PageDefinitionTests.SampleAppHome(), dir);
+                string dir = e2e.m_dir;
+                EndToEndTests.CopyTree(Tests.Part007.PageDefinitionTests.SampleAppHome(), dir);
                 m_addIn.App.Workbooks.Add();
-                Action<string, Func<Form, DialogResult>> click = (name, answer) => Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>(name)).PerformClick, answer);
-                click("m_workbookPropsButton", Edit<Workbook>(w =>
+                Action<string, Func<Form, DialogResult>> click = (name, answer) => EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>(name)).PerformClick, answer);
+                click("m_workbookPropsButton", EndToEndTests.Edit<Workbook>(w =>
                 {
                     w.ApplicationHomeFolder = dir;
                     w.Project.Value = "ViewController";
@@ -103,11 +94,11 @@ namespace Tests.Part005
                     w.WebAppRoot = m_server.WebAppRoot;
                 }));
                 WorkbookDesigner designer = WorkbookManager.Instance.CurrentAdfdiWorkbook.Designer;
-                click("m_worksheetPropsButton", Edit<Worksheet>(w => w.PageDef = new PageDefFile { PageDef = "view_EmployeesPageDef" }));
+                click("m_worksheetPropsButton", EndToEndTests.Edit<Worksheet>(w => w.PageDef = new PageDefFile { PageDef = "view_EmployeesPageDef" }));
                 ExcelRange origin = ExcelApplication.Instance.ActiveSheet.GetRange("B2");
                 origin.Select();
-                var pickTable = (Func<Form, DialogResult>)typeof(EndToEndTests).GetProperty("PickTable", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-                Answering(() => designer.ComponentManager.InsertBinding(origin, designer.CurrentPageDef.FindBinding("EmployeesView1", typeof(PageDefBindingTree))), f =>
+                var pickTable = EndToEndTests.PickTable;
+                EndToEndTests.Answering(() => designer.ComponentManager.InsertBinding(origin, designer.CurrentPageDef.FindBinding("EmployeesView1", typeof(PageDefBindingTree))), f =>
                 {
                     var table = f is BasePropertyEditorDialog ? ((BasePropertyEditorDialog)f).SelectedObject as Table : null;
                     if (table != null)
@@ -121,10 +112,10 @@ namespace Tests.Part005
                     return pickTable(f);
                 });
                 string tableId = designer.ComponentManager.FindIntersectingComponentsByRange(origin).Single().Id;
-                click("m_worksheetPropsButton", Edit<Worksheet>(w => w.MenuItems = new[] { "Download", "Upload" }.Select(m => (WorksheetMenuItem)Call(null, "MenuItem", tableId, m)).ToArray()));
+                click("m_worksheetPropsButton", EndToEndTests.Edit<Worksheet>(w => w.MenuItems = new[] { "Download", "Upload" }.Select(m => EndToEndTests.MenuItem(tableId, m)).ToArray()));
                 string published = Path.Combine(dir, "published.xlsx");
-                Answering(new CommandLinePublishHelper(ExcelApplication.Instance.ActiveWorkbook, published).Publish, f => DialogResult.OK);
-                Answering(() => m_addIn.App.Workbooks.Open(published), f => f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.OK);
+                EndToEndTests.Answering(new CommandLinePublishHelper(ExcelApplication.Instance.ActiveWorkbook, published).Publish, f => DialogResult.OK);
+                EndToEndTests.Answering(() => m_addIn.App.Workbooks.Open(published), f => f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.OK);
 
                 Click("Download");
                 Assert.Equal("60", Cell("I5"));
