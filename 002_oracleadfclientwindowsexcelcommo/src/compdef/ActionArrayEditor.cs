@@ -13,12 +13,9 @@ namespace oracle.adf.client.windows.excel.common.compdef
   /// </summary>
   internal sealed class ActionArrayEditor : AdfdiArrayEditor
   {
-    private Type[] m_itemTypes;
-    public ActionArrayEditor(System.Type type)
-      : base(type)
-    {
-      // Built once per editor and returned by CreateNewItemTypes on every call.
-      m_itemTypes = new Type[]
+    // Built once per editor and returned by CreateNewItemTypes on every call. A field initializer,
+    // because Mono's CollectionEditor constructor already asks for the types.
+    private Type[] m_itemTypes = new Type[]
       {
         typeof(ADFmAction),
         typeof(ComponentAction),
@@ -26,6 +23,9 @@ namespace oracle.adf.client.windows.excel.common.compdef
         typeof(Confirmation),
         typeof(Dialog)        
       };
+    public ActionArrayEditor(System.Type type)
+      : base(type)
+    {
     }
 
     protected override Type[] CreateNewItemTypes()

@@ -56,6 +56,8 @@ namespace oracle.adf.client.windows.common_internal.design
             // The title-bar help button is turned off while the grid's own help pane is turned on
             // below.
             m_form.HelpButton = false;
+            // Mono's OK button only closes the form, which then reports Cancel to EditValue.
+            m_form.AcceptButton.DialogResult = DialogResult.OK;
 
             var pg = FindPropertyGrid(m_form.Controls);
             if (pg != null)
