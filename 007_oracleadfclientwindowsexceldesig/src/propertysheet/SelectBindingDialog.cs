@@ -93,6 +93,8 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
         {
             get
             {
+                if (m_pickedNode != null)
+                    return m_pickedNode;
                 TreeNode selectedNode = m_treeView.SelectedNode;
 
                 if (null == selectedNode || !IsInsertableNode(selectedNode))
@@ -102,6 +104,19 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
 
                 return selectedNode;
             }
+        }
+
+        /// <summary>
+        /// The node picked when OK closed the dialog; Mono clears the tree's selection once the
+        /// modal form has closed.
+        /// </summary>
+        private TreeNode m_pickedNode;
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            if (DialogResult == DialogResult.OK)
+                m_pickedNode = SelectedNode;
+            base.OnFormClosing(e);
         }
 
         /// <summary>

@@ -88,12 +88,27 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
         #endregion Construction
 
         /// <summary>
+        /// The action picked when OK closed the dialog; Mono clears the tree's selection once the
+        /// modal form has closed.
+        /// </summary>
+        private ComponentAction m_pickedAction;
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            if (this.DialogResult == DialogResult.OK)
+                m_pickedAction = this.ComponentAction;
+            base.OnFormClosing(e);
+        }
+
+        /// <summary>
         /// Get the selected component method as a candidate(valid or invalid) component action.
         /// </summary>
         internal ComponentAction ComponentAction
         {
             get
             {
+                if (m_pickedAction != null)
+                    return m_pickedAction;
                 // Returns null whenever the selection is a component node or nothing is selected.
                 if (!this.IsCurrentComponentMethod)
                     return null;
