@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using oracle.adf.client.windows.common;
 using oracle.adf.client.windows.excel.common.compdef;
 using oracle.adf.client.windows.excel.common.uimetadata;
+using oracle.adf.client.windows.excel.common.util;
 using oracle.adf.client.windows.excel.common.workbook;
 using oracle.adf.client.windows.excel.designtime;
 using oracle.adf.client.windows.excel.designtime.uicomponent;
@@ -64,29 +65,55 @@ namespace Tests.Part007
             }
         }
 
-        /// <summary>Selects the tree node at the path, as a click on it does, and presses the button.</summary>
-        private static Action<Form> Pick(string method, Func<Form, IButtonControl> button) =>
+        /// <summary>Selects the tree node, as a click on it does, and presses the button.</summary>
+        private static Action<Form> Pick(string node, Func<Form, IButtonControl> button) =>
             form =>
             {
                 TreeView tree = form.Controls.OfType<TreeView>().Single();
-                tree.SelectedNode = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == method);
+                tree.SelectedNode = tree.Nodes.Cast<TreeNode>().SelectMany(r => r.Nodes.Find(node, true).Concat(r.Nodes.Cast<TreeNode>().Where(n => n.Text == node))).First();
                 button(form).PerformClick();
             };
 
-        [Fact]
-        public void ComponentMethodPickerFillsComponentIdAndMethodFromThePickedNode()
+        /// <summary>A workbook integrated for design against the sample project, its sheet on the employees page definition.</summary>
+        private static void Designing(Action<WorkbookDesigner, ExcelWorkbook> job)
         {
             ExcelApplication.SetInteropApplication(new Excel.Application());
             ExcelWorkbook workbook = ExcelApplication.Instance.OpenNewWorkbook();
             HeadlessMode headless = ClientInfo.Instance.Headless;
             bool wasHeadless = headless.Enabled;
-            headless.Enabled = true; // the table is inserted with its initial definition, no dialog
+            headless.Enabled = true; // components are inserted with their initial definition, no dialog
             WorkbookDesigner designer = null;
             try
             {
                 WorkbookConverter.EnableWorkbook(workbook);
                 designer = new WorkbookDesigner(workbook);
                 DTWorkbookContext.Current = new DTWorkbookContext(designer);
+                designer.WorkbookSettings.ApplicationHomeFolder = PageDefinitionTests.SampleAppHome();
+                designer.WorkbookSettings.Project = "ViewController";
+                WorksheetMetadata sheet = designer.MetadataMgr.FindOrCreateWorksheetMetadataItem(workbook.ActiveSheet);
+                Worksheet def = sheet.Worksheet;
+                def.PageDef = new PageDefFile { PageDef = "view_EmployeesPageDef" };
+                sheet.Worksheet = def;
+                designer.ReloadJdevArtifacts();
+                job(designer, workbook);
+            }
+            finally
+            {
+                DTWorkbookContext.Current = null;
+                DTWorkbookContext.TableBeingEdited = null;
+                if (designer != null)
+                {
+                    designer.Dispose();
+                }
+                headless.Enabled = wasHeadless;
+            }
+        }
+
+        [Fact]
+        public void ComponentMethodPickerFillsComponentIdAndMethodFromThePickedNode()
+        {
+            Designing((designer, workbook) =>
+            {
                 workbook.ActiveSheet.GetRange("B2").Select();
                 designer.ComponentManager.InsertComponent(UIComponentList.FindPaletteItem("Table"));
                 string tableId = designer.MetadataMgr.FindMethodMetadataItems(workbook.ActiveSheet).Single().Id;
@@ -97,16 +124,22 @@ namespace Tests.Part007
 
                 Assert.Equal(tableId, Edit(action, "ComponentID", Pick("Download", f => f.AcceptButton)));
                 Assert.Equal("Download", action.Method);
-            }
-            finally
+            });
+        }
+
+        [Fact]
+        public void TreeNodeAttributePickerGivesTheExpressionOfThePickedAttribute()
+        {
+            Designing((designer, workbook) =>
             {
-                DTWorkbookContext.Current = null;
-                if (designer != null)
-                {
-                    designer.Dispose();
-                }
-                headless.Enabled = wasHeadless;
-            }
+                var table = new Table();
+                table.TreeID = new TreeBindingID { ID = "EmployeesView1" };
+                DTWorkbookContext.TableBeingEdited = table;
+
+                var picked = (TreeNodeAttributeExpression)Edit(table, "UniqueAttribute", Pick("LastName", f => f.AcceptButton));
+
+                Assert.Equal(ExpressionUtils.ConstructRowBindingExpression("LastName"), picked.Value);
+            });
         }
     }
 }
