@@ -1,7 +1,9 @@
 // Host example (not the real host): Excel's window. The ribbon's visible tabs, groups and controls are
 // buttons that raise the controls' Click; the grid shows the active sheet's cells, where editing,
-// double-click and right-click raise the sheet's events and right-click shows the Cell menu's items;
-// the sheet tabs sit below, the visible custom task panes on the right.
+// double-click and right-click raise the sheet's events and right-click shows the Cell menu's items, a
+// row header's right-click inserts or deletes the row, and a list cell offers its validation list's
+// items; the active sheet's buttons sit above the grid, the sheet tabs (with Insert Sheet) below, the
+// visible custom task panes on the right.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -28,6 +30,7 @@ namespace HostExample
         private readonly TabControl m_ribbon = new TabControl { Dock = DockStyle.Top, Height = 165 };
         private readonly DataGridView m_grid = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false, RowCount = 0 };
         private readonly FlowLayoutPanel m_sheetTabs = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 30 };
+        private readonly FlowLayoutPanel m_sheetButtons = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 30 };
         private readonly TabControl m_panes = new TabControl { Dock = DockStyle.Right, Width = 320, Visible = false };
         private readonly ToolStripStatusLabel m_status = new ToolStripStatusLabel();
         private readonly ToolStripMenuItem m_windowMenu = new ToolStripMenuItem("&Window");
@@ -61,6 +64,7 @@ namespace HostExample
             Controls.Add(m_grid);
             Controls.Add(m_panes);
             Controls.Add(m_sheetTabs);
+            Controls.Add(m_sheetButtons);
             Controls.Add(m_ribbon);
             Controls.Add(menu);
             Controls.Add(status);
@@ -296,7 +300,15 @@ namespace HostExample
                 }
                 ShowWorkbook();
             });
-            m_grid.CellClick += (s, e) => Do(() => { if (e.RowIndex >= 0 && e.ColumnIndex >= 0) { m_app.UserSelect(CellAt(e.RowIndex, e.ColumnIndex)); } });
+            m_grid.CellClick += (s, e) => Do(() =>
+            {
+                if (e.RowIndex >= 0 && e.ColumnIndex >= 0)
+                {
+                    var cell = CellAt(e.RowIndex, e.ColumnIndex);
+                    m_app.UserSelect(cell);
+                    ShowListDropDown(cell, m_grid.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false));
+                }
+            });
             m_grid.CellDoubleClick += (s, e) => Do(() =>
             {
                 if (e.RowIndex >= 0 && e.ColumnIndex >= 0 && !m_app.UserDoubleClick(CellAt(e.RowIndex, e.ColumnIndex)))
@@ -311,6 +323,82 @@ namespace HostExample
                     ShowCellMenu(m_grid.PointToClient(Cursor.Position));
                 }
             });
+            m_grid.RowHeaderMouseClick += (s, e) => Do(() =>
+            {
+                if (e.Button == MouseButtons.Right)
+                {
+                    int row = e.RowIndex + 1;
+                    m_app.UserSelect(RowAt(row));
+                    var strip = new ContextMenuStrip();
+                    strip.Items.Add("&Insert", null, (s2, e2) => Do(() => RowAt(row).Insert()));
+                    strip.Items.Add("&Delete", null, (s2, e2) => Do(() => RowAt(row).Delete()));
+                    strip.Show(m_grid, m_grid.PointToClient(Cursor.Position));
+                }
+            });
+        }
+
+        /// <summary>A sheet row, as Excel's Rows(N): its Insert and Delete shift the cells below and raise the sheet's Change.</summary>
+        internal Excel.Range RowAt(int row) => ActiveSheet.get_Range("A" + row.ToString(CultureInfo.InvariantCulture)).EntireRow;
+
+        /// <summary>The items of a cell's list validation (its comma list, or the cells or value its formula refers to); null for other cells.</summary>
+        internal static List<string> ListItems(Excel.Range cell)
+        {
+            string formula;
+            try
+            {
+                if (cell.Validation.Type != (int)Excel.XlDVType.xlValidateList)
+                {
+                    return null;
+                }
+                formula = cell.Validation.Formula1 ?? string.Empty;
+            }
+            catch (System.Runtime.InteropServices.COMException)
+            {
+                return null;
+            }
+            if (formula.StartsWith("=", StringComparison.Ordinal))
+            {
+                object source = cell.Worksheet.Evaluate(formula);
+                if (source is Excel.Range range)
+                {
+                    return range.Cast<Excel.Range>().Select(c => (string)Convert.ToString(c.Text, CultureInfo.CurrentCulture)).Where(t => t.Length > 0).ToList();
+                }
+                formula = Convert.ToString(source, CultureInfo.CurrentCulture);
+            }
+            return formula.Split(',').Select(t => t.Trim()).ToList();
+        }
+
+        /// <summary>As Excel's drop-down on a list cell: the items under the cell; picking one is the user's entry.</summary>
+        private void ShowListDropDown(Excel.Range cell, System.Drawing.Rectangle at)
+        {
+            var items = ListItems(cell);
+            if (items == null)
+            {
+                return;
+            }
+            var strip = new ContextMenuStrip();
+            foreach (string item in items)
+            {
+                strip.Items.Add(item, null, (s, e) => Do(() =>
+                {
+                    if (!m_app.UserEdit(cell, item))
+                    {
+                        m_status.Text = "The cell refused the entry.";
+                    }
+                }));
+            }
+            strip.Show(m_grid, at.Left, at.Bottom);
+        }
+
+        /// <summary>The active sheet's buttons (its controls, through the add-in runtime's host item).</summary>
+        internal IEnumerable<Microsoft.Office.Tools.Excel.Controls.Button> SheetButtons =>
+            m_app.ActiveSheet is Excel.Worksheet sheet ? m_factory.GetVstoObject(sheet).Controls.OfType<Microsoft.Office.Tools.Excel.Controls.Button>() : Enumerable.Empty<Microsoft.Office.Tools.Excel.Controls.Button>();
+
+        /// <summary>As Excel's Insert Sheet: a new worksheet after the active one, which becomes active.</summary>
+        internal void AddSheet()
+        {
+            var book = m_app.ActiveWorkbook ?? throw new InvalidOperationException("no active workbook");
+            book.Worksheets.Add(After: book.ActiveSheet);
         }
 
         private void ShowCellMenu(System.Drawing.Point at)
@@ -378,7 +466,16 @@ namespace HostExample
                         tab.Click += (o, e) => Do(target.Activate);
                         m_sheetTabs.Controls.Add(tab);
                     }
+                    m_sheetTabs.Controls.Add(new Button { Text = "Insert Sheet", AutoSize = true }.With(b => b.Click += (o, e) => Do(AddSheet)));
                 }
+                m_sheetButtons.Controls.Clear();
+                foreach (var button in SheetButtons)
+                {
+                    var view = new Button { Text = button.Text, AutoSize = true, Enabled = button.Enabled };
+                    view.Click += (o, e) => Do(button.PerformClick);
+                    m_sheetButtons.Controls.Add(view);
+                }
+                m_sheetButtons.Visible = m_sheetButtons.Controls.Count > 0;
             }
             finally
             {

@@ -6,6 +6,11 @@
 //   ribbon                   print the visible tabs, groups and controls (label, enabled)
 //   set A1 VALUE             the user types VALUE into a cell of the active sheet
 //   get A1                   print a cell's text
+//   list A1                  print the items of a cell's list validation
+//   button CAPTION           click the active sheet's button with that caption
+//   insertrow N | deleterow N  insert or delete sheet row N (Excel's Insert/Delete of the whole row)
+//   addsheet                 insert a new worksheet after the active one
+//   sheet NAME               activate the worksheet with that name
 //   cellmenu                 print the Cell menu's visible items (right-click on the active cell)
 //   panes                    print the visible task panes
 //   call METHOD [ARG...]     call a method of the automation object reached through COMAddIns
@@ -176,6 +181,33 @@ namespace HostExample
                     break;
                 case "get":
                     Console.WriteLine(words[1] + " = " + Convert.ToString(m_form.ActiveSheet.get_Range(words[1]).Text, CultureInfo.InvariantCulture));
+                    break;
+                case "list":
+                    foreach (string item in HostForm.ListItems(m_form.ActiveSheet.get_Range(words[1])) ?? throw new InvalidOperationException(words[1] + " has no list"))
+                    {
+                        Console.WriteLine("item " + item);
+                    }
+                    break;
+                case "button":
+                    var sheetButton = m_form.SheetButtons.FirstOrDefault(b => Plain(b.Text).Equals(rest, StringComparison.OrdinalIgnoreCase))
+                                      ?? throw new ArgumentException("no button '" + rest + "' on the active sheet");
+                    if (!sheetButton.Enabled)
+                    {
+                        throw new InvalidOperationException("the button '" + rest + "' is disabled");
+                    }
+                    sheetButton.PerformClick();
+                    break;
+                case "insertrow":
+                    m_form.RowAt(int.Parse(words[1], CultureInfo.InvariantCulture)).Insert();
+                    break;
+                case "deleterow":
+                    m_form.RowAt(int.Parse(words[1], CultureInfo.InvariantCulture)).Delete();
+                    break;
+                case "addsheet":
+                    m_form.AddSheet();
+                    break;
+                case "sheet":
+                    ((Microsoft.Office.Interop.Excel.Worksheet)(app.ActiveWorkbook ?? throw new InvalidOperationException("no active workbook")).Worksheets[rest]).Activate();
                     break;
                 case "cellmenu":
                     if (!app.UserRightClick(app.ActiveCell))
