@@ -9,7 +9,7 @@
 //   list A1                  print the items of a cell's list validation
 //   button CAPTION           click the active sheet's button with that caption
 //   insertrow N | deleterow N  insert or delete sheet row N (Excel's Insert/Delete of the whole row)
-//   addsheet                 insert a new worksheet after the active one
+//   addsheet                 insert a new worksheet after the active one and print its name
 //   sheet NAME               activate the worksheet with that name
 //   cellmenu                 print the Cell menu's visible items (right-click on the active cell)
 //   panes                    print the visible task panes
@@ -205,6 +205,7 @@ namespace HostExample
                     break;
                 case "addsheet":
                     m_form.AddSheet();
+                    Console.WriteLine("sheet " + m_form.ActiveSheet.Name);
                     break;
                 case "sheet":
                     ((Microsoft.Office.Interop.Excel.Worksheet)(app.ActiveWorkbook ?? throw new InvalidOperationException("no active workbook")).Worksheets[rest]).Activate();
