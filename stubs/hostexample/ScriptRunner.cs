@@ -15,11 +15,15 @@
 //   panes                    print the visible task panes
 //   call METHOD [ARG...]     call a method of the automation object reached through COMAddIns
 //   dialog [BUTTON]          print the open modal dialog's texts and press its button with that text
+//   edit LABEL               press "..." on the open dialog's property with that label (its editor runs)
+//   pick TEXT                select the item with that text in the open dialog's list
 //   save | saveas PATH       save the active workbook
 //   quit                     close the workbooks, shut the add-in down and end the program
 // A line that fails prints "error: ..." and the program ends with exit code 1.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing.Design;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -89,7 +93,7 @@ namespace HostExample
                 }
                 return;
             }
-            bool isDialogLine = m_lines.Peek().StartsWith("dialog", StringComparison.OrdinalIgnoreCase);
+            bool isDialogLine = new[] { "dialog", "edit ", "pick " }.Any(w => m_lines.Peek().StartsWith(w, StringComparison.OrdinalIgnoreCase));
             if (isDialogLine && ModalDialog == null)
             {
                 if (m_waitingSince == DateTime.MaxValue)
@@ -239,6 +243,25 @@ namespace HostExample
                         press.PerformClick();
                     }
                     break;
+                case "edit":
+                    var grid = Descendants(ModalDialog ?? throw new InvalidOperationException("no dialog is open")).OfType<PropertyGrid>().First();
+                    GridItem root = grid.SelectedGridItem;
+                    while (root.Parent != null)
+                    {
+                        root = root.Parent;
+                    }
+                    var property = GridItems(root).FirstOrDefault(i => i.GridItemType == GridItemType.Property && i.Label == rest)
+                               ?? throw new ArgumentException("the dialog has no property '" + rest + "'");
+                    var editor = (UITypeEditor)property.PropertyDescriptor.GetEditor(typeof(UITypeEditor)) ?? throw new ArgumentException(rest + " has no editor");
+                    object owner = property.Parent.GridItemType == GridItemType.Property ? property.Parent.Value : grid.SelectedObject;
+                    property.PropertyDescriptor.SetValue(owner, editor.EditValue((ITypeDescriptorContext)property, (IServiceProvider)property, property.Value));
+                    grid.Refresh();
+                    break;
+                case "pick":
+                    var list = Descendants(ModalDialog ?? throw new InvalidOperationException("no dialog is open")).OfType<ListBox>().First();
+                    int index = Enumerable.Range(0, list.Items.Count).Where(i => list.GetItemText(list.Items[i]) == rest).DefaultIfEmpty(-1).First();
+                    list.SelectedIndex = index >= 0 ? index : throw new ArgumentException("the list has no item '" + rest + "'");
+                    break;
                 case "save":
                     app.ActiveWorkbook.Save();
                     break;
@@ -270,6 +293,9 @@ namespace HostExample
         }
 
         private Form ModalDialog => Application.OpenForms.Cast<Form>().LastOrDefault(f => f != m_form && f.Modal && f.Visible);
+
+        private static IEnumerable<GridItem> GridItems(GridItem item) =>
+            item.GridItems.Cast<GridItem>().SelectMany(i => new[] { i }.Concat(GridItems(i)));
 
         private static IEnumerable<Control> Descendants(Control control) =>
             control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
