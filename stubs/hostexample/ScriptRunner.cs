@@ -11,7 +11,7 @@
 //   insertrow N | deleterow N  insert or delete sheet row N (Excel's Insert/Delete of the whole row)
 //   addsheet                 insert a new worksheet after the active one and print its name
 //   sheet NAME               activate the worksheet with that name
-//   cellmenu                 print the Cell menu's visible items (right-click on the active cell)
+//   cellmenu [ITEM]          print the Cell menu's visible items (right-click on the active cell), click ITEM
 //   panes                    print the visible task panes
 //   call METHOD [ARG...]     call a method of the automation object reached through COMAddIns
 //   dialog [BUTTON]          print the open modal dialog's texts and press its button with that text
@@ -27,6 +27,7 @@ using System.Drawing.Design;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Office.Tools.Ribbon;
 
@@ -221,6 +222,10 @@ namespace HostExample
                         {
                             Console.WriteLine("item " + item.Caption + (item.Enabled ? string.Empty : " (disabled)"));
                         }
+                        if (rest.Length > 0)
+                        {
+                            (m_form.CellMenuButtons.FirstOrDefault(b => b.Enabled && b.Caption == rest) ?? throw new ArgumentException("the cell menu has no item '" + rest + "'")).PerformClick();
+                        }
                     }
                     break;
                 case "panes":
@@ -300,8 +305,10 @@ namespace HostExample
         private static IEnumerable<Control> Descendants(Control control) =>
             control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
+        /// <summary>The dialog's control texts; Mono draws a message box's text itself, so that text is read from its field.</summary>
         private static IEnumerable<string> Texts(Form dialog) =>
-            Descendants(dialog).Where(c => c.Visible && !string.IsNullOrWhiteSpace(c.Text)).Select(c => c is Button ? "[" + Plain(c.Text) + "]" : c.Text.Trim());
+            new[] { dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(dialog) as string }.Where(t => t != null)
+                .Concat(Descendants(dialog).Where(c => c.Visible && !string.IsNullOrWhiteSpace(c.Text)).Select(c => c is Button ? "[" + Plain(c.Text) + "]" : c.Text.Trim()));
 
         private static string Plain(string text) => (text ?? string.Empty).Replace("&", string.Empty);
 
