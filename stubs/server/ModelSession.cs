@@ -246,10 +246,16 @@ namespace ServerStandIn
             return bc;
         }
 
+        /// <summary>The attribute a list shows in its cell: its first display attribute, else its key attribute.</summary>
+        private static IEnumerable<string> ShownAttr(PageBinding b)
+        {
+            return (b.ListDisplayAttrNames.Count > 0 ? b.ListDisplayAttrNames : b.ListAttrNames).Take(1);
+        }
+
         private XElement ListMetadata(PageBinding b)
         {
             var list = new XElement("List", new XAttribute("id", b.Id),
-                new XElement("Attributes", AttrMetadata(b.ListIterator, b.ListAttrNames.Take(1))),
+                new XElement("Attributes", AttrMetadata(b.ListIterator, ShownAttr(b))),
                 new XElement("SourceAttributes", AttrMetadata(b.Iterator, b.AttrNames.Take(1))));
             if (b.HasNullValue)
                 list.Add(new XAttribute("hasNullValue", "true"));
@@ -349,7 +355,7 @@ namespace ServerStandIn
                 new XAttribute("rowCount", listVo.Rows.Count.ToString(CultureInfo.InvariantCulture)),
                 new XAttribute("currentRow", index.ToString(CultureInfo.InvariantCulture)));
             if (index >= 0)
-                list.Add(RowXml(listVo.Rows[index], b.ListAttrNames.Take(1)));
+                list.Add(RowXml(listVo.Rows[index], ShownAttr(b)));
             return list;
         }
 

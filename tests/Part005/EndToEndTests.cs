@@ -232,9 +232,17 @@ namespace Tests.Part005
         internal void OpenPublished(bool login)
         {
             string published = DesignAndPublish();
-            Answering(() => m_addIn.App.Workbooks.Open(published),
-                f => f.GetType().Name == "MessageBoxForm" ? (login ? DialogResult.Yes : DialogResult.No) : DialogResult.OK);
+            Answering(() => m_addIn.App.Workbooks.Open(published), f =>
+            {
+                if (f.GetType().Name != "MessageBoxForm")
+                    return DialogResult.OK;
+                // Mono's message box keeps its text in this field.
+                m_questions.Add((string)f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(f));
+                return login ? DialogResult.Yes : DialogResult.No;
+            });
         }
+
+        private readonly List<string> m_questions = new List<string>();
 
         /// <summary>Clicks a runtime tab button in headless mode, where errors are counted instead of shown.</summary>
         private void ClickHeadless(string label) =>
@@ -261,6 +269,11 @@ namespace Tests.Part005
         {
             OpenPublished(false);
 
+            // The servlet is the login page here: the question names its address once, and no word waits for the other.
+            string question = m_questions.Single();
+            Assert.StartsWith("Open the login page ", question);
+            Assert.EndsWith(" to connect to the web application at " + m_server.WebAppRoot + "/adfdiRemoteServlet?", question);
+            Assert.DoesNotContain(" at  ", question);
             Assert.Equal(RibbonState.RunTimeWorkbook, WorkbookManager.Instance.GetRibbonState());
             Assert.True(m_addIn.Control<RibbonTab>("m_adfdiRuntimeTab").Visible);
             Assert.Equal("Download", m_addIn.Control<RibbonButton>("m_worksheetItem1Button").Label);

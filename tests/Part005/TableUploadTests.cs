@@ -118,7 +118,7 @@ namespace Tests.Part005
                 EndToEndTests.Answering(() => m_addIn.App.Workbooks.Open(published), f => f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.OK);
 
                 Click("Download");
-                Assert.Equal("60", Cell("I5"));
+                Assert.Equal("IT", Cell("I5"));
                 Assert.StartsWith("=LOV_", (string)m_addIn.App.ActiveSheet.Range["I5"].Validation.Formula1);
 
                 m_addIn.App.UserEdit(m_addIn.App.ActiveSheet.Range["I5"], "Executive");
@@ -127,7 +127,7 @@ namespace Tests.Part005
                 Click("Logout");
                 ExcelApplication.Instance.ActiveSheet.GetRange("I5").Value2 = null;
                 Click("Download");
-                Assert.Equal("90", Cell("I5"));
+                Assert.Equal("Executive", Cell("I5"));
             }
         }
     }
