@@ -18,7 +18,8 @@ namespace Tests.Part005
 {
     /// <summary>
     /// Uploads of a table against the server stand-in, on workbooks designed and published with the
-    /// end-to-end tests' helpers: one the server rejects, and one with a column bound to a list.
+    /// end-to-end tests' helpers: one the server rejects, and one with a column bound to a list; and
+    /// the first refresh of a form list cell.
     /// </summary>
     [Collection("ExcelApplication")]
     public class TableUploadTests : IClassFixture<AddInFixture>, IClassFixture<ServerProcess>
@@ -128,6 +129,44 @@ namespace Tests.Part005
                 ExcelApplication.Instance.ActiveSheet.GetRange("I5").Value2 = null;
                 Click("Download");
                 Assert.Equal("90", Cell("I5"));
+            }
+        }
+
+        [Fact]
+        public void TheFirstRefreshFormAfterLoginShowsTheFormListsCurrentRow()
+        {
+            using (var e2e = new EndToEndTests(m_addIn, m_server))
+            {
+                // A form list cell with an input text beside it, and a Refresh Form command (DownSync).
+                EndToEndTests.CopyTree(Tests.Part007.PageDefinitionTests.SampleAppHome(), e2e.m_dir);
+                m_addIn.App.Workbooks.Add();
+                EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>("m_workbookPropsButton")).PerformClick, EndToEndTests.Edit<Workbook>(w =>
+                {
+                    w.ApplicationHomeFolder = e2e.m_dir;
+                    w.Project.Value = "ViewController";
+                    w.WebPagesFolder = Path.Combine("ViewController", "public_html");
+                    w.WebAppRoot = m_server.WebAppRoot;
+                }));
+                WorksheetMenuItem refresh = XmlComponentUtils.CreateWorksheetMenuItem();
+                refresh.Label.Value = "Refresh Form";
+                refresh.SelectActionSet.Actions = new oracle.adf.client.windows.excel.common.compdef.Action[] { new WorksheetMethod { Method = WorksheetMethodType.DownSync } };
+                EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>("m_worksheetPropsButton")).PerformClick,
+                    EndToEndTests.Edit<Worksheet>(w => { w.PageDef = new PageDefFile { PageDef = "view_EmployeesPageDef" }; w.MenuItems = new[] { refresh }; }));
+                Action<string, string, Func<Form, DialogResult>> insert = (cell, button, answer) =>
+                {
+                    ExcelApplication.Instance.ActiveSheet.GetRange(cell).Select();
+                    EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonMenu>("m_insertCompMenu").Items.Single(i => i.Name == button)).PerformClick, answer);
+                };
+                insert("B2", "m_adfListofValuesButton", EndToEndTests.Edit<CellListOfValues>(c => c.ListOfValues.ListID = new ListBindingID { ID = "DepartmentId" }));
+                insert("C2", "m_adfInputTextButton", EndToEndTests.Edit<CellInputText>(c => c.InputText.Value.Value = "#{bindings.LastName.inputValue}"));
+                string published = Path.Combine(e2e.m_dir, "published.xlsx");
+                EndToEndTests.Answering(new CommandLinePublishHelper(ExcelApplication.Instance.ActiveWorkbook, published).Publish, f => DialogResult.OK);
+                EndToEndTests.Answering(() => m_addIn.App.Workbooks.Open(published), f => f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.OK);
+
+                Click("Refresh Form");
+                Assert.Equal("King", Cell("C2"));
+                // King's department, by its name once the server's list replies carry the display attribute.
+                Assert.Equal("Executive", Cell("B2"));
             }
         }
     }

@@ -267,6 +267,10 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
     /// </summary>
     public override void TransferModelDataToSheet()
     {
+      // The cell is written from the list's current row, which is known only once the container
+      // has its data; an input text's value loads it the same way when read.
+      if (m_list != null && !m_list.BindingContainer.IsPopulated)
+        m_list.BindingContainer.Populate();
       ConstrainCellToList(false, true);
     }
 
