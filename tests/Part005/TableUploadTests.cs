@@ -19,7 +19,7 @@ namespace Tests.Part005
     /// <summary>
     /// Uploads of a table against the server stand-in, on workbooks designed and published with the
     /// end-to-end tests' helpers: one the server rejects, and one with a column bound to a list; and
-    /// the first refresh of a form list cell.
+    /// the first refresh of a form list cell, and a form cell's action set run from the cell menu.
     /// </summary>
     [Collection("ExcelApplication")]
     public class TableUploadTests : IClassFixture<AddInFixture>, IClassFixture<ServerProcess>
@@ -167,6 +167,41 @@ namespace Tests.Part005
                 Assert.Equal("King", Cell("C2"));
                 // King's department, by its name once the server's list replies carry the display attribute.
                 Assert.Equal("Executive", Cell("B2"));
+            }
+        }
+
+        [Fact]
+        public void InvokeActionSetOnTheCellMenuRunsTheCellsDoubleClickActionSet()
+        {
+            using (var e2e = new EndToEndTests(m_addIn, m_server))
+            {
+                // A form input text whose double-click action set refreshes the form (DownSync).
+                EndToEndTests.CopyTree(Tests.Part007.PageDefinitionTests.SampleAppHome(), e2e.m_dir);
+                m_addIn.App.Workbooks.Add();
+                EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>("m_workbookPropsButton")).PerformClick, EndToEndTests.Edit<Workbook>(w =>
+                {
+                    w.ApplicationHomeFolder = e2e.m_dir;
+                    w.Project.Value = "ViewController";
+                    w.WebPagesFolder = Path.Combine("ViewController", "public_html");
+                    w.WebAppRoot = m_server.WebAppRoot;
+                }));
+                EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>("m_worksheetPropsButton")).PerformClick,
+                    EndToEndTests.Edit<Worksheet>(w => w.PageDef = new PageDefFile { PageDef = "view_EmployeesPageDef" }));
+                ExcelApplication.Instance.ActiveSheet.GetRange("C2").Select();
+                EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonMenu>("m_insertCompMenu").Items.Single(i => i.Name == "m_adfInputTextButton")).PerformClick,
+                    EndToEndTests.Edit<CellInputText>(c =>
+                    {
+                        c.InputText.Value.Value = "#{bindings.LastName.inputValue}";
+                        c.InputText.DoubleClickActionSet.Actions = new oracle.adf.client.windows.excel.common.compdef.Action[] { new WorksheetMethod { Method = WorksheetMethodType.DownSync } };
+                    }));
+                string published = Path.Combine(e2e.m_dir, "published.xlsx");
+                EndToEndTests.Answering(new CommandLinePublishHelper(ExcelApplication.Instance.ActiveWorkbook, published).Publish, f => DialogResult.OK);
+                EndToEndTests.Answering(() => m_addIn.App.Workbooks.Open(published), f => f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.OK);
+                Assert.Equal("", Cell("C2"));
+
+                m_addIn.App.UserRightClick(m_addIn.App.ActiveSheet.Range["C2"]);
+                ((Microsoft.Office.Core.CommandBarClass)m_addIn.App.CommandBars["Cell"]).Buttons.Single(b => b.Visible && b.Caption == "Invoke Action Set").PerformClick();
+                Assert.Equal("King", Cell("C2"));
             }
         }
     }
