@@ -56,6 +56,35 @@ namespace Tests.Part005
             }
         }
 
+        private void ClickDesigner(string name, Func<Form, DialogResult> answer) =>
+            EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>(name)).PerformClick, answer);
+
+        /// <summary>Inserts a component from the ribbon's menu at the cell, answering its property dialog.</summary>
+        private void Insert(string cell, string button, Func<Form, DialogResult> answer)
+        {
+            ExcelApplication.Instance.ActiveSheet.GetRange(cell).Select();
+            EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonMenu>("m_insertCompMenu").Items.Single(i => i.Name == button)).PerformClick, answer);
+        }
+
+        /// <summary>Designs a sheet on the sample's employees page definition, publishes it and opens it, logged in.</summary>
+        private void DesignPublishAndOpen(EndToEndTests e2e, Action design)
+        {
+            EndToEndTests.CopyTree(Tests.Part007.PageDefinitionTests.SampleAppHome(), e2e.m_dir);
+            m_addIn.App.Workbooks.Add();
+            ClickDesigner("m_workbookPropsButton", EndToEndTests.Edit<Workbook>(w =>
+            {
+                w.ApplicationHomeFolder = e2e.m_dir;
+                w.Project.Value = "ViewController";
+                w.WebPagesFolder = Path.Combine("ViewController", "public_html");
+                w.WebAppRoot = m_server.WebAppRoot;
+            }));
+            ClickDesigner("m_worksheetPropsButton", EndToEndTests.Edit<Worksheet>(w => w.PageDef = new PageDefFile { PageDef = "view_EmployeesPageDef" }));
+            design();
+            string published = Path.Combine(e2e.m_dir, "published.xlsx");
+            EndToEndTests.Answering(new CommandLinePublishHelper(ExcelApplication.Instance.ActiveWorkbook, published).Publish, f => DialogResult.OK);
+            EndToEndTests.Answering(() => m_addIn.App.Workbooks.Open(published), f => f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.OK);
+        }
+
         [Fact]
         public void ARejectedUploadNamesTheServersReasonOnTheRowAndTheTable()
         {
@@ -83,40 +112,28 @@ namespace Tests.Part005
             using (var e2e = new EndToEndTests(m_addIn, m_server))
             {
                 // As the end-to-end tests design their table, with the DepartmentId column a list.
-                string dir = e2e.m_dir;
-                EndToEndTests.CopyTree(Tests.Part007.PageDefinitionTests.SampleAppHome(), dir);
-                m_addIn.App.Workbooks.Add();
-                Action<string, Func<Form, DialogResult>> click = (name, answer) => EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>(name)).PerformClick, answer);
-                click("m_workbookPropsButton", EndToEndTests.Edit<Workbook>(w =>
+                DesignPublishAndOpen(e2e, () =>
                 {
-                    w.ApplicationHomeFolder = dir;
-                    w.Project.Value = "ViewController";
-                    w.WebPagesFolder = Path.Combine("ViewController", "public_html");
-                    w.WebAppRoot = m_server.WebAppRoot;
-                }));
-                WorkbookDesigner designer = WorkbookManager.Instance.CurrentAdfdiWorkbook.Designer;
-                click("m_worksheetPropsButton", EndToEndTests.Edit<Worksheet>(w => w.PageDef = new PageDefFile { PageDef = "view_EmployeesPageDef" }));
-                ExcelRange origin = ExcelApplication.Instance.ActiveSheet.GetRange("B2");
-                origin.Select();
-                var pickTable = EndToEndTests.PickTable;
-                EndToEndTests.Answering(() => designer.ComponentManager.InsertBinding(origin, designer.CurrentPageDef.FindBinding("EmployeesView1", typeof(PageDefBindingTree))), f =>
-                {
-                    var table = f is BasePropertyEditorDialog ? ((BasePropertyEditorDialog)f).SelectedObject as Table : null;
-                    if (table != null)
+                    WorkbookDesigner designer = WorkbookManager.Instance.CurrentAdfdiWorkbook.Designer;
+                    ExcelRange origin = ExcelApplication.Instance.ActiveSheet.GetRange("B2");
+                    origin.Select();
+                    var pickTable = EndToEndTests.PickTable;
+                    EndToEndTests.Answering(() => designer.ComponentManager.InsertBinding(origin, designer.CurrentPageDef.FindBinding("EmployeesView1", typeof(PageDefBindingTree))), f =>
                     {
-                        table.Columns.Single(c => c.ID == "DepartmentId").UpdateComponent = new TreeNodeList
+                        var table = f is BasePropertyEditorDialog ? ((BasePropertyEditorDialog)f).SelectedObject as Table : null;
+                        if (table != null)
                         {
-                            List = new TreeNodeAttributeExpression { Value = "#{row.bindings.DepartmentId.inputValue}" },
-                            ReadOnly = new BooleanExpression { Value = BooleanExpression.FalseValue },
-                        };
-                    }
-                    return pickTable(f);
+                            table.Columns.Single(c => c.ID == "DepartmentId").UpdateComponent = new TreeNodeList
+                            {
+                                List = new TreeNodeAttributeExpression { Value = "#{row.bindings.DepartmentId.inputValue}" },
+                                ReadOnly = new BooleanExpression { Value = BooleanExpression.FalseValue },
+                            };
+                        }
+                        return pickTable(f);
+                    });
+                    string tableId = designer.ComponentManager.FindIntersectingComponentsByRange(origin).Single().Id;
+                    ClickDesigner("m_worksheetPropsButton", EndToEndTests.Edit<Worksheet>(w => w.MenuItems = new[] { "Download", "Upload" }.Select(m => EndToEndTests.MenuItem(tableId, m)).ToArray()));
                 });
-                string tableId = designer.ComponentManager.FindIntersectingComponentsByRange(origin).Single().Id;
-                click("m_worksheetPropsButton", EndToEndTests.Edit<Worksheet>(w => w.MenuItems = new[] { "Download", "Upload" }.Select(m => EndToEndTests.MenuItem(tableId, m)).ToArray()));
-                string published = Path.Combine(dir, "published.xlsx");
-                EndToEndTests.Answering(new CommandLinePublishHelper(ExcelApplication.Instance.ActiveWorkbook, published).Publish, f => DialogResult.OK);
-                EndToEndTests.Answering(() => m_addIn.App.Workbooks.Open(published), f => f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.OK);
 
                 Click("Download");
                 Assert.Equal("IT", Cell("I5"));
@@ -138,30 +155,15 @@ namespace Tests.Part005
             using (var e2e = new EndToEndTests(m_addIn, m_server))
             {
                 // A form list cell with an input text beside it, and a Refresh Form command (DownSync).
-                EndToEndTests.CopyTree(Tests.Part007.PageDefinitionTests.SampleAppHome(), e2e.m_dir);
-                m_addIn.App.Workbooks.Add();
-                EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>("m_workbookPropsButton")).PerformClick, EndToEndTests.Edit<Workbook>(w =>
+                DesignPublishAndOpen(e2e, () =>
                 {
-                    w.ApplicationHomeFolder = e2e.m_dir;
-                    w.Project.Value = "ViewController";
-                    w.WebPagesFolder = Path.Combine("ViewController", "public_html");
-                    w.WebAppRoot = m_server.WebAppRoot;
-                }));
-                WorksheetMenuItem refresh = XmlComponentUtils.CreateWorksheetMenuItem();
-                refresh.Label.Value = "Refresh Form";
-                refresh.SelectActionSet.Actions = new oracle.adf.client.windows.excel.common.compdef.Action[] { new WorksheetMethod { Method = WorksheetMethodType.DownSync } };
-                EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>("m_worksheetPropsButton")).PerformClick,
-                    EndToEndTests.Edit<Worksheet>(w => { w.PageDef = new PageDefFile { PageDef = "view_EmployeesPageDef" }; w.MenuItems = new[] { refresh }; }));
-                Action<string, string, Func<Form, DialogResult>> insert = (cell, button, answer) =>
-                {
-                    ExcelApplication.Instance.ActiveSheet.GetRange(cell).Select();
-                    EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonMenu>("m_insertCompMenu").Items.Single(i => i.Name == button)).PerformClick, answer);
-                };
-                insert("B2", "m_adfListofValuesButton", EndToEndTests.Edit<CellListOfValues>(c => c.ListOfValues.ListID = new ListBindingID { ID = "DepartmentId" }));
-                insert("C2", "m_adfInputTextButton", EndToEndTests.Edit<CellInputText>(c => c.InputText.Value.Value = "#{bindings.LastName.inputValue}"));
-                string published = Path.Combine(e2e.m_dir, "published.xlsx");
-                EndToEndTests.Answering(new CommandLinePublishHelper(ExcelApplication.Instance.ActiveWorkbook, published).Publish, f => DialogResult.OK);
-                EndToEndTests.Answering(() => m_addIn.App.Workbooks.Open(published), f => f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.OK);
+                    WorksheetMenuItem refresh = XmlComponentUtils.CreateWorksheetMenuItem();
+                    refresh.Label.Value = "Refresh Form";
+                    refresh.SelectActionSet.Actions = new oracle.adf.client.windows.excel.common.compdef.Action[] { new WorksheetMethod { Method = WorksheetMethodType.DownSync } };
+                    ClickDesigner("m_worksheetPropsButton", EndToEndTests.Edit<Worksheet>(w => w.MenuItems = new[] { refresh }));
+                    Insert("B2", "m_adfListofValuesButton", EndToEndTests.Edit<CellListOfValues>(c => c.ListOfValues.ListID = new ListBindingID { ID = "DepartmentId" }));
+                    Insert("C2", "m_adfInputTextButton", EndToEndTests.Edit<CellInputText>(c => c.InputText.Value.Value = "#{bindings.LastName.inputValue}"));
+                });
 
                 Click("Refresh Form");
                 Assert.Equal("King", Cell("C2"));
@@ -176,27 +178,11 @@ namespace Tests.Part005
             using (var e2e = new EndToEndTests(m_addIn, m_server))
             {
                 // A form input text whose double-click action set refreshes the form (DownSync).
-                EndToEndTests.CopyTree(Tests.Part007.PageDefinitionTests.SampleAppHome(), e2e.m_dir);
-                m_addIn.App.Workbooks.Add();
-                EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>("m_workbookPropsButton")).PerformClick, EndToEndTests.Edit<Workbook>(w =>
+                DesignPublishAndOpen(e2e, () => Insert("C2", "m_adfInputTextButton", EndToEndTests.Edit<CellInputText>(c =>
                 {
-                    w.ApplicationHomeFolder = e2e.m_dir;
-                    w.Project.Value = "ViewController";
-                    w.WebPagesFolder = Path.Combine("ViewController", "public_html");
-                    w.WebAppRoot = m_server.WebAppRoot;
-                }));
-                EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>("m_worksheetPropsButton")).PerformClick,
-                    EndToEndTests.Edit<Worksheet>(w => w.PageDef = new PageDefFile { PageDef = "view_EmployeesPageDef" }));
-                ExcelApplication.Instance.ActiveSheet.GetRange("C2").Select();
-                EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonMenu>("m_insertCompMenu").Items.Single(i => i.Name == "m_adfInputTextButton")).PerformClick,
-                    EndToEndTests.Edit<CellInputText>(c =>
-                    {
-                        c.InputText.Value.Value = "#{bindings.LastName.inputValue}";
-                        c.InputText.DoubleClickActionSet.Actions = new oracle.adf.client.windows.excel.common.compdef.Action[] { new WorksheetMethod { Method = WorksheetMethodType.DownSync } };
-                    }));
-                string published = Path.Combine(e2e.m_dir, "published.xlsx");
-                EndToEndTests.Answering(new CommandLinePublishHelper(ExcelApplication.Instance.ActiveWorkbook, published).Publish, f => DialogResult.OK);
-                EndToEndTests.Answering(() => m_addIn.App.Workbooks.Open(published), f => f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.OK);
+                    c.InputText.Value.Value = "#{bindings.LastName.inputValue}";
+                    c.InputText.DoubleClickActionSet.Actions = new oracle.adf.client.windows.excel.common.compdef.Action[] { new WorksheetMethod { Method = WorksheetMethodType.DownSync } };
+                })));
                 Assert.Equal("", Cell("C2"));
 
                 m_addIn.App.UserRightClick(m_addIn.App.ActiveSheet.Range["C2"]);
