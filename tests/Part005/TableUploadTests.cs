@@ -132,40 +132,67 @@ namespace Tests.Part005
             }
         }
 
+        /// <summary>Designs and publishes a form list cell with an input text beside it, and a Refresh Form command (DownSync).</summary>
+        private string PublishForm(EndToEndTests e2e)
+        {
+            EndToEndTests.CopyTree(Tests.Part007.PageDefinitionTests.SampleAppHome(), e2e.m_dir);
+            m_addIn.App.Workbooks.Add();
+            EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>("m_workbookPropsButton")).PerformClick, EndToEndTests.Edit<Workbook>(w =>
+            {
+                w.ApplicationHomeFolder = e2e.m_dir;
+                w.Project.Value = "ViewController";
+                w.WebPagesFolder = Path.Combine("ViewController", "public_html");
+                w.WebAppRoot = m_server.WebAppRoot;
+            }));
+            WorksheetMenuItem refresh = XmlComponentUtils.CreateWorksheetMenuItem();
+            refresh.Label.Value = "Refresh Form";
+            refresh.SelectActionSet.Actions = new oracle.adf.client.windows.excel.common.compdef.Action[] { new WorksheetMethod { Method = WorksheetMethodType.DownSync } };
+            EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>("m_worksheetPropsButton")).PerformClick,
+                EndToEndTests.Edit<Worksheet>(w => { w.PageDef = new PageDefFile { PageDef = "view_EmployeesPageDef" }; w.MenuItems = new[] { refresh }; }));
+            Action<string, string, Func<Form, DialogResult>> insert = (cell, button, answer) =>
+            {
+                ExcelApplication.Instance.ActiveSheet.GetRange(cell).Select();
+                EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonMenu>("m_insertCompMenu").Items.Single(i => i.Name == button)).PerformClick, answer);
+            };
+            insert("B2", "m_adfListofValuesButton", EndToEndTests.Edit<CellListOfValues>(c => c.ListOfValues.ListID = new ListBindingID { ID = "DepartmentId" }));
+            insert("C2", "m_adfInputTextButton", EndToEndTests.Edit<CellInputText>(c => c.InputText.Value.Value = "#{bindings.LastName.inputValue}"));
+            string published = Path.Combine(e2e.m_dir, "published.xlsx");
+            EndToEndTests.Answering(new CommandLinePublishHelper(ExcelApplication.Instance.ActiveWorkbook, published).Publish, f => DialogResult.OK);
+            return published;
+        }
+
+        private void Open(string path) =>
+            EndToEndTests.Answering(() => m_addIn.App.Workbooks.Open(path), f => f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.OK);
+
         [Fact]
         public void TheFirstRefreshFormAfterLoginShowsTheFormListsCurrentRow()
         {
             using (var e2e = new EndToEndTests(m_addIn, m_server))
             {
-                // A form list cell with an input text beside it, and a Refresh Form command (DownSync).
-                EndToEndTests.CopyTree(Tests.Part007.PageDefinitionTests.SampleAppHome(), e2e.m_dir);
-                m_addIn.App.Workbooks.Add();
-                EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>("m_workbookPropsButton")).PerformClick, EndToEndTests.Edit<Workbook>(w =>
-                {
-                    w.ApplicationHomeFolder = e2e.m_dir;
-                    w.Project.Value = "ViewController";
-                    w.WebPagesFolder = Path.Combine("ViewController", "public_html");
-                    w.WebAppRoot = m_server.WebAppRoot;
-                }));
-                WorksheetMenuItem refresh = XmlComponentUtils.CreateWorksheetMenuItem();
-                refresh.Label.Value = "Refresh Form";
-                refresh.SelectActionSet.Actions = new oracle.adf.client.windows.excel.common.compdef.Action[] { new WorksheetMethod { Method = WorksheetMethodType.DownSync } };
-                EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonButton>("m_worksheetPropsButton")).PerformClick,
-                    EndToEndTests.Edit<Worksheet>(w => { w.PageDef = new PageDefFile { PageDef = "view_EmployeesPageDef" }; w.MenuItems = new[] { refresh }; }));
-                Action<string, string, Func<Form, DialogResult>> insert = (cell, button, answer) =>
-                {
-                    ExcelApplication.Instance.ActiveSheet.GetRange(cell).Select();
-                    EndToEndTests.Answering(((RibbonButtonClass)m_addIn.Control<RibbonMenu>("m_insertCompMenu").Items.Single(i => i.Name == button)).PerformClick, answer);
-                };
-                insert("B2", "m_adfListofValuesButton", EndToEndTests.Edit<CellListOfValues>(c => c.ListOfValues.ListID = new ListBindingID { ID = "DepartmentId" }));
-                insert("C2", "m_adfInputTextButton", EndToEndTests.Edit<CellInputText>(c => c.InputText.Value.Value = "#{bindings.LastName.inputValue}"));
-                string published = Path.Combine(e2e.m_dir, "published.xlsx");
-                EndToEndTests.Answering(new CommandLinePublishHelper(ExcelApplication.Instance.ActiveWorkbook, published).Publish, f => DialogResult.OK);
-                EndToEndTests.Answering(() => m_addIn.App.Workbooks.Open(published), f => f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.OK);
+                Open(PublishForm(e2e));
 
                 Click("Refresh Form");
                 Assert.Equal("King", Cell("C2"));
                 // King's department, by its name once the server's list replies carry the display attribute.
+                Assert.Equal("Executive", Cell("B2"));
+            }
+        }
+
+        [Fact]
+        public void ASavedRuntimeWorkbookOpensAgainAndRefreshesItsForm()
+        {
+            using (var e2e = new EndToEndTests(m_addIn, m_server))
+            {
+                Open(PublishForm(e2e));
+                Click("Refresh Form");
+                // Saved with its cached metadata and list, the workbook reopens without a first load.
+                string saved = Path.Combine(e2e.m_dir, "saved.xlsx");
+                m_addIn.App.ActiveWorkbook.SaveAs(saved);
+                EndToEndTests.Answering(() => m_addIn.App.ActiveWorkbook.Close(false), f => DialogResult.No);
+                Open(saved);
+                ExcelApplication.Instance.ActiveSheet.GetRange("B2").Value2 = null;
+
+                EndToEndTests.Answering(() => Click("Refresh Form"), f => DialogResult.Yes);
                 Assert.Equal("Executive", Cell("B2"));
             }
         }

@@ -276,8 +276,8 @@ namespace Microsoft.Office.Interop.Excel
             book.ReadOnly = HostErrors.Flag(ReadOnly, false);
             book.Saved = true;
             m_books.Add(book);
-            Fire(() => WorkbookOpen?.Invoke(book));
-            ActivateWorkbook(book);
+            // As in Excel, the opened workbook is already the active one while WorkbookOpen runs; WorkbookActivate follows.
+            ActivateWorkbook(book, () => Fire(() => WorkbookOpen?.Invoke(book)));
             return book;
         }
 
@@ -298,7 +298,7 @@ namespace Microsoft.Office.Interop.Excel
 
         internal void OnStateChanged() => StateChanged?.Invoke(this, EventArgs.Empty);
 
-        internal void ActivateWorkbook(WorkbookClass book)
+        internal void ActivateWorkbook(WorkbookClass book, Action opened = null)
         {
             if (ActiveWorkbookObject == book)
             {
@@ -310,6 +310,7 @@ namespace Microsoft.Office.Interop.Excel
                 Fire(() => WorkbookDeactivate?.Invoke(old));
             }
             ActiveWorkbookObject = book;
+            opened?.Invoke();
             if (book != null)
             {
                 Fire(() => WorkbookActivate?.Invoke(book));
