@@ -19,7 +19,7 @@ namespace Tests.Part005
     /// <summary>
     /// Uploads of a table against the server stand-in, on workbooks designed and published with the
     /// end-to-end tests' helpers: one the server rejects, and one with a column bound to a list; and
-    /// the first refresh of a form list cell, and a form cell's action set run from the cell menu.
+    /// the first refresh of a form list cell, also once saved and reopened, and a form cell's action set run from the cell menu.
     /// </summary>
     [Collection("ExcelApplication")]
     public class TableUploadTests : IClassFixture<AddInFixture>, IClassFixture<ServerProcess>
@@ -83,6 +83,17 @@ namespace Tests.Part005
             string published = Path.Combine(e2e.m_dir, "published.xlsx");
             EndToEndTests.Answering(new CommandLinePublishHelper(ExcelApplication.Instance.ActiveWorkbook, published).Publish, f => DialogResult.OK);
             EndToEndTests.Answering(() => m_addIn.App.Workbooks.Open(published), f => f.GetType().Name == "MessageBoxForm" ? DialogResult.Yes : DialogResult.OK);
+        }
+
+        /// <summary>A form list cell with an input text beside it, and a Refresh Form command (DownSync).</summary>
+        private void DesignForm()
+        {
+            WorksheetMenuItem refresh = XmlComponentUtils.CreateWorksheetMenuItem();
+            refresh.Label.Value = "Refresh Form";
+            refresh.SelectActionSet.Actions = new oracle.adf.client.windows.excel.common.compdef.Action[] { new WorksheetMethod { Method = WorksheetMethodType.DownSync } };
+            ClickDesigner("m_worksheetPropsButton", EndToEndTests.Edit<Worksheet>(w => w.MenuItems = new[] { refresh }));
+            Insert("B2", "m_adfListofValuesButton", EndToEndTests.Edit<CellListOfValues>(c => c.ListOfValues.ListID = new ListBindingID { ID = "DepartmentId" }));
+            Insert("C2", "m_adfInputTextButton", EndToEndTests.Edit<CellInputText>(c => c.InputText.Value.Value = "#{bindings.LastName.inputValue}"));
         }
 
         [Fact]
@@ -154,16 +165,7 @@ namespace Tests.Part005
         {
             using (var e2e = new EndToEndTests(m_addIn, m_server))
             {
-                // A form list cell with an input text beside it, and a Refresh Form command (DownSync).
-                DesignPublishAndOpen(e2e, () =>
-                {
-                    WorksheetMenuItem refresh = XmlComponentUtils.CreateWorksheetMenuItem();
-                    refresh.Label.Value = "Refresh Form";
-                    refresh.SelectActionSet.Actions = new oracle.adf.client.windows.excel.common.compdef.Action[] { new WorksheetMethod { Method = WorksheetMethodType.DownSync } };
-                    ClickDesigner("m_worksheetPropsButton", EndToEndTests.Edit<Worksheet>(w => w.MenuItems = new[] { refresh }));
-                    Insert("B2", "m_adfListofValuesButton", EndToEndTests.Edit<CellListOfValues>(c => c.ListOfValues.ListID = new ListBindingID { ID = "DepartmentId" }));
-                    Insert("C2", "m_adfInputTextButton", EndToEndTests.Edit<CellInputText>(c => c.InputText.Value.Value = "#{bindings.LastName.inputValue}"));
-                });
+                DesignPublishAndOpen(e2e, DesignForm);
 
                 Click("Refresh Form");
                 Assert.Equal("King", Cell("C2"));
@@ -188,6 +190,25 @@ namespace Tests.Part005
                 m_addIn.App.UserRightClick(m_addIn.App.ActiveSheet.Range["C2"]);
                 ((Microsoft.Office.Core.CommandBarClass)m_addIn.App.CommandBars["Cell"]).Buttons.Single(b => b.Visible && b.Caption == "Invoke Action Set").PerformClick();
                 Assert.Equal("King", Cell("C2"));
+            }
+        }
+
+        [Fact]
+        public void ASavedRuntimeWorkbookOpensAgainAndRefreshesItsForm()
+        {
+            using (var e2e = new EndToEndTests(m_addIn, m_server))
+            {
+                DesignPublishAndOpen(e2e, DesignForm);
+                Click("Refresh Form");
+                // Saved with its cached metadata and list, the workbook reopens without a first load.
+                string saved = Path.Combine(e2e.m_dir, "saved.xlsx");
+                m_addIn.App.ActiveWorkbook.SaveAs(saved);
+                EndToEndTests.Answering(() => m_addIn.App.ActiveWorkbook.Close(false), f => DialogResult.No);
+                EndToEndTests.Answering(() => m_addIn.App.Workbooks.Open(saved), f => DialogResult.OK);
+                ExcelApplication.Instance.ActiveSheet.GetRange("B2").Value2 = null;
+
+                EndToEndTests.Answering(() => Click("Refresh Form"), f => DialogResult.Yes);
+                Assert.Equal("Executive", Cell("B2"));
             }
         }
     }
