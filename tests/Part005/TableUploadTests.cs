@@ -194,6 +194,39 @@ namespace Tests.Part005
         }
 
         [Fact]
+        public void SaveFormUploadsAnEditedInputTextCommitsItAndTheServerKeepsIt()
+        {
+            using (var e2e = new EndToEndTests(m_addIn, m_server))
+            {
+                // The form, with a Salary input text and a Save Form command: UpSync, the page definition's Commit, DownSync.
+                DesignPublishAndOpen(e2e, () =>
+                {
+                    DesignForm();
+                    WorksheetMenuItem save = XmlComponentUtils.CreateWorksheetMenuItem();
+                    save.Label.Value = "Save Form";
+                    save.SelectActionSet.Actions = new oracle.adf.client.windows.excel.common.compdef.Action[]
+                    {
+                        new WorksheetMethod { Method = WorksheetMethodType.UpSync },
+                        new ADFmAction { ActionID = new ActionBindingID { ID = "Commit" } },
+                        new WorksheetMethod { Method = WorksheetMethodType.DownSync },
+                    };
+                    ClickDesigner("m_worksheetPropsButton", EndToEndTests.Edit<Worksheet>(w => w.MenuItems = w.MenuItems.Concat(new[] { save }).ToArray()));
+                    Insert("D2", "m_adfInputTextButton", EndToEndTests.Edit<CellInputText>(c => c.InputText.Value.Value = "#{bindings.Salary.inputValue}"));
+                });
+                Click("Refresh Form");
+                Assert.Equal("24000", Cell("D2"));
+
+                m_addIn.App.UserEdit(m_addIn.App.ActiveSheet.Range["D2"], 25000);
+                Click("Save Form");
+                // What a new session brings is what the server committed.
+                Click("Logout");
+                ExcelApplication.Instance.ActiveSheet.GetRange("D2").Value2 = null;
+                Click("Refresh Form");
+                Assert.Equal("25000", Cell("D2"));
+            }
+        }
+
+        [Fact]
         public void ASavedRuntimeWorkbookOpensAgainAndRefreshesItsForm()
         {
             using (var e2e = new EndToEndTests(m_addIn, m_server))
