@@ -44,7 +44,8 @@ namespace ServerStandIn
         public Dictionary<string, string> Parameters = new Dictionary<string, string>();
         public bool Dirty;
         private readonly Dictionary<string, Snapshot> m_savepoints = new Dictionary<string, Snapshot>();
-        private int m_newRows;
+        // New rows' keys count over all sessions: a committed row keeps its key, and the view objects are shared.
+        private static int s_newRows;
 
         public Session(string id)
         {
@@ -66,7 +67,7 @@ namespace ServerStandIn
 
         public string NewRowKey()
         {
-            return "new" + (++m_newRows).ToString(CultureInfo.InvariantCulture);
+            return "new" + (++s_newRows).ToString(CultureInfo.InvariantCulture);
         }
 
         public string CreateSavepoint()

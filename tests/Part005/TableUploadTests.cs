@@ -118,6 +118,56 @@ namespace Tests.Part005
         }
 
         [Fact]
+        public void RowsInsertedInTwoSessionsAreKeptAndAFlaggedOneIsDeletedAlone()
+        {
+            using (var e2e = new EndToEndTests(m_addIn, m_server))
+            {
+                // A table that inserts rows through CreateInsert and deletes flagged ones through Delete, then Commit.
+                DesignPublishAndOpen(e2e, () =>
+                {
+                    WorkbookDesigner designer = WorkbookManager.Instance.CurrentAdfdiWorkbook.Designer;
+                    ExcelRange origin = ExcelApplication.Instance.ActiveSheet.GetRange("B2");
+                    origin.Select();
+                    var pickTable = EndToEndTests.PickTable;
+                    EndToEndTests.Answering(() => designer.ComponentManager.InsertBinding(origin, designer.CurrentPageDef.FindBinding("EmployeesView1", typeof(PageDefBindingTree))), f =>
+                    {
+                        var table = f is BasePropertyEditorDialog ? ((BasePropertyEditorDialog)f).SelectedObject as Table : null;
+                        if (table != null)
+                            table.RowActions = new DataEntryRowActionsGroup { InsertRowEnabled = true, InsertBeforeRowActionID = new ActionBindingID { ID = "CreateInsert" }, DeleteRowEnabled = true, DeleteRowActionID = new ActionBindingID { ID = "Delete" } };
+                        return pickTable(f);
+                    });
+                    string tableId = designer.ComponentManager.FindIntersectingComponentsByRange(origin).Single().Id;
+                    WorksheetMenuItem delete = EndToEndTests.MenuItem(tableId, "DeleteFlaggedRows");
+                    delete.SelectActionSet.Actions = new[] { delete.SelectActionSet.Actions[0], new ADFmAction { ActionID = new ActionBindingID { ID = "Commit" } } };
+                    ClickDesigner("m_worksheetPropsButton", EndToEndTests.Edit<Worksheet>(w => w.MenuItems = new[] { EndToEndTests.MenuItem(tableId, "Download"), EndToEndTests.MenuItem(tableId, "Upload"), delete }));
+                });
+
+                // Each session inserts a row into the table and uploads it.
+                foreach (string name in new[] { "Adams", "Baker" })
+                {
+                    Click("Logout");
+                    Click("Download");
+                    m_addIn.App.ActiveSheet.Range["A3"].EntireRow.Insert();
+                    m_addIn.App.UserEdit(m_addIn.App.ActiveSheet.Range["E3"], name == "Adams" ? 500 : 501);
+                    m_addIn.App.UserEdit(m_addIn.App.ActiveSheet.Range["F3"], name);
+                    Click("Upload");
+                    Assert.Equal("Row inserted.", Cell("D3"));
+                }
+                Click("Logout");
+                Click("Download");
+                int baker = Enumerable.Range(3, 10).Single(r => Cell("F" + r) == "Baker");
+                m_addIn.App.UserEdit(m_addIn.App.ActiveSheet.Range["C" + baker], "x");
+                Click("DeleteFlaggedRows");
+
+                Click("Logout");
+                Click("Download");
+                string[] names = Enumerable.Range(3, 10).Select(r => Cell("F" + r)).ToArray();
+                Assert.Contains("Adams", names);
+                Assert.DoesNotContain("Baker", names);
+            }
+        }
+
+        [Fact]
         public void ATableColumnBoundToAListDownloadsShowsTheListAndUploadsAPickedValue()
         {
             using (var e2e = new EndToEndTests(m_addIn, m_server))
