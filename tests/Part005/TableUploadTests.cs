@@ -19,7 +19,8 @@ namespace Tests.Part005
     /// <summary>
     /// Uploads of a table against the server stand-in, on workbooks designed and published with the
     /// end-to-end tests' helpers: one the server rejects, and one with a column bound to a list; and
-    /// the first refresh of a form list cell, also once saved and reopened, and a form cell's action set run from the cell menu.
+    /// the first refresh of a form list cell, also once saved and reopened, a form cell's action set run from the cell menu,
+    /// and a worksheet Startup event that fills the form on open.
     /// </summary>
     [Collection("ExcelApplication")]
     public class TableUploadTests : IClassFixture<AddInFixture>, IClassFixture<ServerProcess>
@@ -209,6 +210,24 @@ namespace Tests.Part005
 
                 EndToEndTests.Answering(() => Click("Refresh Form"), f => DialogResult.Yes);
                 Assert.Equal("Executive", Cell("B2"));
+            }
+        }
+
+        [Fact]
+        public void AStartupEventsDownSyncFillsTheFormWhenTheSheetOpens()
+        {
+            using (var e2e = new EndToEndTests(m_addIn, m_server))
+            {
+                // A form input text and a worksheet Startup event whose action set refreshes the form (DownSync).
+                DesignPublishAndOpen(e2e, () =>
+                {
+                    Insert("C2", "m_adfInputTextButton", EndToEndTests.Edit<CellInputText>(c => c.InputText.Value.Value = "#{bindings.LastName.inputValue}"));
+                    var startup = new WorksheetEvent { Event = WorksheetEventName.Startup, ActionSet = XmlComponentUtils.CreateActionSet() };
+                    startup.ActionSet.Actions = new oracle.adf.client.windows.excel.common.compdef.Action[] { new WorksheetMethod { Method = WorksheetMethodType.DownSync } };
+                    ClickDesigner("m_worksheetPropsButton", EndToEndTests.Edit<Worksheet>(w => w.Events = new[] { startup }));
+                });
+
+                Assert.Equal("King", Cell("C2"));
             }
         }
     }
