@@ -17,10 +17,10 @@ using Action = System.Action;
 namespace Tests.Part005
 {
     /// <summary>
-    /// Uploads of a table against the server stand-in, on workbooks designed and published with the
-    /// end-to-end tests' helpers: one the server rejects, and one with a column bound to a list; and
-    /// the first refresh of a form list cell, also once saved and reopened, a form cell's action set run from the cell menu,
-    /// and a worksheet Startup event that fills the form on open.
+    /// Runtime jobs against the server stand-in, on workbooks designed and published with the
+    /// end-to-end tests' helpers: table uploads (rejected, inserted and deleted rows, a list column), and
+    /// a form's first refresh (also once saved and reopened), Save Form, a cell's action set run from the
+    /// cell menu and a worksheet Startup event.
     /// </summary>
     [Collection("ExcelApplication")]
     public class TableUploadTests : IClassFixture<AddInFixture>, IClassFixture<ServerProcess>
