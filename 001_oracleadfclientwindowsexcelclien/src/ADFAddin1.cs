@@ -467,7 +467,7 @@ namespace oracle.adf.client.windows.excel.client
                 return ExcelCommonErrors.ErrorDtInitFailed.Message;
             }
 
-            if (mode == StartupMode.Attach || m_workbookMode == StartupMode.Test)
+            if (mode == StartupMode.Attach || mode == StartupMode.Test)
             {
                 return ExcelCommonErrors.ErrorRtInitFailed.Message;
             }
