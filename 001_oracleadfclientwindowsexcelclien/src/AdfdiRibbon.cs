@@ -1038,7 +1038,7 @@ namespace oracle.adf.client.windows.excel.client
         {
             ExcelApplication.Instance.ActiveWorkbook.ModifyNormalStyle();
 
-            ExcelRange columnA = ExcelApplication.Instance.ActiveSheet.GetRange("a1").GetEntireRow()
+            ExcelRange columnA = ExcelApplication.Instance.ActiveSheet.GetRange("a1")
                                                  .GetEntireColumn();
             columnA.ColumnWidth = 8.43;
             columnA.SetRowHeight(22.50);
