@@ -68,16 +68,20 @@ namespace oracle.adf.client.windows.excel.common
         m_dialogDisplayEndTime = 0;
         m_backgroundThread = new Thread(new ParameterizedThreadStart(
           BusyMessageThread));
+        m_backgroundThread.SetApartmentState(ApartmentState.STA);
         m_backgroundThread.Start(this);
       }
 
       DialogCreated.WaitOne();
       // If the dialog appears within five seconds, the end time is now plus the interval; for
-      // example, 10000 ms plus 500 gives 10500. Otherwise the dialog is closed at once.
+      // example, 10000 ms plus 500 gives 10500. Otherwise the dialog is closed as soon as it appears.
       if (DialogDisplayed.WaitOne(DisplayTimeoutMillis, true))
         m_dialogDisplayEndTime = ((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) + BusyMessageTimerInterval);
       else
+      {
+        DialogDisplayed.WaitOne();
         CloseDialog();
+      }
     }
 
     /// <summary>
