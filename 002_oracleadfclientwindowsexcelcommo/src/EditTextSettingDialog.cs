@@ -68,7 +68,17 @@ namespace oracle.adf.client.windows.excel.common
         /// Gets or sets the validator that may apply additional validation logic to the proposed settings item.
         /// </summary>
         /// <value>The validator.</value>
-        public Predicate<string> Validator { get; set; }
+        public Predicate<string> Validator
+        {
+            get { return m_validator; }
+            set
+            {
+                m_validator = value;
+                UpdateButtons();
+            }
+        }
+
+        private Predicate<string> m_validator;
 
         private void HandleSettingTextChanged(object sender, EventArgs e)
         {
@@ -109,8 +119,7 @@ namespace oracle.adf.client.windows.excel.common
             {
                 return true;
             }
-            // Assigning Validator does not call UpdateButtons itself; the new predicate takes
-            // effect on the next text change or Setting assignment.
+            // Assigning Validator calls UpdateButtons, so the new predicate takes effect at once.
             return Validator(Value);
         }
 
