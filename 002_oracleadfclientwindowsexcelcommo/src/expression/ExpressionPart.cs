@@ -735,7 +735,7 @@ namespace oracle.adf.client.windows.excel.common.expression
           else
           {
             num3 = num + 1;
-            num = value.IndexOf(']');
+            num = value.IndexOf(']', num3);
             if (num != -1)
             {
               num++;
