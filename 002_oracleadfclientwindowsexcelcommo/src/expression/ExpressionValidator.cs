@@ -393,7 +393,7 @@ namespace oracle.adf.client.windows.excel.common.expression
 
             // tree node attributes and list values only support single-part expressions that are
             // bindings references
-            if (this.ExpressionParts.Count > 1)
+            if (this.ExpressionParts.Count != 1)
             {
                 // Concatenations such as several parts joined together are not allowed here.
                 throw new ValidationException(ExcelValidationResources.InvalidTreeNodeAttributeOrListExpression);
