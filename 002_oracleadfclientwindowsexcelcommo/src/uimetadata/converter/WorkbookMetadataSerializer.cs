@@ -314,9 +314,9 @@ namespace oracle.adf.client.windows.excel.common.uimetadata.converter {
       char[] charArray = newString.ToCharArray();
       int    length    = charArray.Length;
       StringBuilder   builder = new StringBuilder();
-      // After a CR or LF, every space is dropped until the next '<', including spaces between
-      // words of text, and CR and LF themselves are always dropped. For example, "<a>\r\n
-      // <b/>\r\n</a>" becomes "<a><b/></a>" and "<a>\n x y</a>" becomes "<a>xy</a>". Spaces before
+      // After a CR or LF, spaces are dropped until the next other character, and CR and LF
+      // themselves are always dropped. For example, "<a>\r\n
+      // <b/>\r\n</a>" becomes "<a><b/></a>" and "<a>\n x y</a>" becomes "<a>x y</a>". Spaces before
       // any newline, as in "<a> x</a>", are kept.
       bool            isNewLineOccurred = false;
       for(int i = 0; i < length; i++) {
@@ -336,6 +336,7 @@ namespace oracle.adf.client.windows.excel.common.uimetadata.converter {
           builder.Append(curChar);
         }
         else {
+          isNewLineOccurred = false;
           builder.Append(curChar);
         }
       }
