@@ -121,7 +121,7 @@ namespace oracle.adf.client.windows.excel.common.workbook
 
         /// <summary>
         /// One dictionary per event type. A workbook's list is created by its first
-        /// AddWorkbookEventHandler call and stays in the dictionary even after its last handler is
+        /// AddWorkbookEventHandler call and is taken out of the dictionary when its last handler is
         /// removed.
         /// </summary>
         private Dictionary<ExcelWorkbook, List<EventHandler<WorkbookEventArgs>>> m_workbookActivateHandlers
@@ -190,6 +190,10 @@ namespace oracle.adf.client.windows.excel.common.workbook
             // returns false when there is none.
             if (handlers.Remove(handler))
             {
+                if (handlers.Count == 0)
+                {
+                    workbookHandlers.Remove(workbook);
+                }
                 Log("Removed workbook level handler.", strType, handler);
                 return;
             }
