@@ -160,6 +160,7 @@ namespace oracle.adf.client.windows.common
         foreach (T item in list)
         {
           string itemStr = SerializeXmlFragment(item);
+          writer.Flush();
           // Each item goes in whole or not at all. With maxChars 100, resultSb at 40 characters,
           // an 8-character reserve and a 50-character item, 98 <= 100 and the item is written. The
           // first item that does not fit stops the loop, even if later, smaller items would fit.
