@@ -100,7 +100,11 @@ namespace oracle.adf.client.windows.common.internet.http
 
             // HashSet.Add returns false for a key that is already present, so registering the same
             // server twice only logs.
-            bool keyAdded = SuccessfulConnections.Add(key);
+            bool keyAdded;
+            lock (SuccessfulConnections)
+            {
+                keyAdded = SuccessfulConnections.Add(key);
+            }
             if (keyAdded)
             {
                 Logger.CommonLogger.LogVerbose("registered entry for host key: {0}", key);
@@ -134,7 +138,11 @@ namespace oracle.adf.client.windows.common.internet.http
                 return false;
             }
 
-            bool isRegistered = SuccessfulConnections.Contains(key);
+            bool isRegistered;
+            lock (SuccessfulConnections)
+            {
+                isRegistered = SuccessfulConnections.Contains(key);
+            }
             Logger.CommonLogger.LogVerbose("Returning: {0} for Uri: {1}", isRegistered, uri);
             return isRegistered;
         }
