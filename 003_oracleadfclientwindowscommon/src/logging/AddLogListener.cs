@@ -134,7 +134,7 @@ namespace oracle.adf.client.windows.common.logging
 
         // A bare name such as the default has no directory part, so only the file name carries
         // into the save dialog.
-        sfd.InitialDirectory = Path.GetDirectoryName(curPath);
+        sfd.InitialDirectory = String.IsNullOrEmpty(curPath) ? String.Empty : Path.GetDirectoryName(curPath);
         sfd.FileName         = Path.GetFileName(curPath);
         sfd.Title            = CommonResources.LoglistenerSavetitle;
         sfd.Filter           = GetFilterForType(LogFileType);
