@@ -818,6 +818,9 @@ namespace oracle.adf.client.windows.common.logging
     /// <returns>a list of file full paths</returns>
     public List<String> GetActiveLogOutputFilePaths() {
       List<String> paths = new List<String>();
+      if (!IsValid) {
+        return paths;
+      }
       foreach (TraceListener listener in m_traceSource.Listeners) {
         String path = null;
         // XmlWriterTraceListener and DelimitedListTraceListener derive from
