@@ -193,6 +193,7 @@ namespace oracle.adf.client.windows.common_internal
 
       Logger.CommonLogger.LogVerbose("Creating new dialog thread");
       DialogThread = new Thread(ModalDialogThread);
+      DialogThread.SetApartmentState(ApartmentState.STA);
       DialogThread.Start();
 
       // Waits without a timeout until the dialog thread has assigned Dialog, so the form exists
@@ -342,11 +343,14 @@ namespace oracle.adf.client.windows.common_internal
         IsDialogClosed = true;
         Action action = () => CloseDialog();
 
-        lock (m_threadLock)
+        // Read without m_threadLock, since CloseDialog may hold it while it waits or joins this
+        // thread.
+        Dispatcher showDispatcher = ShowThreadDispatcher;
+        if (showDispatcher != null)
         {
           // Posted without waiting: CloseDialog joins the dialog thread, and this handler runs on
           // that thread, so a blocking call would wait on itself until the join timed out.
-          ShowThreadDispatcher.BeginInvoke(action);
+          showDispatcher.BeginInvoke(action);
         }
       }
     }
