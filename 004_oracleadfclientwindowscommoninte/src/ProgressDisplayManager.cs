@@ -180,6 +180,9 @@ namespace oracle.adf.client.windows.common_internal
         /// <param name="totalSteps">The total steps which are to be completed in total.</param>
         public void SetMainProgressValue(int stepsCompleted, int totalSteps)
         {
+            if (totalSteps == 0) {
+                return;
+            }
             SetMainProgressValue((int)(((double)stepsCompleted / (double)totalSteps) * 100));
         }
 
@@ -214,6 +217,9 @@ namespace oracle.adf.client.windows.common_internal
         /// <param name="totalSteps">The total steps which are to be completed in total.</param>
         public void SetDetailProgressValue(int stepsCompleted, int totalSteps)
         {
+            if (totalSteps == 0) {
+                return;
+            }
             SetDetailProgressValue((int)(((double)stepsCompleted / (double)totalSteps) * 100));
         }
 
@@ -246,8 +252,11 @@ namespace oracle.adf.client.windows.common_internal
         /// <param name="unknownMode">True to go into unknown mode, or false to return to Value based mode.</param>
         public void SetMainProgressUnknownMode(bool unknownMode)
         {
-            MainProgressValue = -1;
-            SafeDialogInvoke(() => ProgressDialog.SetMainProgressUnknownMode(unknownMode));
+            if (Mode != ProgressDisplayMode.DetailOnly)
+            {
+                MainProgressValue = -1;
+                SafeDialogInvoke(() => ProgressDialog.SetMainProgressUnknownMode(unknownMode));
+            }
         }
 
         #endregion
