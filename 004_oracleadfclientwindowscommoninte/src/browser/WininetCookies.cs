@@ -199,9 +199,14 @@ namespace oracle.adf.client.windows.common_internal.browser
             {
                 // returns null if cookie doesn't exist
                 string rawCookie = GetRawCookie(uri, cookieName, 2048);
-                // GetCookieValue can also return null when the raw text cannot be parsed, so a
-                // null result covers both no cookie and an unparsable one.
-                return (rawCookie != null) ? GetCookieValue(rawCookie) : null;
+                // The raw text may hold other cookies of the site as well, so only an entry with
+                // the requested name counts; a null result means no such cookie was found.
+                foreach (KeyValuePair<string, string> cookie in ParseRawCookies(rawCookie))
+                {
+                    if (cookie.Key == cookieName)
+                        return cookie.Value;
+                }
+                return null;
             }
             catch (Exception e)
             {
