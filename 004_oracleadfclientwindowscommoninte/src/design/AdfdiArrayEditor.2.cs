@@ -139,6 +139,9 @@ namespace oracle.adf.client.windows.common_internal.design
             for (int position = 0; position < size; position++)
             {
 
+                if (source[position] == null)
+                    continue;
+
                 Type type = source[position].GetType();
                 string xml = XmlHelper.SerializeXmlFragment(source[position]);
 

@@ -138,9 +138,12 @@ namespace oracle.adf.client.windows.common_internal.design
             for (var i = 0; i < size; i++)
             {
                 // we define "deep clone" as a serialization/deserialization round trip
+                if (source[i] == null)
+                    continue;
+
                 var type = source[i].GetType();
                 // Each element round-trips with its own runtime type, so derived-type elements
-                // come back as that type; a null element throws at GetType.
+                // come back as that type; a null element stays null.
                 var xml = XmlHelper.SerializeXmlFragment(source[i]);
 
                 target[i] = XmlHelper.DeserializeXmlFragment(xml, type);
