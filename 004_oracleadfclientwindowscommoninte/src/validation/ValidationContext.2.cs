@@ -378,7 +378,7 @@ namespace oracle.adf.client.windows.common_internal.validation {
         /// <param name="pInfo">The property for which the value should be collected.</param>
         /// <returns>The property value or null</returns>
         public object GetPropertyValue(Reflect.PropertyInfo pInfo) {
-            if (Value != null) {
+            if (Value != null && pInfo.GetIndexParameters().Length == 0) {
                 return pInfo.GetValue(Value, null);
             }
             return null;

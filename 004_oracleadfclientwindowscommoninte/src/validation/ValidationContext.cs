@@ -443,7 +443,7 @@ namespace oracle.adf.client.windows.common_internal.validation
 
         public object GetPropertyValue(PropertyInfo pInfo)
         {
-            if (Value != null )
+            if (Value != null && pInfo.GetIndexParameters().Length == 0)
             {
                 return pInfo.GetValue(Value, null);
             }
