@@ -54,7 +54,7 @@ namespace oracle.adf.client.windows.common_internal.validation {
             get {
                 //if the overriding exception defines a severity, use it over default.
                 if (m_ex != null) {
-                    if (m_ex.OverrideSeverity != ValidationSeverity.NotSet) {
+                    if (m_ex.OverrideSeverity != ValidationSeverity.None) {
                         return m_ex.OverrideSeverity;
                     }
                 }
@@ -82,7 +82,7 @@ namespace oracle.adf.client.windows.common_internal.validation {
         }
 
         private void LogUnexpectedDetails() {
-            if (logger.Logger.CommonLogger.IsVerbose && !(this.Exception.InnerException is ValidationException)) {
+            if (logger.Logger.CommonLogger.IsVerbose && this.Exception.InnerException != null && !(this.Exception.InnerException is ValidationException)) {
                 logger.Logger.CommonLogger.LogVerbose(this.Exception.InnerException,
                     "Unexpected exception executing rule: {0}", m_rule);
             }
