@@ -234,6 +234,8 @@ namespace oracle.adf.client.windows.excel.runtime
             // status is set to pass before any request is made.
             bool suppressUI = (m_startupInfo.Mode == StartupMode.Test);
 
+            if (m_loginHandler != null)
+                m_loginHandler.Dispose();
             m_loginHandler = new WebAppLogin(webAppRoot, servletPath, servletPath,
                 width, height, suppressUI);
 
@@ -1710,7 +1712,8 @@ namespace oracle.adf.client.windows.excel.runtime
         private ADFBindingContext m_bindingContext;
 
         /// <summary>
-        /// Replaced by InitializeBindingContext and released only by Dispose; Terminate keeps it.
+        /// Replaced by InitializeBindingContext, which disposes the previous one, and released by
+        /// Dispose; Terminate keeps it.
         /// </summary>
         private WebAppLogin m_loginHandler;
 
