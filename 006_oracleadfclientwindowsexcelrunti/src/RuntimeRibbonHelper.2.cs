@@ -212,7 +212,7 @@ namespace oracle.adf.client.windows.excel.runtime
       {
         comList.Add(new WorksheetCommand(command.Id, command.Caption, command.IsEnabled, command.Tooltip, command.Image));
         // The indexer replaces any earlier command with the same id. When two sheets share an id,
-        // InvokeWorksheetCommand runs the command from the most recently built sheet.
+        // InvokeWorksheetCommand prefers the command on the active sheet.
         m_ribbonCommands[command.Id] = command;
       }
       return comList;
@@ -233,6 +233,20 @@ namespace oracle.adf.client.windows.excel.runtime
       if (!m_ribbonCommands.TryGetValue(id, out command))
       {
         return;
+      }
+
+      // Prefer the command with this id on the active sheet, since several sheets may share an id.
+      RuntimeWorksheet current = m_controller.RuntimeWorksheets.GetActiveWorksheet();
+      if (current != null)
+      {
+        foreach (RTRibbonCommand sheetCommand in current.ComponentManager.RibbonCommands)
+        {
+          if (sheetCommand.Id == id)
+          {
+            command = sheetCommand;
+            break;
+          }
+        }
       }
 
       command.Invoke();

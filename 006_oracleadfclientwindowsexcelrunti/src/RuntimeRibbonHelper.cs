@@ -170,6 +170,9 @@ namespace oracle.adf.client.windows.excel.runtime
             // each sheet's command list is built only once.
             if (m_worksheetCommandCache.TryGetValue(activeSheet, out commands))
             {
+                // Several sheets may share an id, so this sheet's items are recorded again.
+                foreach (RTMenuItem item in activeSheet.MenuItems.Items)
+                    m_menuItems[item.Id] = item;
                 return commands;
             }
 
