@@ -124,6 +124,7 @@ namespace oracle.adf.client.windows.excel.runtime
     /// </summary>
     private void DownloadClientInstaller( string installerNameArg)
     {
+      bool browserStarted = false;
       try
       {
         string linkLocation = string.Format(
@@ -137,6 +138,7 @@ namespace oracle.adf.client.windows.excel.runtime
         }
         // Start the default web browser on the windows machine and navigate to the URL of the installer.
         Process proc = Process.Start(linkLocation);
+        browserStarted = true;
         // set window focus to browser
         if (proc != null)
         {
@@ -149,7 +151,10 @@ namespace oracle.adf.client.windows.excel.runtime
       }
       finally
       {
-        MsgUtils.ReportWarning(RTResources.RestartExcelAfterUpdateWarning);
+        if (browserStarted)
+        {
+          MsgUtils.ReportWarning(RTResources.RestartExcelAfterUpdateWarning);
+        }
       }
     }
 
@@ -336,7 +341,7 @@ namespace oracle.adf.client.windows.excel.runtime
         upgradeDialogForm.Log();
         Logger.CommonLogger.LogInfo("User prompt: result: {0}", result);
 
-        DateTime suppressUntil;
+        DateTime suppressUntil = DateTime.MinValue;
         bool shouldSuppress = upgradeDialogForm.IsSuppressPromptSelected( result )
                               && upgradeDialogForm.TryGetSuppressPromptExpirationDate( out suppressUntil );
         if ( shouldSuppress )
