@@ -12,6 +12,7 @@ using oracle.adf.client.windows.excel.runtime.res;
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Text;
 
 namespace oracle.adf.client.windows.excel.runtime
@@ -120,7 +121,7 @@ namespace oracle.adf.client.windows.excel.runtime
         return untilUTC;
       }
 
-      untilUTC = DateTime.Parse(setting);
+      untilUTC = DateTime.Parse(setting, CultureInfo.InvariantCulture);
       return untilUTC;
     }
 
@@ -134,7 +135,7 @@ namespace oracle.adf.client.windows.excel.runtime
       StringBuilder prefStr = new StringBuilder();
       // Written with a 24-hour clock and no zone marker, in a form DateTime.Parse reads back in
       // LoadSuppressedUpgradePromptDate.
-      prefStr.Append(this.SuppressedUpgradePromptDateUTC.ToString("yyyy-MM-dd HH:mm:ss"));
+      prefStr.Append(this.SuppressedUpgradePromptDateUTC.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
       return prefStr.ToString();
     }
 
