@@ -35,6 +35,7 @@ namespace oracle.adf.client.windows.excel.runtime
     /// </summary>
     private int m_previousSheetRowIndex;
     private bool m_wasInTable;
+    private RTTable m_previousTable;
 
     /// <summary>
     /// gets/sets the runtime worksheet
@@ -92,12 +93,13 @@ namespace oracle.adf.client.windows.excel.runtime
         // Skipped only for selection events that stay on the same sheet row of a table, including
         // rows outside the data area. A selection outside any table resets m_wasInTable, so
         // returning to that row refreshes.
-        if (sheetRow == m_previousSheetRowIndex && checkSameRow && m_wasInTable)
+        if (sheetRow == m_previousSheetRowIndex && rtTable == m_previousTable && checkSameRow && m_wasInTable)
         {
           // No need to refresh in this case
           return;
         }
         m_previousSheetRowIndex = sheetRow;
+        m_previousTable = rtTable;
         m_wasInTable = true;
 
         // Note, this is going to be wrong pre-process-columns since the expressions will not be valid
