@@ -301,6 +301,7 @@ function clickMdlpRow_adfdi(rowIndex) {
    debug_adfdi('Looking for table row ' + rowIndex + '...');
    tableDiv = document.getElementById('resTbl::db');
    tableRows = tableDiv.getElementsByTagName('tr');
+   target = undefined;
    for(let row of tableRows)
       if (row.getAttribute('_afrRK') === rowIndex.toString())
          target = row;
