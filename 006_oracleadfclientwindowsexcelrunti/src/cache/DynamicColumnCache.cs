@@ -249,6 +249,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
             else if (sheetColumn < m_rtLeftmostSheetColumn)
             {
                 m_rtLeftmostSheetColumn = sheetColumn;
+                m_rtRightmostSheetColumn += 1;
             }
             else if (sheetColumn > m_rtRightmostSheetColumn)
             {
@@ -300,7 +301,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
                         m_rtSheetColumns[i] = --originColumn; // update
                     }
 
-                    if (!m_rtSheetColumnsSorted)
+                    if (!AllAttributesSortedAndVisible)
                     {
                         if (leftmost == 0 || originColumn < leftmost)
                         {
