@@ -210,6 +210,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
         if (sheetColumn < m_rtLeftmostSheetColumn)
         {
           m_rtLeftmostSheetColumn = sheetColumn;
+          m_rtRightmostSheetColumn += 1;
         }
         else if (sheetColumn > m_rtRightmostSheetColumn)
         {
@@ -234,7 +235,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
       {
         // Scans from the end and mirrors a sheet column deletion: columns right of the deleted one
         // move left by one. Hidden columns and the deleted column itself are skipped. When the
-        // order is not sorted, the same pass gathers the new bounds.
+        // order is not sorted and visible, the same pass gathers the new bounds.
         for (int i = m_cAttrs - 1; i >= 0; --i)
         {
           int sheetCol = m_rtSheetColumns[i];
@@ -253,7 +254,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
           {
             m_rtSheetColumns[i] = --sheetCol;
           }
-          if (!m_rtSheetColumnsSorted)
+          if (!AllAttributesSortedAndVisible)
           {
             if (leftmostCol == 0 || sheetCol < leftmostCol)
             {
