@@ -162,6 +162,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
       if (parentList != null)
       {
         parentList.ConstrainCellToList(m_fromCache, false, true);
+        CheckRangeName();
       }
 
       // constraint cell to list
@@ -349,7 +350,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
       string rangeName = GetCacheKeyPrefix(m_rtList.ListBinding.BindingContainer,
 					   m_rtList.DependsOnLov != null) + key;
 
-      if (m_rangeName != null && !m_rangeName.Equals(rangeName))
+      if (!rangeName.Equals(m_rangeName))
       {
         m_listItems = null;
         m_cItems = -1;
@@ -446,6 +447,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
 
         //Set list Items as the cached list items
         m_listItems = cachedListItems;
+        m_cItems = (m_listItems.Items == null ? 0 : m_listItems.Items.Length);
 
         //Cached named range
         return namedRange;
