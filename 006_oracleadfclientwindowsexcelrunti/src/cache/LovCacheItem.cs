@@ -189,6 +189,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
             if (dependsOnList != null)
             {
                 dependsOnList.ConstrainCellToList(m_fromCache, false);
+                CheckRangeName();
             }
 
             // With no range name (binding or parent position not known yet), the cell loses both
@@ -487,7 +488,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
 
             // Check if the range name has changed.
             // If so, clear cache.
-            if (m_rangeName != null && !m_rangeName.Equals(newRangeName))
+            if (!newRangeName.Equals(m_rangeName))
             {
                 // Only clear runtime cache
                 m_listItems = null;
@@ -584,7 +585,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
             }
             // In-memory state is reset before deciding whether to rewrite, so nothing from the
             // earlier list is reused.
-            m_cItems = 0;
+            m_cItems = -1;
 
             m_listItems = null;
             m_defaultCellValue = null;
