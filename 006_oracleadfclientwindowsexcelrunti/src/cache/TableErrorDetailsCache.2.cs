@@ -97,6 +97,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
             if (IsDataEntryValidationEnabled && HasClientValidationErrors(m_cacheSheet.GetCell(sheetRow, ClientValidationErrorsColumnIndex).Value2))
             {
                 //add client error to error list
+                errorList = errorList ?? new List<SyncErrorMessage>();
                 if (!errorList.Contains(ClientValidationError))
                 {
                     errorList.Add(ClientValidationError);
@@ -304,6 +305,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
                 m_cacheSheet = null;
                 m_sessionCell = null;
                 m_tableErrorsCell = null;
+                m_tableStatusCell = null;
             }
         }
 
