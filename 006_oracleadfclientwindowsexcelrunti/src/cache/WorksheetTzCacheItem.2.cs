@@ -33,6 +33,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
             set
             {
                 InternalTzSensitivity = value;
+                IsLoaded = true;
             }
         }
 

@@ -55,7 +55,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
 				}
 				return InternalTzSensitivity;
 			}
-			set { InternalTzSensitivity = value; }
+			set { InternalTzSensitivity = value; IsLoaded = true; }
 		}
 
 		#region --- RowStorageItem implementation ---
