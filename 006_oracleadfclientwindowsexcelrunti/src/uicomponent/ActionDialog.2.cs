@@ -60,6 +60,10 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
     {
       if (disposing)
       {
+        if (m_pictureBox != null && m_pictureBox.Image != null)
+        {
+          m_pictureBox.Image.Dispose();
+        }
         if (components != null)
         {
           // Releases designer-created components before the base form disposes.
