@@ -35,13 +35,17 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
     /// </summary>
     protected override void Dispose( bool disposing )
     {
-      // Only the components container is disposed here; child controls are released by
-      // base.Dispose.
+      // The components container and the picture box image are disposed here; child controls
+      // are released by base.Dispose.
       if( disposing )
       {
         if (components != null) 
         {
           components.Dispose();
+        }
+        if (m_pictureBox != null && m_pictureBox.Image != null)
+        {
+          m_pictureBox.Image.Dispose();
         }
       }
       base.Dispose( disposing );
