@@ -71,7 +71,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
     internal void DisplayStatus()
     {
       // Returns without a second dialog if one is already showing, so repeated calls are harmless.
-      if (!StatusDef.Enabled || m_progressDisplayManager != null)
+      if (StatusDef == null || !StatusDef.Enabled || m_progressDisplayManager != null)
       {
           //status display disabled or already displayed
           return;
