@@ -147,6 +147,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             if (ClientInfo.Instance.Headless.Enabled)
             {
                 Logger.CommonLogger.LogVerbose(StringHelper.SafeFormat("Headless mode -- title: {0}, prompt {1}", this.Title, this.HtmlBody));
+                return;
             }
 
             ExcelController.CurrentController.EnsureWebBrowser();
