@@ -612,9 +612,14 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
                     }
                 }
 
-                // When none of the listed ids exist, the required size is 0x0 and is still
-                // applied.
+                // When none of the listed ids exist, the required size is 0x0 and is not
+                // applied, so a later load may try again.
                 Size requiredClientSize = new Size(maxWidth, totalHeight);
+                if (requiredClientSize.IsEmpty)
+                {
+                    Logger.CommonLogger.LogVerbose("no-op: no sizing elements found");
+                    return;
+                }
                 Logger.CommonLogger.LogVerbose("current browser window (total) size: {0}", m_browserForm.Size);
 
                 Size currentClientSize = m_browserForm.ClientSize;
