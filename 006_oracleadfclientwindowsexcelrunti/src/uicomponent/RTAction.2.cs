@@ -99,7 +99,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
       get
       {
         // Action belongs to an ADO
-        RTActionableSubcomponent actionOwner = ActionSet.Owner as RTActionableSubcomponent;
+        RTActionableSubcomponent actionOwner = ActionSet != null ? ActionSet.Owner as RTActionableSubcomponent : null;
         // The ADO belongs to a column
         if (actionOwner != null && actionOwner.Owner is RTColumn)
         {
