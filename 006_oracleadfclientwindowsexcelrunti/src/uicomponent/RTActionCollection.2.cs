@@ -677,7 +677,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             if (this.Success && this.TableRowErrorCell == null)
                 return;
 
-            var errorCell = this.Success && this.TableRowErrorCell.IsValid ? this.TableRowErrorCell : null;
+            var errorCell = this.TableRowErrorCell != null && this.TableRowErrorCell.IsValid ? this.TableRowErrorCell : null;
             try
             {
                 this.m_runtimeWorksheet.Controller.TaskPaneManager.SetError(this.m_runtimeWorksheet, errorCell);
