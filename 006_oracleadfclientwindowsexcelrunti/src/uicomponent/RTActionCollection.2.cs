@@ -392,7 +392,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         
         private void ShowAlert(bool success)
         {
-            if (!m_mdActionSet.Alert.Enabled)
+            if (m_mdActionSet.Alert == null || !m_mdActionSet.Alert.Enabled)
                 return;
             String message;
             if (success)

@@ -531,8 +531,8 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
 
         private void ShowAlert(bool success)
         {
-            // A disabled alert shows nothing, whatever the outcome.
-            if (!m_mdActionSet.Alert.Enabled)
+            // A missing or disabled alert shows nothing, whatever the outcome.
+            if (m_mdActionSet.Alert == null || !m_mdActionSet.Alert.Enabled)
             {
                 return;
             }
