@@ -60,6 +60,10 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
     {
       if (m_mdAttributeID != null && !String.IsNullOrEmpty(m_mdAttributeID.ID))
       {
+        if (m_attributeID != null)
+        {
+          m_attributeID.ModelDataChanged -= new EventHandler(HandleAttributeModelDataChanged);
+        }
         m_attributeID = m_runtimeWorksheet.BindingContainer.FindControlBinding(m_mdAttributeID.ID) as CtrlAttrsBinding;
         if (m_attributeID == null)
         {
