@@ -548,6 +548,10 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             {
                 // The ID attribute is optional, but once configured it must exist, otherwise Bind
                 // throws.
+                if (m_attributeID != null)
+                {
+                    m_attributeID.ModelDataChanged -= HandleAttributeModelDataChanged;
+                }
                 m_attributeID = m_diSheet.BindingContainer.FindControlBinding(m_mdAttributeID.ID) as CtrlAttrsBinding;
                 if (m_attributeID == null)
                 {
