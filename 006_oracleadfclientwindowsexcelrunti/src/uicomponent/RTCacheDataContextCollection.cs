@@ -460,9 +460,9 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
 
 			// now find destAttr if needed
 			string destAttrId = DestinationAttributeID;
-			// Example: source "DeptNo" and destination "deptno" count as one attribute, so
+			// Only a destination ID identical to the source ID counts as one attribute, so
 			// m_destAttr stays null and DestinationAttribute returns the source binding.
-			if (destAttrId == null || sourceAttrId.Equals(destAttrId, StringComparison.OrdinalIgnoreCase))
+			if (destAttrId == null || sourceAttrId.Equals(destAttrId, StringComparison.Ordinal))
             {
 				return;
 			}

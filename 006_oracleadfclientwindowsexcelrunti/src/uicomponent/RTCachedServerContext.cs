@@ -141,10 +141,10 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
       }
 
       string destBindingID = DestinationAttributeID;
-      // IDs that differ only in case count as the same binding. For example, "Dept" and "dept"
-      // bind no separate destination, and the source is used.
+      // Only an ID identical to the source ID counts as the same binding; it binds no separate
+      // destination, and the source is used.
       if (null == destBindingID ||
-          sourceBindingID.Equals(destBindingID, System.StringComparison.OrdinalIgnoreCase))
+          sourceBindingID.Equals(destBindingID, System.StringComparison.Ordinal))
       {
         return;
       }
