@@ -1479,7 +1479,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         as oracle.adf.client.windows.datamanager.CtrlHierBinding;
 
       // get the list of attributes for the specified node & prefix from the new ctrl hier.
-      attrsNew = refCtrlHier.FindMatchingAttributeIDs(
+      attrsNew = (refCtrlHier == null) ? new List<string>() : refCtrlHier.FindMatchingAttributeIDs(
           subcomponent.DynamicTreeNodeId, subcomponent.DynamicPrefix);
     }
     #endregion
@@ -1785,8 +1785,11 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         if (m_isTriggersRowRefreshChecked)
           return m_triggersRowRefresh;
 
-        if (AutoRefreshRowEnabled && !m_triggersRowRefreshExpression.IsRowSpecific())
+        if (AutoRefreshRowEnabled)
         {
+          if (m_triggersRowRefreshExpression.IsRowSpecific())
+            return m_triggersRowRefreshExpression.Value;
+
           m_triggersRowRefresh = m_triggersRowRefreshExpression.Value;
         }
 

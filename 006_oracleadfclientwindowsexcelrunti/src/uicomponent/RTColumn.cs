@@ -1727,7 +1727,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
       // new column attribute IDs - find from checkbindings container where new VOs exist in InsertModel phase
       CtrlHierBinding newTreeBinding = m_diSheet.CheckDynamicColumnsBindingContainer.FindControlBinding(
         origTreeBinding.Id) as CtrlHierBinding;
-      attrsNew = newTreeBinding.FindMatchingAttributeIDs(component.DynamicTreeNodeId, component.DynamicPrefix);
+      attrsNew = (newTreeBinding == null) ? new List<string>() : newTreeBinding.FindMatchingAttributeIDs(component.DynamicTreeNodeId, component.DynamicPrefix);
     }
     
     internal string HeaderStyle
