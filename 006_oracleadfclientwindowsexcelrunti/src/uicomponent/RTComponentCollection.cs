@@ -83,7 +83,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
                 }
                 else if (mdComponent is TableMetadata)
                 {
-                    comp = new RTDataEntryGrid(diSheet, this, mdComponent as TableMetadataSheetRow);
+                    comp = new RTDataEntryGrid(diSheet, this, mdComponent as TableMetadata);
                     m_tableComponents.Add(comp as RTTableComponent);
                 }
                 else
