@@ -195,7 +195,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             {
                 Dialog dialog = Action as Dialog;
 
-                return dialog.Page.Page == null ? null : dialog.Page.Page.Trim();
+                return (dialog.Page == null || dialog.Page.Page == null) ? null : dialog.Page.Page.Trim();
             }
         }
         /// <summary>
