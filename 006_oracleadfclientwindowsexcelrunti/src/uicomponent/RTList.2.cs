@@ -452,7 +452,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             continue;
           RTTable table2 = dependentColumn.Table;
           if (table2 == null || table2.RowCount == 0)
-            return;
+            continue;
           ConstrainDLOVColumn(table2, dlov, iDependentColumn);
         }
         else
