@@ -839,7 +839,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
           if (otherTable == null || otherTable.RowCount == 0)
           {
             // same table could be non-DER or DER, but it has zero count
-            return;
+            continue;
           }
 
           ConstrainDLOVColumn(otherTable, dependent, dependentColumn);
