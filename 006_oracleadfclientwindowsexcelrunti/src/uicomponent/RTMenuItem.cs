@@ -35,6 +35,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         {
             m_actions.Bind();
             m_labelExpression.Bind();
+            m_isEnabled = true;
         }
 
         public void Invoke()
@@ -62,8 +63,8 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         private RTLabelExpression m_labelExpression;
         private WorksheetMenuItem m_worksheetMenuItem;
         /// <summary>
-        /// Only the constructor sets this to true and only Terminate clears it, so a terminated
-        /// item ignores every later Invoke.
+        /// The constructor and Bind set this to true and only Terminate clears it, so a terminated
+        /// item ignores every Invoke until it is bound again.
         /// </summary>
         private bool m_isEnabled;
     }
