@@ -684,7 +684,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         /// Decides whether a download or initialize would overwrite edits the user can see. With no
         /// visible changed column there is nothing to report. For a whole-table action any changed
         /// row counts. For flagged rows only, some row must be both changed and flagged, which is
-        /// certain when every row is changed or every row is flagged.
+        /// certain when every row is flagged, or every row is changed and some row is flagged.
         /// </summary>
         private bool HasPendingUserChanges(bool flaggedRowsOnly)
         {
@@ -706,7 +706,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
                 return false; // no flagged rows in which user can respond to change
             }
             int maxCount = RowCount;
-            if (numChanged == maxCount || CountFlaggedRows == maxCount)
+            if ((numChanged == maxCount && CountFlaggedRows > 0) || CountFlaggedRows == maxCount)
             {
                 return true;
             }

@@ -307,7 +307,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
       }
 
       int rowCount = RowCount;
-      if ( changedRowCount == rowCount || CountFlaggedRows == rowCount )
+      if ( ( changedRowCount == rowCount && CountFlaggedRows > 0 ) || CountFlaggedRows == rowCount )
       {
         return true;
       }
