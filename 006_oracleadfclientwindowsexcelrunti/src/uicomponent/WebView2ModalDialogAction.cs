@@ -389,7 +389,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             {
                 try
                 {
-                    Logger.CommonLogger.LogVerbose(exc, "Exception in HandleNavigationCompleted");
+                    Logger.CommonLogger.LogError(exc, "Exception in HandleNavigationCompleted");
                 }
                 catch (System.Exception) { }
             }
