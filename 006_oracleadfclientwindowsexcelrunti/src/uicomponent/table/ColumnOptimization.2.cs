@@ -52,6 +52,8 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
             {
                 m_rtSubcomponent = value; 
                 m_valueChecked = false;
+                m_isValueRowSpecific = true;
+                m_value = null;
                 m_listChecked = false;
                 m_readOnlyChecked = false;
             }
