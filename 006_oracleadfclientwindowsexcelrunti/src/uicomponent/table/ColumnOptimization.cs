@@ -135,6 +135,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
                 if (!m_valueChecked)
                 {
                     m_valueChecked = true;
+                    m_isValueRowSpecific = true;
                     // List cells skip the value check, so their flag stays at its default of true.
                     if (!IsList)
                     {
@@ -154,7 +155,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
                         }
 
                         // A component that is neither output nor input text has no expression, so
-                        // the flag keeps its previous value.
+                        // the flag stays true.
                         if (expr != null)
                         {
                             m_isValueRowSpecific = expr.IsRowSpecific();
