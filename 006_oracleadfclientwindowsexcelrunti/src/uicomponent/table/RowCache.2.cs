@@ -224,6 +224,13 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
         public void RevertChanges()
         {
             AssertValidCacheString();
+            m_rowId = null;
+            m_rowRef = null;
+            m_rowKey = null;
+            m_rowChangeIndicator = null;
+            m_uploaded = false;
+            m_errorsRowRef = null;
+            m_mode = RTBaseTable.RowMode.InsertOnly;
             InitializeFromRowCacheString();
         }
 
