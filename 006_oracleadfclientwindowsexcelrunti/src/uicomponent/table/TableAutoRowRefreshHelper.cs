@@ -414,25 +414,29 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table {
         }
 
         void AutoRowRefreshDone(BindingContainer.ExceptionModeType previousMode) {
-            ProcessBatchRows();
-            BindingContainer.EndMultiSync();
-            BindingContainer.ExceptionMode = previousMode;
-            BindingContainer.InAutoRevertChangesMode = false;
+            try {
+                ProcessBatchRows();
+            }
+            finally {
+                BindingContainer.EndMultiSync();
+                BindingContainer.ExceptionMode = previousMode;
+                BindingContainer.InAutoRevertChangesMode = false;
 
-            // Cache cleanup
-            FlushCachedRowsToSheet();
-            FlushStatusAndErrorCache();
+                // Cache cleanup
+                FlushCachedRowsToSheet();
+                FlushStatusAndErrorCache();
 
-            if (m_progressDisplayManager != null)
-                m_progressDisplayManager.CloseDialog();
+                if (m_progressDisplayManager != null)
+                    m_progressDisplayManager.CloseDialog();
 
-            // In either of these cases, we want to call SetError again so that
-            // the Status Viewer ends up open or permanently closed as appropriate for
-            // the success or failure we have just encountered.
-            var taskPaneManager = RuntimeWorksheet.Controller.TaskPaneManager;
-            if (taskPaneManager.GetStatusViewer(RuntimeWorksheet) != null
-                || (!m_success && RuntimeWorksheet.Controller.Settings.IsAutoDisplayStatusViewerEnabled)) {
-                taskPaneManager.SetError(RuntimeWorksheet, null);
+                // In either of these cases, we want to call SetError again so that
+                // the Status Viewer ends up open or permanently closed as appropriate for
+                // the success or failure we have just encountered.
+                var taskPaneManager = RuntimeWorksheet.Controller.TaskPaneManager;
+                if (taskPaneManager.GetStatusViewer(RuntimeWorksheet) != null
+                    || (!m_success && RuntimeWorksheet.Controller.Settings.IsAutoDisplayStatusViewerEnabled)) {
+                    taskPaneManager.SetError(RuntimeWorksheet, null);
+                }
             }
         }
 
