@@ -148,6 +148,10 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
 
         private static void CopyFormulasFromTableRow(ExcelWorksheet worksheet, ExcelRange rowCopy, WorksheetArea changedArea)
         {
+            if (rowCopy == null)
+            {
+                return;
+            }
             ExcelRange formulas = rowCopy.GetCellsWithFormulas();
             if (formulas == null)
             {
@@ -607,7 +611,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
             List<string> areas = RTBaseTable.GetNonTableColumnAreasForRow(sheetRow, columns);
 
             int firstColumn = columns[0]; // first should be lowest value
-            if (firstColumn > 2)
+            if (firstColumn > 1)
             {
                 areas.Insert(0, ExcelRangeStringUtils.GetRangeString(sheetRow, 1, sheetRow, firstColumn - 1));
             }
