@@ -127,6 +127,8 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
         }
         private static void CopyFormulasFromTableRow(omapi.ExcelWorksheet worksheet, omapi.ExcelRange rowCopy, int areaRowStart, int areaRowEnd)
         {
+            if (null == rowCopy)
+                return; // no columns outside the table
             omapi.ExcelRange rowFormulas = rowCopy.GetCellsWithFormulas();
             // A null result means the source row has no formula cells, so nothing is copied.
             if (null == rowFormulas)
@@ -697,7 +699,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
                 return m_sheet.GetRowRange(sheetRow);
             List<string> areas = m_table.GetNonTableColumnAreasForRow(sheetRow, columns);
             int firstColumn = columns[0];
-            if (firstColumn > 2)
+            if (firstColumn > 1)
                 areas.Insert(0, omapi.ExcelRangeStringUtils.GetRangeString(sheetRow, 1, sheetRow, firstColumn - 1));
             int lastColumn = columns[cColumns - 1];
             if (lastColumn < 16384)
