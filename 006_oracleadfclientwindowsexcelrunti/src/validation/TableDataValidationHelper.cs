@@ -422,6 +422,7 @@ namespace oracle.adf.client.windows.excel.runtime.validation
 
       StartRow = startRow;
       EndRow = endRow;
+      InvalidCells = null;
       RowCacheValues = rowCacheValues;
       RowCount = EndRow - StartRow + 1;
 
