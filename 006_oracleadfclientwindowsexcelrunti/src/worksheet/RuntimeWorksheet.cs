@@ -690,6 +690,7 @@ namespace oracle.adf.client.windows.excel.runtime.worksheet
             // HookBCEvents attaches them only in the second case.
             if (isFirstLoad || m_sendSessionParameters)
             {
+                UnhookBCEvents();
                 m_bcParameters = new BindingContainerParameters(this);
             }
 
