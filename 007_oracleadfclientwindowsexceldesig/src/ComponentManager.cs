@@ -124,8 +124,8 @@ namespace oracle.adf.client.windows.excel.designtime
 
       MetadataSheetRow[] mdRows = this.m_uiMetadataMgr.FindMetadataItems(singleCell, null);
 
-      // Only a null result from the origin lookup falls back to the footprint search.
-      if (mdRows == null)
+      // A null or empty result from the origin lookup falls back to the footprint search.
+      if ((mdRows == null) || (mdRows.Length == 0))
       {
         // we are not on the origin cell, maybe we are within the component area / footprint
         origMetaDataSheetRow = this.m_uiMetadataMgr.FindContainingMetadataItem(singleCell);
