@@ -245,7 +245,7 @@ using oracle.adf.client.windows.common.logging;
                 = FindMetadataItems(newSheet, null, "Worksheet", true);
             // The first valid Worksheet row is kept and updated, and any further ones are deleted
             // so that the sheet ends with a single record.
-            if (worksheetRows != null)
+            if (worksheetRows != null && worksheetRows.Length > 0)
             {
                 WorksheetMetadata wsMdRow = worksheetRows[0] as WorksheetMetadata;
                 Worksheet worksheetObj = wsMdRow.Worksheet;
