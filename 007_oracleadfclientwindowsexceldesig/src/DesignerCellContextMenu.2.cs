@@ -27,7 +27,7 @@ namespace oracle.adf.client.windows.excel.designtime
     {
       bool isMenuAppropriate = false;
 
-      if (m_designer.Mode == StartupMode.RuntimeInspect)
+      if (m_designer.Mode == StartupMode.Design)
       {
         DesignerWorksheet worksheet = m_designer.WorksheetManager.CurrentWorksheet;
         if (null != worksheet)
