@@ -527,7 +527,7 @@ namespace oracle.adf.client.windows.excel.designtime
       internal string CreateMetadataKey(string sourceWorkbookName)
       {
         string publishedPath = base.ExcelWorkbook.FullName;
-        int madsrootLength = publishedPath.IndexOf("\\public_html\\") + 
+        int madsrootLength = publishedPath.IndexOf("\\public_html\\", StringComparison.OrdinalIgnoreCase) + 
           "\\public_html\\".Length;
         int lastBackslash = publishedPath.LastIndexOf('\\');
 
