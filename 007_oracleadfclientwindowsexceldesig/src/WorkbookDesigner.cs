@@ -257,20 +257,22 @@ namespace oracle.adf.client.windows.excel.designtime
       
       // The sheet map is about to be replaced with new SheetContext objects, so the active sheet
       // is remembered and its new context looked up afterwards.
-      ExcelWorksheet worksheetToRestore = CurrentSheetContext.Worksheet;
+      ExcelWorksheet worksheetToRestore = CurrentSheetContext == null ? null : CurrentSheetContext.Worksheet;
+      UnhookSheetContextEvents();
       CurrentSheetContext = null;
 
       InitializeSheetMap();
       SheetContext sc;
       // Only sheets that have worksheet metadata with a Worksheet component are in the rebuilt
       // map; other sheets are not found here.
-      if (m_sheetMap.TryGetValue(worksheetToRestore, out sc))
+      if (worksheetToRestore != null && m_sheetMap.TryGetValue(worksheetToRestore, out sc))
         CurrentSheetContext = sc;
       else
         CurrentSheetContext = null;
+      HookSheetContextEvents();
       // The bindings tab is redrawn from the page definition just re-resolved against the reloaded
       // project.
-      AuthoringPane.RefreshBindingsTab(CurrentSheetContext.PageDef);
+      AuthoringPane.RefreshBindingsTab(CurrentPageDef);
       
     }
     
@@ -580,7 +582,8 @@ namespace oracle.adf.client.windows.excel.designtime
     void HandleWorksheetDeactivated(object sender, WorksheetEventArgs e)
     {
       // Deactivation of any sheet other than the current one is ignored.
-      bool eventApplies = ((ExcelWorksheet)e.Worksheet).Equals(m_curSheetContext.Worksheet);
+      bool eventApplies = m_curSheetContext != null &&
+                          ((ExcelWorksheet)e.Worksheet).Equals(m_curSheetContext.Worksheet);
       if (!eventApplies)
         return; // no interest in this Deactivate - not the sheet we're working with
 
