@@ -487,10 +487,17 @@ namespace oracle.adf.client.windows.excel.designtime
             List<CellComponentDefCache> buttonDefCacheList =
                 new List<CellComponentDefCache>();
 
+            foreach (CellComponentDefCache defCache in m_designerWorksheet.DefCache.AllComponents)
+            {
+                if (defCache is ButtonDefCache)
+                {
+                    buttonDefCacheList.Add(defCache);
+                }
+            }
+
             foreach (CellComponentDefCache defCache
                 in m_designerWorksheet.DefCache.GetValidComponentsByType(typeof(ButtonDefCache)))
             {
-                buttonDefCacheList.Add(defCache);
                 ribbonAppends.Add(ConvertButtonToRibbonCommand(defCache));
             }
 
