@@ -25,7 +25,7 @@ namespace oracle.adf.client.windows.excel.designtime.pagedef
         {
             get
             {
-                if (Items.Count < 1)
+                if (Items == null || Items.Count < 1)
                 {
                     return null;
                 }

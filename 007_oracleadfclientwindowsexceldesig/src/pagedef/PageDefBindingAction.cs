@@ -35,7 +35,7 @@ namespace oracle.adf.client.windows.excel.designtime.pagedef
     {
       get
       {
-        if ( Items.Count <= 0 )
+        if ( Items == null || Items.Count <= 0 )
         {
           return null;
         }
