@@ -20,6 +20,11 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
       {
         components.Dispose();
       }
+      if (disposing && (m_comSvc != null))
+      {
+        m_comSvc.ComponentChanged -= new System.ComponentModel.Design.ComponentChangedEventHandler(HandleComponentChanged);
+        m_comSvc = null;
+      }
       base.Dispose(disposing);
     }
 
@@ -139,6 +144,7 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
         return;
       }
       comSvc.ComponentChanged += new System.ComponentModel.Design.ComponentChangedEventHandler(HandleComponentChanged);
+      m_comSvc = comSvc;
     }
 
     void HandleComponentChanged(object sender,
@@ -170,6 +176,7 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
     private System.Windows.Forms.Button m_btnCancel;
 
     private Object m_selectedObject;
+    private System.ComponentModel.Design.IComponentChangeService m_comSvc;
     #endregion
   }
 }
