@@ -67,7 +67,7 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
       // Any other binding expression type is edited as plain text. The text is then copied into a
       // fresh instance of the exact property type, so a property typed as a BindingExpression
       // subclass gets that subclass back rather than whatever the base editor produced.
-      ExpressionBase val = base.EditValue(context, provider, value) as ExpressionBase;
+      ExpressionBase val = base.EditValue(context, provider, expr) as ExpressionBase;
       expr = pt.GetConstructor(new Type[0]).Invoke(null) as BindingExpression;
       expr.Value = val.Value;
       return expr;
