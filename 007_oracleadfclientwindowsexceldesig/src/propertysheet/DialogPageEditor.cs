@@ -41,7 +41,7 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
       Workbook wbDef = PropertySheetUtils.WorkbookSettings.WorkbookDef;
       if (!FolderPropUtils.ValidateWebPagesFolder(wbDef, appHomeFolder, ref webFolder, true))
       {
-        return base.EditValue(context, provider, dialogPage);
+        return base.EditValue(context, provider, value);
       }
       
       // Update the current settings with the (possibly changed) application home/web folder properties:
