@@ -289,7 +289,7 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
                 string nodeID = pdBinding.Type, text = String.Format("{0} ({1})",
                     pdBinding.Id == null ? String.Empty : pdBinding.Id,
                     nodeID == null ? String.Empty : nodeID);
-                int imageIndex = GetImageIndex(pdBinding.Type.ToLowerInvariant());
+                int imageIndex = nodeID == null ? -1 : GetImageIndex(nodeID.ToLowerInvariant());
                 TreeNode bindingNode = AddTreeChildNode(bindingNodes,
                                                         EBTreeNodeType.Binding,
                                                         text,
