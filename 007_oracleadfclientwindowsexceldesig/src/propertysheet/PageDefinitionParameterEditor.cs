@@ -54,7 +54,7 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
     {
       return choices.Find(delegate(pagedef.PageDefParameter pdp)
       {
-        return (pdp != null && pdp.Id != null) ? pdp.Id.Equals(old.Name) : false;
+        return (old != null && pdp != null && pdp.Id != null) ? pdp.Id.Equals(old.Name) : false;
       });
     }
   }
