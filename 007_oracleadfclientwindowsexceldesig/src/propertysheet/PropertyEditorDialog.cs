@@ -30,6 +30,8 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
         /// </summary>
         private object m_selectedObject;
 
+        private IComponentChangeService m_changeService;
+
         internal PropertyEditorDialog(string title, CompDef compDefToEdit, WorkbookDesigner designer) :
             this(title, DTResources.PropertysheetEditcomponentPrompt, compDefToEdit, designer)
         {
@@ -90,6 +92,7 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
                 return;
             }
             changeService.ComponentChanged += HandleComponentChanged;
+            m_changeService = changeService;
         }
 
         private void HandleComponentChanged(object sender, ComponentChangedEventArgs e)
@@ -112,6 +115,11 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
         private void HandleFormClosed(object sender, FormClosedEventArgs e)
         {
             PropertySheetUtils.DesignerInstanceForEditors = null; // Avoid leaking
+            if (m_changeService != null)
+            {
+                m_changeService.ComponentChanged -= HandleComponentChanged;
+                m_changeService = null;
+            }
         }
 
         /// <summary>
