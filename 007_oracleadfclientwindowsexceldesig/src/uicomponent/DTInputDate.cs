@@ -36,7 +36,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
 
         protected override CellComponent CreateNewCompDef(PageDefBinding binding, ExcelRange range)
         {
-            CellInputDateDef def = new CellInputDateDef(CompDefInit.NEW_CELL_INPUT_NUMBER);
+            CellInputDateDef def = new CellInputDateDef(CompDefInit.NEW_CELL_INPUT_DATE);
             def.Position = new CellReference(range);
             if (binding != null)
             {
