@@ -418,7 +418,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
             if( compDefCache == null )
             {
                 int topRow = rngOrigin.SheetRow - 1;
-                int bottomRow = topRow + 1;
+                int bottomRow = rngOrigin.SheetRow + 1;
                 int leftColumn = rngOrigin.SheetColumn;
                 int rightColumn = leftColumn + (columnDefs.Length - 1);
                 return Worksheet.GetRange(topRow, leftColumn, bottomRow, rightColumn);
