@@ -218,6 +218,10 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
 
             ColumnDefCache columnDefCache = FindColumn(baseTableDefCache,
                                                        cell);
+            if (columnDefCache == null)
+            {
+                return;
+            }
 
             BaseTableDef baseTableDef = (BaseTableDef)GetCompDef();
             Column column = columnDefCache.ColumnDef;
@@ -431,7 +435,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
 
             // Insert procedure must be invoked on a multi-column range.
             ExcelRange range = sheet.GetRange(origin,
-                                              origin[1, Math.Max(0, numCols - 2)]);
+                                              origin[1, Math.Max(0, numCols - 1)]);
 
             range.Insert(ExcelInsertShiftDirection.XL_SHIFT_TO_RIGHT);
             origin = range.

@@ -235,6 +235,11 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
 
             // figure out which column... this isn't super efficient but it supports random tor editing
             ColumnMetadata editColumn = FindColumn(md, cell);
+            if (null == editColumn)
+            {
+                // The cell lies in no column of the table, so there is nothing to update.
+                return;
+            }
             TableComponent compDef = (TableComponent)GetCompDef();
             Column colDef = editColumn.Column;
             StringExpression expr;
@@ -418,7 +423,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
             string oldAddress = origin.Address;
 
             // select a range of n columns starting at origin and then insert it
-            ExcelRange insertRangeLeft = origin.Worksheet.GetRange(origin, origin[1, Math.Max(0, numCols - 2)]);
+            ExcelRange insertRangeLeft = origin.Worksheet.GetRange(origin, origin[1, Math.Max(0, numCols - 1)]);
             insertRangeLeft.Insert(ExcelInsertShiftDirection.ShiftToRight);
 
             // reset where origin is (since it may have changed after the insert)
@@ -649,7 +654,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
             if (comp is ModelDrivenColumnComponent)
             {
                 ModelDrivenColumnComponent mdc = comp as ModelDrivenColumnComponent;
-                if (!String.IsNullOrEmpty(mdc.Value.Value))
+                if (null != mdc.Value && !String.IsNullOrEmpty(mdc.Value.Value))
                 {
                     return mdc.Value.Value;
                 }
