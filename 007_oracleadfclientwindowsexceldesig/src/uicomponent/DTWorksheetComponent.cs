@@ -313,7 +313,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
               // becomes A1 and A1 is returned. An unmerged cell, or one already at the top-left,
               // is returned unchanged.
               ExcelRange range = XmlComponentUtils.CreateRangeFromCellReference(Worksheet, compDef.Position);
-              if (range.IsInMergedArea)
+              if (range != null && range.IsInMergedArea)
               {
                   ExcelRange mergedArea = range.GetMergedArea();
                   ExcelRange topLeftMergedArea = mergedArea.GetUpperLeftCorner();
