@@ -261,7 +261,8 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
 
     private static void SetNodeImages(TreeNode node, Type type)
     {
-      var s_imageKey = s_mapType2ImageKey[type];
+      string s_imageKey;
+      s_mapType2ImageKey.TryGetValue(type, out s_imageKey);
       if (s_imageKey != null)
       {
         node.ImageKey = s_imageKey;

@@ -222,7 +222,8 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
         /// </summary>
         private static void SetNodeImages(TreeNode node, Type type)
         {
-            string imageKey = s_mapType2ImageKey[type];
+            string imageKey;
+            s_mapType2ImageKey.TryGetValue(type, out imageKey);
             if (imageKey != null)
             {
                 node.ImageKey = imageKey;
