@@ -171,8 +171,11 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
       m_lbItems.SelectedIndex = -1;
       // Passing through index 0 makes each assignment a real change, so SelectedIndexChanged fires
       // and UpdateButtons recomputes OK, ending with nothing selected.
-      m_lbItems.SelectedIndex = 0;
-      m_lbItems.SelectedIndex = -1;
+      if(m_lbItems.Items.Count > 0)
+      {
+        m_lbItems.SelectedIndex = 0;
+        m_lbItems.SelectedIndex = -1;
+      }
       int index;
       // When the headless property is absent, the list stays unselected and OK stays disabled.
       if(ClientInfo.Instance.Headless.Properties.TryGetInt("SelectUIComponentDialog.HeadlessChoiceIndex", out index))
