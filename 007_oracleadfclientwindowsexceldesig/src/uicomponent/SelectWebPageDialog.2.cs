@@ -238,7 +238,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
           {
             foreach(FileInfo page in pages)
             {
-              if(page != null)
+              if(page != null && string.Equals(page.Extension, pattern.Substring(1), StringComparison.OrdinalIgnoreCase))
               {
                 String relativePage = page.FullName.Substring(pageFolderLength);
                 relativePage = relativePage.Replace("\\", "/");

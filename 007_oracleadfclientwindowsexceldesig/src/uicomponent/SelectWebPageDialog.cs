@@ -112,7 +112,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
           {
             foreach ( FileInfo fi in webViews )
             {
-              if ( fi != null )
+              if ( fi != null && string.Equals( fi.Extension, extension.Substring( 1 ), StringComparison.OrdinalIgnoreCase ) )
               {
                 // The folder text is cut off by length. For example, folder C:\web and file
                 // C:\web\pages\a.jspx give \pages\a.jspx, which becomes /pages/a.jspx below; with
