@@ -339,7 +339,7 @@ namespace oracle.adf.client.windows.datamanager
         Logger.CommonLogger.LogVerbose("found session has changed.");
         ZapSessionBasedData();
         sessionStatus = SendSessionStatusAction("validate");
-        bool isValid = ProcessSessionStatus(sessionStatus);
+        bool isValid = sessionStatus != null && ProcessSessionStatus(sessionStatus);
         Logger.CommonLogger.LogVerbose("retried, got value for valid: {0}", isValid);
         HaveGottenSessionStatus = true;
         return isValid;
@@ -695,7 +695,8 @@ namespace oracle.adf.client.windows.datamanager
         m_callingSyncServlet = oldCallingSyncServlet;
       }
 
-      LogSessionStatus(sessionStatus);
+      if (sessionStatus != null)
+        LogSessionStatus(sessionStatus);
 
       return sessionStatus;
     }
