@@ -188,8 +188,8 @@ namespace oracle.adf.client.windows.datamanager
 
     /// <summary>
     /// Appends the displayable attribute IDs of node that start with matchPrefix, then walks
-    /// ChildNodes depth-first when recurse is set. IDs already keyed in matches are skipped, but
-    /// nothing here adds to matches, so an ID shared by several nodes is listed once per node.
+    /// ChildNodes depth-first when recurse is set. IDs already keyed in matches are skipped, and
+    /// each listed ID is added to matches, so an ID shared by several nodes is listed once.
     /// </summary>
     private void FindMatchingAttributeIDs(List<string> list, Dictionary<string, Object> matches, 
                                           CtrlHierNodeBinding node, string matchPrefix, bool recurse)
@@ -205,6 +205,7 @@ namespace oracle.adf.client.windows.datamanager
           if (String.IsNullOrEmpty(matchPrefix) || attrDef.IdAttribute.StartsWith(matchPrefix))
           {
             list.Add(attrDef.IdAttribute);
+            matches[attrDef.IdAttribute] = null;
           }
         }
       }
