@@ -129,7 +129,7 @@ namespace oracle.adf.client.windows.datamanager
         {
           // The ParseExact should throw if the value is an invalid Datetime. No need to apply LocalTimezone, since no time is involved.
           DateTime valueDate = DateTime.ParseExact(value, InvariantDateOnlyFormatString, InvariantDateTimeFormat);
-          return valueDate.ToString(GeneralFormat, cultureInfo.DateTimeFormat);
+          return valueDate.ToString("d", cultureInfo.DateTimeFormat);
         }
 
         case DataType.Decimal:

@@ -26,7 +26,7 @@ namespace Tests.Part008
             Assert.Equal("1234,5", DataUtils.GetLocalString("1234.5", "oracle.jbo.domain.Number", german));
             Assert.Equal("True", DataUtils.GetLocalString("1", "java.lang.Boolean", german));
             Assert.Throws<FormatException>(() => DataUtils.GetLocalString("true", "boolean", german));
-            Assert.Equal("05.03.2024 00:00:00", DataUtils.GetLocalString("2024-03-05", "java.sql.Date", german));
+            Assert.Equal("05.03.2024", DataUtils.GetLocalString("2024-03-05", "java.sql.Date", german));
 
             // a timestamp comes in as UTC and is shown in local time
             string local = new DateTime(2024, 3, 5, 14, 7, 9, DateTimeKind.Utc).ToLocalTime().ToString("G", german.DateTimeFormat);
