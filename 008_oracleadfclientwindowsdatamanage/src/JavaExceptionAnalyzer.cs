@@ -115,6 +115,7 @@ namespace oracle.adf.client.windows.datamanager
         // SyncErrorMessage, and before returning obviously.
         if (localizedMessage == null)
         {
+          AddMessage(context, attributeId, error.Cause);
           return;
         }
       }
