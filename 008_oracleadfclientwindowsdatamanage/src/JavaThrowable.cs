@@ -210,6 +210,7 @@ namespace oracle.adf.client.windows.datamanager
             // need to advance to the type of underlying Exception/Throwable
             if (!xmlreader.Read())
                 return;
+            xmlreader.MoveToContent();
 
             // empty cause?
             if (xmlreader.NodeType == XmlNodeType.EndElement
@@ -217,13 +218,14 @@ namespace oracle.adf.client.windows.datamanager
                 return;
 
             // The nested constructor leaves the reader on the inner throwable's end tag, or on its
-            // start tag when it is empty. A single Read below must therefore reach the Cause end
+            // start tag when it is empty. A Read below, past any whitespace, must therefore reach the Cause end
             // tag, and a second child element reaches the throw instead.
             JavaThrowable cause = ReadThrowable(xmlreader);
             if (cause.HasSerializedChildElements)
                 Cause = cause;
 
             xmlreader.Read();
+            xmlreader.MoveToContent();
 
             if (xmlreader.NodeType == XmlNodeType.EndElement)
             {
