@@ -3,8 +3,8 @@
  * registered with HttpsConnections. Enable adds HandleServerCertificateValidation to the
  * process-wide ServicePointManager callback and Disable removes it, while m_eventsAreHooked keeps
  * either from acting twice. A certificate without policy errors is always accepted. With errors,
- * the answer depends only on whether PrimaryUri is registered, not on the URI of the request being
- * checked, and any exception inside the handler means rejection. Failures while hooking or
+ * the request must target the server of PrimaryUri and PrimaryUri must be registered, and any
+ * exception inside the handler means rejection. Failures while hooking or
  * unhooking are logged, never thrown.
  */
 using System;
@@ -135,7 +135,7 @@ namespace oracle.adf.client.windows.datamanager
         }
 
         // validate remote cert (use if adf page has a self-signed cert)
-        bool isAllowed = HttpsConnections.Instance.IsRegistered( PrimaryUri );
+        bool isAllowed = IsRequestForPrimaryServer( sender ) && HttpsConnections.Instance.IsRegistered( PrimaryUri );
         LogResult( sender, policyErrors, isAllowed );
 
         retVal = isAllowed;
@@ -148,6 +148,20 @@ namespace oracle.adf.client.windows.datamanager
       }
 
       return retVal;
+    }
+
+    private bool IsRequestForPrimaryServer( object sender )
+    {
+      WebRequest request = sender as WebRequest;
+      if( request != null )
+      {
+        // After a redirect, Address names the server that now answers, RequestUri still the first one.
+        Uri target = request is HttpWebRequest ? ( (HttpWebRequest)request ).Address : request.RequestUri;
+        return target != null && Uri.Compare( target, PrimaryUri, UriComponents.SchemeAndServer, UriFormat.SafeUnescaped, StringComparison.OrdinalIgnoreCase ) == 0;
+      }
+
+      string host = sender as string;
+      return host != null && string.Equals( host, PrimaryUri.Host, StringComparison.OrdinalIgnoreCase );
     }
 
     private void LogResult( object sender, SslPolicyErrors policyErrors, bool isAllowed )
