@@ -474,7 +474,10 @@ namespace oracle.adf.client.windows.datamanager.servletrequest
         finally
         {
           // Disabled even on success; BeginResponse enables it again for the send.
-          CertificateValidator.Disable();
+          if (CertificateValidator != null)
+          {
+            CertificateValidator.Disable();
+          }
         }
       }
     }
@@ -756,9 +759,9 @@ namespace oracle.adf.client.windows.datamanager.servletrequest
     {
       LastResponseStatus = (HttpStatusCode)UnknownResponseStatus;
 
-      CertificateValidator.Enable();
-
       CheckUri();
+
+      CertificateValidator.Enable();
 
       try
       {
@@ -982,7 +985,10 @@ namespace oracle.adf.client.windows.datamanager.servletrequest
       }
       finally
       {
-        CertificateValidator.Disable();
+        if (CertificateValidator != null)
+        {
+          CertificateValidator.Disable();
+        }
       }
     }
 
