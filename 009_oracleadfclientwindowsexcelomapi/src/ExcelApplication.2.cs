@@ -781,7 +781,7 @@ namespace oracle.adf.client.windows.excel.om.api
                 for (int i = 1; i <= filterCount; i++)
                 {
                     FileDialogFilter filter = fileDialog.Filters.Item(i);
-                    var filterExtensions = new List<string>(filter.Extensions.Split(new[] { ", " }, StringSplitOptions.RemoveEmptyEntries));
+                    var filterExtensions = new List<string>(filter.Extensions.Split(new[] { ";", ",", " " }, StringSplitOptions.RemoveEmptyEntries));
                     if (filterExtensions.Contains(extensionToSearch))
                     {
                         return string.Format("{0} ({1})|{2}", filter.Description, filter.Extensions, filter.Extensions);

@@ -87,11 +87,11 @@ namespace oracle.adf.client.windows.excel.om.api
         {
           FileDialogFilter filter = saveAsDialog.Filters.Item(index);
 
-          // A filter's Extensions text is split on comma plus space, so '*.xlsx, *.xlsm' gives two
+          // A filter's Extensions text is split on semicolons, commas and spaces, so '*.xlsx; *.xlsm' gives two
           // entries. The match must be exact: '*.xls' does not match '*.xlsx', and the case must
           // agree.
           System.Collections.Generic.List<string> extensions = new System.Collections.Generic.List<string>(
-            filter.Extensions.Split(new string[] { ", " }, System.StringSplitOptions.RemoveEmptyEntries));
+            filter.Extensions.Split(new string[] { ";", ",", " " }, System.StringSplitOptions.RemoveEmptyEntries));
 
           if (extensions.Contains(extSearch))
           {
