@@ -560,9 +560,9 @@ namespace oracle.adf.client.windows.excel.om.api
         /// </summary>
         public void SetRowHeight(double value)
         {
-            if (value <= 0 || value > 255)
+            if (value <= 0 || value > 409.5)
             {
-                throw new ArgumentOutOfRangeException("value", value, @"value must be > 0 and <= 255");
+                throw new ArgumentOutOfRangeException("value", value, @"value must be > 0 and <= 409.5");
             }
             this.InteropRange.RowHeight = value;
         }
@@ -1245,7 +1245,7 @@ namespace oracle.adf.client.windows.excel.om.api
                 {
                     Logger.CommonLogger.LogVerbose("InteropRange.HasFormula incorrectly returned False");
 
-                    this.InteropRange.Clear();
+                    this.InteropRange.ClearContents();
                     this.InteropRange.Formula = formula; // Rewrite the formula.
                 }
 

@@ -877,14 +877,13 @@ namespace oracle.adf.client.windows.excel.om.api {
                     return null;
                 }
 
-                // When the text starts with '=' but Interop reports no formula, the cell is
-                // cleared, formats included, and the formula is written back. Reading this
-                // property can therefore change the cell.
+                // When the text starts with '=' but Interop reports no formula, the cell's
+                // contents are cleared, formats kept, and the formula is written back.
                 if (!(bool)InteropRange.HasFormula) {
                     // workaround, InteropRange.Cells.HasFormula returns FALSE (incorrect) for ranges
                     // ie: the cell has the following formula set: &='getProcessVariables'!C1
                     Logger.CommonLogger.LogVerbose("InteropRange.HasFormula incorrectly returned False");
-                    InteropRange.Clear();
+                    InteropRange.ClearContents();
                     InteropRange.Formula = formula;
                 }
                 return formula;
