@@ -561,6 +561,8 @@ namespace oracle.adf.client.windows.excel.om.api {
             // which matches SheetRow.
             xl.Range deleteRow = Worksheet.InteropWorksheet.Rows[this.SheetRow] as xl.Range;
             deleteRow.Delete(xl.XlDeleteShiftDirection.xlShiftUp);
+            ClearCachedInfo();
+            ExcelApplication.Instance.InvalidateCachedInfo();
         }
         #region Clear and Copy Methods
 
