@@ -104,7 +104,7 @@ namespace oracle.adf.client.windows.excel.om.api
         string strArea = GetAreaRangeString(absolute, a1Area);
         if (sb.Length > 0)
         {
-          if (truncate && (sb.Length + strArea.Length) > MaxRangeAddressLength)
+          if (truncate && (sb.Length + 1 + strArea.Length) > MaxRangeAddressLength)
           {
             break;
           }
@@ -182,6 +182,10 @@ namespace oracle.adf.client.windows.excel.om.api
       if (a1[0] == AbsolutePrefix)
       {
         start++;
+      }
+      if (start + 1 > a1.Length)
+      {
+        return false;
       }
       // assume all text until we get to a digit is the column, like A1, AA1, AB$13, and $ABC$9999
       int iStart = a1.IndexOfAny(RowChars, start + 1); // the column needs at least one character
@@ -812,8 +816,8 @@ namespace oracle.adf.client.windows.excel.om.api
     /// <returns>List of range strings of MaxRangeAddressLength or less</returns>
     internal static List<string> CombineRangeStrings(List<string> listRanges)
     {
-      // base case, recursive function, not evaluated for first instance, no sense iterating
-      if (listRanges.Count == 1)
+      // base case, a single range that fits or cannot be split further, no sense iterating
+      if (listRanges.Count == 1 && (listRanges[0].Length <= ExcelRangeStringUtils.MaxRangeAddressLength || listRanges[0].IndexOf(ExcelListSeparatorChar) < 0))
       {
         return listRanges;
       }

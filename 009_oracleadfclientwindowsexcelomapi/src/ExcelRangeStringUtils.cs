@@ -964,12 +964,13 @@ namespace oracle.adf.client.windows.excel.om.api
         /// Packs a list of range texts into as few strings as it can, joined by the list separator
         /// and each kept within MaxRangeAddressLength. Example with 100-character entries: the
         /// first two join into 201 characters, and the third would make 302. So the 201-character
-        /// string is emitted and the third starts a new one. A one-element list comes back as the
-        /// same list object whatever its length, which also ends the recursion below.
+        /// string is emitted and the third starts a new one. A one-element list that fits, or that
+        /// holds no list separator, comes back as the same list object, which also ends the
+        /// recursion below.
         /// </summary>
         internal static List<String> CombineRangeStrings(List<String> listRanges)
         {
-            if (listRanges.Count == 1)
+            if (listRanges.Count == 1 && (listRanges[0].Length <= MaxRangeAddressLength || listRanges[0].IndexOf(ExcelApplication.Instance.ListSeparator) < 0))
             {
                 return listRanges;
             }
