@@ -312,7 +312,7 @@ namespace oracle.adf.client.windows.excel.om.api
       if (iStart < 0)
       {
         // not a cell range, try to parse as a column range
-        if (!TryParseColumn(a1.Substring(start), out iOriginCol))
+        if (!TryParseColumn(a1.Substring(start).ToUpperInvariant(), out iOriginCol))
         {
           return false; // we give up!!
         }
@@ -332,7 +332,7 @@ namespace oracle.adf.client.windows.excel.om.api
         {
           start++;
         }
-        if (!TryParseColumn(a1.Substring(start), out iExtentCol))
+        if (!TryParseColumn(a1.Substring(start).ToUpperInvariant(), out iExtentCol) || iExtentCol < iOriginCol)
         {
           return false;
         }
@@ -370,7 +370,7 @@ namespace oracle.adf.client.windows.excel.om.api
         }
 
         // starting char was a number, parse the thing as a row
-        if (!TryParseRow(a1.Substring(iStart), out iExtentRow))
+        if (!TryParseRow(a1.Substring(iStart), out iExtentRow) || iExtentRow < iOriginRow)
         {
           return false;
         }
@@ -845,7 +845,7 @@ namespace oracle.adf.client.windows.excel.om.api
         }
         
         // not a big range, check if we'd exceed the MaxAdddressRange, by adding the text with a range seperator
-        if ((sb.Length + (strRange.Length + 1)) > ExcelRangeStringUtils.MaxRangeAddressLength)
+        if (sb.Length > 0 && (sb.Length + (strRange.Length + 1)) > ExcelRangeStringUtils.MaxRangeAddressLength)
         {
           // would exceed the maximum range length limit, so append whats currently there
           // and reset the string builder length, we don't create a new StringBuilder

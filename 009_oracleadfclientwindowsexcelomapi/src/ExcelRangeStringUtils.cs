@@ -108,7 +108,7 @@ namespace oracle.adf.client.windows.excel.om.api
                 if (bldr.Length > 0)
                 {
                     // subsequent ranges are prefixed with a range separator
-                    if (truncate && (bldr.Length + stra1.Length) > MaxRangeAddressLength)
+                    if (truncate && (bldr.Length + ExcelApplication.Instance.ListSeparator.Length + stra1.Length) > MaxRangeAddressLength)
                     {
                         break;
                     }
@@ -227,7 +227,7 @@ namespace oracle.adf.client.windows.excel.om.api
             // The search starts at rowOffset + 1, so at least one character must come before the
             // first digit. A bare "12" or "$12" gets through here but then fails in the column
             // step, because "1" is not a letter.
-            int mark = a1.IndexOfAny(RowChars, rowOffset + 1);
+            int mark = (rowOffset + 1 > a1.Length) ? -1 : a1.IndexOfAny(RowChars, rowOffset + 1);
             if (mark < 0)
             {
                 return false;
@@ -370,7 +370,7 @@ namespace oracle.adf.client.windows.excel.om.api
             if (mark < 0)
             {
                 // the first cell in the pair is a column of characters - i.e. the area takes the form "A:F"
-                if (!TryParseColumn(next_cell.Substring(markPos), out iOriginCol))
+                if (!TryParseColumn(next_cell.Substring(markPos).ToUpper(), out iOriginCol))
                 {
                     return false;
                 }
@@ -390,7 +390,12 @@ namespace oracle.adf.client.windows.excel.om.api
                 }
 
                 // that cell must be another column of characters (or else the area is invalid)
-                if (!TryParseColumn(next_cell.Substring(markPos), out iExtentCol))
+                if (!TryParseColumn(next_cell.Substring(markPos).ToUpper(), out iExtentCol))
+                {
+                    return false;
+                }
+
+                if (iExtentCol < iOriginCol)
                 {
                     return false;
                 }
@@ -431,6 +436,11 @@ namespace oracle.adf.client.windows.excel.om.api
                 }
 
                 if (!TryParseRow(next_cell.Substring(mark), out iExtentRow))
+                {
+                    return false;
+                }
+
+                if (iExtentRow < iOriginRow)
                 {
                     return false;
                 }
@@ -999,7 +1009,7 @@ namespace oracle.adf.client.windows.excel.om.api
                 }
 
                 // if size of area is too large, close out and then start a new combined range string
-                if ((area.Length + range.Length + 1) > MaxRangeAddressLength)
+                if (area.Length > 0 && (area.Length + range.Length + 1) > MaxRangeAddressLength)
                 {
                     combinedRanges.Add(area.ToString());
                     area.Length = 0;
