@@ -26,7 +26,7 @@ namespace oracle.adf.client.windows.excel.om.api
     private const Int32 Max2dSetCellValueSize = 911;
 
     /// <summary>Maximum number of characters written to a single cell</summary>
-    public const Int32 MaxCellValueSize = 32768;
+    public const Int32 MaxCellValueSize = 32767;
 
     // cache large cell value/ref assignments here and write them to cells individually rather than using 2D caching
     private List<String> m_largeCellValues;

@@ -106,7 +106,7 @@ namespace oracle.adf.client.windows.excel.om.api
         /// This is the most characters a long string keeps; SetLargeColumnValue cuts longer strings
         /// to this length.
         /// </summary>
-        public const int MaxCellValueSize = 32768;
+        public const int MaxCellValueSize = 32767;
 
         private const int DefaultMaxRows = 200;
         private const long DefaultMaxWriteBytes = 2097152;
