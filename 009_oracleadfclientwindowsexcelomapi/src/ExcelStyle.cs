@@ -213,7 +213,7 @@ namespace oracle.adf.client.windows.excel.om.api
         public static int GetExcelColorValue(int red, int green, int blue)
         {
             // Excel covers purposely the RED-BLUE reverse order
-            return Drawing.Color.FromArgb(blue, green, red).ToArgb();
+            return Drawing.Color.FromArgb(blue, green, red).ToArgb() & 0x00FFFFFF;
         }
     }
 }
