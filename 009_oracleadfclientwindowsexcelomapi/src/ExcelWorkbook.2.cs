@@ -585,10 +585,7 @@ namespace oracle.adf.client.windows.excel.om.api
       }
       finally
       {
-        if (pw != null)
-        {
-          ProtectStructure(pw == NA ? null : pw as string);
-        }
+        ProtectStructure(pw == null || pw == NA ? null : pw as string);
       }
     }
 
