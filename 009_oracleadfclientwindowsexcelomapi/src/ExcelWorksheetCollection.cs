@@ -1,7 +1,7 @@
 /*
  * Keeps the wrappers for the worksheets of one workbook on top of its interop Sheets collection.
  * Wrappers always come from the application singleton's GetWorksheet, so the full array and the
- * name lookup draw from the same source. Both are filled lazily and never cleared by this class,
+ * name lookup draw from the same source. Both are filled lazily. Only the array is dropped by this class, when a sheet is created;
  * which is why ExcelWorksheet.Delete has the workbook release the collection. Chart sheets and
  * other entries that are not worksheets are dropped by the as-cast on every path.
  */
@@ -189,11 +189,23 @@ namespace oracle.adf.client.windows.excel.om.api
         1, XlSheetType.xlWorksheet) as Microsoft.Office.Interop.Excel.Worksheet;
 
       // Set the worksheet name and visibility
-      interopNewWorkSheet.Name = sheetName;
       // If Excel rejects the name, for example a duplicate or one containing a character from
-      // IllegalWorksheetNameChars, the COMException propagates. By then the sheet has already been
-      // added, and the old active sheet is not restored.
-      interopNewWorkSheet.Visible = visibility;
+      // IllegalWorksheetNameChars, the added sheet is removed, the old active sheet is restored,
+      // and the exception propagates.
+      try
+      {
+        interopNewWorkSheet.Name = sheetName;
+        interopNewWorkSheet.Visible = visibility;
+      }
+      catch
+      {
+        interopNewWorkSheet.Delete();
+        if (null != oActiveWorksheet)
+        {
+          oActiveWorksheet.Activate();
+        }
+        throw;
+      }
 
       // Restore the original active worksheet
       if (null != oActiveWorksheet)
@@ -201,8 +213,9 @@ namespace oracle.adf.client.windows.excel.om.api
         oActiveWorksheet.Activate();
       }
 
-      // The new wrapper is not added to m_sheets or the name map; those caches keep whatever they
-      // held before.
+      // The cached array is dropped so the next read of Worksheets includes the new sheet; the name
+      // map keeps whatever it held before.
+      m_sheets = null;
       return ExcelApplication.Instance.GetWorksheet(this.Workbook, interopNewWorkSheet);
     }
   }
