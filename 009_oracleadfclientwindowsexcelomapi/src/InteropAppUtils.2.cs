@@ -80,7 +80,7 @@ namespace oracle.adf.client.windows.excel.om.api
 
                     propVal = invokedVal == null ? "<null>" : invokedVal.ToString();
 
-                    if (invokedVal.GetType().IsCOMObject)
+                    if (invokedVal != null && invokedVal.GetType().IsCOMObject)
                     {
                         comProps.Add(new KeyValuePair<string, string>(propName, propVal));
                     }
@@ -97,6 +97,10 @@ namespace oracle.adf.client.windows.excel.om.api
                     failedProps.Add(new KeyValuePair<string, string>(propName, propVal));
                 }
             }
+
+            WriteList("Properties:", nonComProps, debugInfoBuilder);
+            WriteList("COM Properties:", comProps, debugInfoBuilder);
+            WriteList("Failed Properties:", failedProps, debugInfoBuilder);
 
             debugInfo = debugInfoBuilder.ToString();
         }
