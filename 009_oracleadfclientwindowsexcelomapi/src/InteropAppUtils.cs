@@ -175,6 +175,10 @@ namespace oracle.adf.client.windows.excel.om.api
         }
       }
 
+      WriteList("Properties:", main, sb);
+      WriteList("COM Objects:", objects, sb);
+      WriteList("Errors:", errors, sb);
+
       debugInfo = sb.ToString();
     }
 
