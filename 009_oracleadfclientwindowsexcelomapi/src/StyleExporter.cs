@@ -67,7 +67,7 @@ namespace oracle.adf.client.windows.excel.om.api
                 return;
 
             sw.WriteLine(m_firstStyle ? "{" : ",{");
-            WriteNVP(sw, "name", style.Name);
+            WriteNVP(sw, "name", style.Name.Replace("\\", "\\\\").Replace("\"", "\\\""));
             WriteNVP(sw, "verticalAlignment", ConvertVAlign(style.VerticalAlignment));
             WriteNVP(sw, "horizontalAlignment", ConvertHAlign(style.HorizontalAlignment));
 
@@ -202,7 +202,7 @@ namespace oracle.adf.client.windows.excel.om.api
         private void ExportFont(StreamWriter sw, Microsoft.Office.Interop.Excel.Font font)
         {
             sw.WriteLine("\"font\": {");
-            WriteNVP(sw, "name", font.Name);
+            WriteNVP(sw, "name", font.Name.Replace("\\", "\\\\").Replace("\"", "\\\""));
             WriteNVP(sw, "size", font.Size);
             WriteNVP(sw, "color", ConvertColor(font.Color));
             WriteNVP(sw, "bold", font.Bold, true);
