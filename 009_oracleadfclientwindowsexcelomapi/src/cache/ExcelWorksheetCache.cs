@@ -57,9 +57,10 @@ namespace oracle.adf.client.windows.excel.om.api.cache
             // renamed, the cached name is kept and the workbook's collection is not released.
             if (InteropWorksheetUtils.TryNormalizeWorksheetName(Worksheet, ref requestedName))
             {
-                // Sets the interop name and the cached value in one statement, so Name returns the
+                // Sets the interop name and then the cached value, so Name returns the
                 // new name without another interop read.
-                InteropWorksheet.Name = m_name = requestedName;
+                InteropWorksheet.Name = requestedName;
+                m_name = requestedName;
 
                 // release cached worksheet collection on workbook, if any
                 Worksheet.Workbook.ReleaseWorksheetCollection();
