@@ -253,6 +253,10 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
                                                    @"Excel\Resiliency\DisabledItems");
               // Clear the keyvalues that contains product name in "Excel\Resiliency\DisabledItems"
               string productNameToDeleteLower = "Desktop Integration Add-In for Excel".ToLower(ResourceHelper.DefaultCulture);
+              int productNamesLength = AdfdiInstallationChecker.ProductNameForSearch.Length;
+              string[] productNames = new string[productNamesLength + 1];
+              Array.Copy(AdfdiInstallationChecker.ProductNameForSearch, productNames, productNamesLength);
+              productNames[productNamesLength] = "adfdi-excel-addin"; // ClickOnce installer during Feb 2015
               foreach (string version in m_excelChecker.ExcelVersions)
               {
                 // The DisabledItems key is a key value storing the unintended disabled add-ins
@@ -267,7 +271,14 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
                 // Delete only ADFdi that has certain property
                 foreach (KeyValuePair<string, object> currPair in valueDict)
                 {
-                  if (RegistryHelper.ConvertFromBinary(currPair.Value).IndexOf(productNameToDeleteLower) > 0)
+                  string currItemConverted = RegistryHelper.ConvertFromBinary(currPair.Value);
+                  bool matches = currItemConverted.IndexOf(productNameToDeleteLower) >= 0;
+                  foreach (string productName in productNames)
+                  {
+                    matches = matches ||
+                              currItemConverted.IndexOf(productName.ToLower(ResourceHelper.DefaultCulture)) >= 0;
+                  }
+                  if (matches)
                   {
                     RegistryHelper.DeleteKeyValue(baseKey, currPair.Key);
                   }
@@ -348,7 +359,8 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
           {
             // Report
             MessageHelper.ShowError(FormResources.ErrorMessageBoxTitle,
-                                    FormResources.ErrorMessageUnableToEnableAddin);
+                                    StringHelper.SafeFormat(FormResources.ErrorMessageUnableToEnableAddin,
+                                                            "ADF Desktop Integration"));
 
             // Log
             HealthCheckLogger.Logger.LogToReport(exp, @"Unable to uncheck disable all add-ins");
