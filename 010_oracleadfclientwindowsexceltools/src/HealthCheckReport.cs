@@ -48,9 +48,10 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
                 CreateSectionPrimarySettings();
                 CreateSectionDiagnosticSettings();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 MessageHelper.ShowError(FormResources.ErrorMessageBoxTitle, FormResources.ErrorMessageUnableToCompleteHealthCheck);
+                HealthCheckLogger.Logger.LogToReport(ex, "Exception caught while running health check.");
             }
             finally
             {
@@ -93,6 +94,7 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
                     {
                         MessageHelper.ShowError(FormResources.ErrorMessageBoxTitle, StringHelper.SafeFormat(FormResources.ErrorMessageUnableToSaveReport, fileName));
                         HealthCheckLogger.Logger.LogToReport(ex, "Exception caught while writing report to file.");
+                        return;
                     }
                     finally
                     {
