@@ -27,13 +27,18 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
 
             try
             {
-                ManagementClass win32ComputerSystem = new ManagementClass("Win32_ComputerSystem");
-                ManagementObjectCollection instances = win32ComputerSystem.GetInstances();
+                using (ManagementClass win32ComputerSystem = new ManagementClass("Win32_ComputerSystem"))
+                using (ManagementObjectCollection instances = win32ComputerSystem.GetInstances())
+                {
                 HealthCheckLogger.Logger.LogToReport("ManagementClass instances count: {0}", instances.Count);
 
                 foreach (ManagementObject wmiInstance in instances) 
                 {
+                    using (wmiInstance)
+                    {
                     systemManufacturer += StringHelper.SafeFormat("{0} (model: {1}); ", wmiInstance["Manufacturer"].ToString(), wmiInstance["Model"].ToString());                    
+                    }
+                }
                 }
             }
             catch (Exception)
