@@ -164,7 +164,7 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
                                 List<KeyValuePair<String, Object>> values = RegistryHelper.GetValues(false, false, subKeyName);
                                 foreach (KeyValuePair<String, Object> pair in values)
                                 {
-                                    if (RegistryHelper.ConvertFromBinary(pair.Value).IndexOf(ProductNameForSearch) > 0)
+                                    if (RegistryHelper.ConvertFromBinary(pair.Value).IndexOf(ProductNameForSearch.ToLower(ResourceHelper.DefaultCulture)) >= 0)
                                     {
                                         RegistryHelper.DeleteKeyValue(subKeyName, pair.Key);
                                     }
@@ -214,7 +214,7 @@ namespace oracle.adf.client.windows.excel.tools.healthcheck
                     catch (Exception e)
                     {
                         MessageHelper.ShowError(FormResources.ErrorMessageBoxTitle,
-                            FormResources.ErrorMessageUnableToEnableAddin);
+                            StringHelper.SafeFormat(FormResources.ErrorMessageUnableToEnableAddin, RestAddinInstallationChecker.RestAddinFriendlyName));
                         HealthCheckLogger.Logger.LogToReport(e, "Unable to uncheck disable all add-ins");
                     }
                     HealthCheckLogger.Logger.LogToReport("Completed attempt to uncheck disable all add-ins for Excel");
