@@ -54,5 +54,12 @@ namespace Tests.Part002
             Assert.Equal(true, new BracketExpression("TRUE", false).Result);
             Assert.Equal("dflt", new BracketExpression("", "dflt").Result);
         }
+
+        [Fact]
+        public void EachBracketedSegmentIsKeptWhole()
+        {
+            BracketExpression expr = new BracketExpression("#{bindings.T.[a.b].[c]}", "");
+            Assert.Equal(new[] { "T", "[a.b]", "[c]" }, expr.ExpressionParts.Single().Particles);
+        }
     }
 }
