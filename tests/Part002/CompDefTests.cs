@@ -1,3 +1,4 @@
+using System.IO;
 using oracle.adf.client.windows.excel.common.compdef;
 using Xunit;
 
@@ -19,6 +20,14 @@ namespace Tests.Part002
             ComponentAction action = (ComponentAction) output.DoubleClickActionSet.Actions[0];
             Assert.Equal("T1", action.ComponentID);
             Assert.Equal("Upload", action.Method);
+        }
+
+        [Fact]
+        public void ASiblingFolderThatSharesTheHomesNameIsNotInsideTheHome()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "apps");
+            Assert.True(FileUtils.IsChildFolder(home, Path.Combine(home, "web")));
+            Assert.False(FileUtils.IsChildFolder(home, home + "Old"));
         }
     }
 }
