@@ -46,6 +46,23 @@ namespace Tests.Part004
             }
         }
 
+        [Fact]
+        public void UserClosingTheDialogWhileCloseDialogWaitsEndsAtOnce()
+        {
+            using (var manager = new PlainDialogManager())
+            {
+                manager.DisplayDialog();
+                // the user closes the form while CloseDialog waits out the minimum display time
+                manager.Form.BeginInvoke(new MethodInvoker(() => { Thread.Sleep(30); manager.Form.Close(); }));
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                manager.CloseDialog();
+
+                Assert.True(watch.ElapsedMilliseconds < 3000, watch.ElapsedMilliseconds + " ms");
+                Assert.False(manager.CreatedOn.IsAlive);
+                Assert.Equal(1, manager.Closed);
+            }
+        }
+
         [Theory]
         [InlineData(ProgressDisplayMode.MessageOnly, false, false, null)]
         [InlineData(ProgressDisplayMode.DetailOnly, true, false, "m_mainProgressBar")]
