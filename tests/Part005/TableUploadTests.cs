@@ -313,5 +313,19 @@ namespace Tests.Part005
                 Assert.Equal("King", Cell("C2"));
             }
         }
+
+        [Fact]
+        public void ARowInsertedIntoATableTakesTheFormulaInColumnALeftOfTheTable()
+        {
+            using (var e2e = new EndToEndTests(m_addIn, m_server))
+            {
+                // The table starts at column B; column A beside its rows holds a formula.
+                e2e.OpenPublished(true);
+                Click("Download");
+                m_addIn.App.ActiveSheet.Range["A3"].Formula = "=G3*2";
+                m_addIn.App.ActiveSheet.Range["A4"].EntireRow.Insert();
+                Assert.Equal("=G4*2", (string)m_addIn.App.ActiveSheet.Range["A4"].Formula);
+            }
+        }
     }
 }
