@@ -250,5 +250,19 @@ namespace Tests.Part005
             Assert.True(File.Exists(target), string.Join("\n", Shown));
             Assert.Contains(Shown, d => d.StartsWith("MessageDialog") && d.Contains(oracle.adf.client.windows.excel.designtime.res.DTResources.DesignerPublishStatusOk));
         }
+
+        [Fact]
+        public void AnInsertedTableShiftsTheOriginCellPastAllItsColumns()
+        {
+            DesignAgainstTheSample();
+            ExcelApplication.Instance.ActiveSheet.GetRange("B6").Value2 = "note";
+
+            Select("B6");
+            Click("m_adfTableButton", Edit<Table>(t => t.TreeID = new TreeBindingID { ID = "EmployeesView1" }));
+
+            int columns = ((TableMetadata)Components().Single()).Table.Columns.Length;
+            Assert.True(columns > 2);
+            Assert.Equal("note", ExcelApplication.Instance.ActiveSheet.GetCell(6, 2 + columns).Value2);
+        }
     }
 }
