@@ -182,5 +182,14 @@ namespace Tests.Part008
             bc.ReadXml(Reader(errors));
             Assert.Single(bc.ExceptionList);
         }
+
+        [Fact]
+        public void AnErrorWhoseHandlerHidesItsMessageStillShowsItsCause()
+        {
+            BindingContainer bc = Load(Metadata, "<BindingContainer id='pd' contentType='data'>" +
+                "<JavaThrowable type='x.Outer'><DisplayMessage handlerExists='true' nullMessage='true'>hidden</DisplayMessage>" +
+                "<Cause><JavaThrowable type='x.Inner'><Text>inner+reason</Text></JavaThrowable></Cause></JavaThrowable></BindingContainer>");
+            Assert.Contains("inner reason", Assert.Single(bc.GetSyncErrorMessages()).Summary);
+        }
     }
 }
