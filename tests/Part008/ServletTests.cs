@@ -137,6 +137,13 @@ namespace Tests.Part008
             }
         }
 
+        [Fact]
+        public void AMalformedServletUrlIsReportedWhenARequestStarts()
+        {
+            using (var request = new SyncRequest("not a url", "client-1"))
+                Assert.IsType<UriFormatException>(Record.Exception(() => request.BeginRequest(false, false)));
+        }
+
         private sealed class LoginHandler : ILoginHandler
         {
             public void Login() { }
