@@ -81,6 +81,19 @@ namespace Tests.Part009
         }
 
         [Fact]
+        public void ARejectedNewSheetNameLeavesNoExtraSheet()
+        {
+            Excel.Application app;
+            ExcelWorksheet sheet = NewSheet(out app);
+            Excel.Workbook book = sheet.Workbook.InteropWorkbook;
+            int count = book.Worksheets.Count;
+
+            Assert.ThrowsAny<Exception>(() => sheet.Workbook.CreateHiddenWorksheet(sheet.Name, true));
+            Assert.Equal(count, book.Worksheets.Count);
+            Assert.Equal(sheet.Name, ((Excel.Worksheet)book.ActiveSheet).Name);
+        }
+
+        [Fact]
         public void NamedRangesAreCreatedUpdatedAndDroppedWhenDangling()
         {
             Excel.Application app;
