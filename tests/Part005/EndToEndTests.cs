@@ -187,7 +187,7 @@ namespace Tests.Part005
         }
 
         /// <summary>Designs a workbook with a table over the employees tree and worksheet commands for its download and upload, and publishes it.</summary>
-        private string DesignAndPublish()
+        private string DesignAndPublish(Action<WorksheetMenuItem> editDownload)
         {
             CopyTree(Tests.Part007.PageDefinitionTests.SampleAppHome(), m_dir);
             m_addIn.App.Workbooks.Add();
@@ -209,7 +209,9 @@ namespace Tests.Part005
             Answering(() => inserted = designer.ComponentManager.InsertBinding(origin, tree), PickTable);
             Assert.True(inserted);
             string tableId = designer.ComponentManager.FindIntersectingComponentsByRange(origin).Single().Id;
-            Click("m_worksheetPropsButton", Edit<Worksheet>(w => w.MenuItems = new[] { MenuItem(tableId, "Download"), MenuItem(tableId, "Upload") }));
+            WorksheetMenuItem download = MenuItem(tableId, "Download");
+            editDownload?.Invoke(download);
+            Click("m_worksheetPropsButton", Edit<Worksheet>(w => w.MenuItems = new[] { download, MenuItem(tableId, "Upload") }));
 
             string target = Path.Combine(m_dir, "published.xlsx");
             // Opening the copy reports that this edition does not design; the publish goes on.
@@ -229,9 +231,9 @@ namespace Tests.Part005
         private static string Cell(string address) => Convert.ToString(ExcelApplication.Instance.ActiveSheet.GetRange(address).Value2);
 
         /// <summary>Opens the published workbook; its sheet's first load asks to log in, and the user agrees or not.</summary>
-        internal void OpenPublished(bool login)
+        internal void OpenPublished(bool login, Action<WorksheetMenuItem> editDownload = null)
         {
-            string published = DesignAndPublish();
+            string published = DesignAndPublish(editDownload);
             Answering(() => m_addIn.App.Workbooks.Open(published), f =>
             {
                 if (f.GetType().Name != "MessageBoxForm")
@@ -307,6 +309,16 @@ namespace Tests.Part005
             Assert.Equal(new[] { "Employee Id", "Last Name", "Salary", "Hire Date" }, new[] { "E2", "F2", "G2", "H2" }.Select(Cell));
             Assert.Equal(new[] { "100", "King", "24000" }, new[] { "E3", "F3", "G3" }.Select(Cell));
             Assert.Equal(new DateTime(2003, 6, 17), DateTime.FromOADate((double)ExcelApplication.Instance.ActiveSheet.GetRange("H3").Value2));
+        }
+
+        [Fact]
+        public void ACommandWhoseActionSetHasNoAlertGroupDownloadsWithoutError()
+        {
+            OpenPublished(true, item => item.SelectActionSet.Alert = null);
+
+            ClickHeadless("Download");
+
+            Assert.Equal(new[] { "100", "King" }, new[] { "E3", "F3" }.Select(Cell));
         }
 
         [Fact]
