@@ -32,6 +32,10 @@ namespace oracle.adf.client.windows.excel.runtime.expression
         {
           return true;
         }
+        if(this.Particles.Length < 2)
+        {
+          return false;
+        }
         object obj;
         return EvaluateWorkbookParameter(out obj);
       }
