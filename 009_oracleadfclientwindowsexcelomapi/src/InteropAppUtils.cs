@@ -76,14 +76,14 @@ namespace oracle.adf.client.windows.excel.om.api
       if (saveAsDialog != null && saveAsDialog.Filters != null)
       {
         // Collection is a 1-based offset
-        int c = saveAsDialog.Filters.Count;
+        int filterCount = saveAsDialog.Filters.Count;
 
         // The extension is turned into a wildcard pattern to compare with Excel's entries, e.g.
         // '.xlsx' becomes '*.xlsx'.
         string extSearch = "*" + preferredExtension;
 
         // Iterate the list of filters until we find an extension which contains the one requested
-        for (int index = 1; index <= c; index++)
+        for (int index = 1; index <= filterCount; index++)
         {
           FileDialogFilter filter = saveAsDialog.Filters.Item(index);
 
@@ -153,12 +153,12 @@ namespace oracle.adf.client.windows.excel.om.api
           // Each public property is read by reflection. A getter that throws is caught, and
           // because InvokeMember wraps the real failure, the inner exception's message goes into
           // the errors list when there is one.
-          object obj = targetType.InvokeMember(key, BindingFlags.GetProperty, null, target, null);
-          text = (obj == null ? "<null>" : obj.ToString());
-          Type objType = (obj == null ? null : obj.GetType());
+          object propertyValue = targetType.InvokeMember(key, BindingFlags.GetProperty, null, target, null);
+          text = (propertyValue == null ? "<null>" : propertyValue.ToString());
+          Type valueType = (propertyValue == null ? null : propertyValue.GetType());
           // Values that are themselves COM objects go into their own list, separate from plain
           // values.
-          if (objType != null && objType.IsCOMObject)
+          if (valueType != null && valueType.IsCOMObject)
           {
             objects.Add(new System.Collections.Generic.KeyValuePair<string, string>(key, text));
           }else
