@@ -955,10 +955,10 @@ namespace oracle.adf.client.windows.datamanager
           sessionStatusRequest.SendLegacyValidationRequest();
           HaveGottenSessionStatus = true;
         }
-        catch (Exception ex2)
+        catch (Exception fallbackEx)
         {
           Logger.CommonLogger.LogVerbose("ignoring exception during fallback request, {0}: {1}",
-            ex2.GetType().Name, ex2.Message);
+            fallbackEx.GetType().Name, fallbackEx.Message);
           return;
         }
         LogClientVersion();
