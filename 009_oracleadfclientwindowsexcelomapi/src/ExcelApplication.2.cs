@@ -568,10 +568,10 @@ namespace oracle.adf.client.windows.excel.om.api
             {
                 Workbook interopWorkbook = wbs[i + 1];
                 LastWorkbook = null;
-                var w = GetWorkbook(interopWorkbook);
-                wbsArray[i] = w;
+                var workbook = GetWorkbook(interopWorkbook);
+                wbsArray[i] = workbook;
 
-                if (!foundWb && w.Equals(lastWb))
+                if (!foundWb && workbook.Equals(lastWb))
                 {
                     foundWb = true;
                 }

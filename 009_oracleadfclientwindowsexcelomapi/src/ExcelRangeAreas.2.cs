@@ -413,12 +413,12 @@ namespace oracle.adf.client.windows.excel.om.api
         private ExcelRangeArea[] GetAreas()
         {
             int cAreas = Count;
-            ExcelRangeArea[] array = new ExcelRangeArea[cAreas];
+            ExcelRangeArea[] areas = new ExcelRangeArea[cAreas];
             for (int i = 0; i < cAreas; i++)
             {
-                array[i] = new ExcelRangeArea(this, (i + 1));
+                areas[i] = new ExcelRangeArea(this, (i + 1));
             }
-            return array;
+            return areas;
         }
 
 

@@ -135,10 +135,10 @@ namespace oracle.adf.client.windows.excel.om.api
             // ref bug#19272714 where we've saved copies of workbooks from Excel 2007 with trailing quote sheet names, but
             //  even so we didn't address this in code even though our repro given in that bug fails.
             // Since we don't meaningfully know, we go ahead with this given the anecdotal evidence.
-            int l = b.Length;
-            if (l > 0 && b[l - 1] == '\'')
+            int len = b.Length;
+            if (len > 0 && b[len - 1] == '\'')
             {
-                b.Remove(l - 1, 1);
+                b.Remove(len - 1, 1);
             }
             
             // The result can be empty, for example when every character was illegal; the caller
