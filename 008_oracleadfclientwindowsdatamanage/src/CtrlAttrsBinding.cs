@@ -70,7 +70,7 @@ namespace oracle.adf.client.windows.datamanager
         // from the definition alone.
         BindingContainer.EnsureDataAvailable();
         Attribute attr = Attribute;
-        return attr == null ? (string)null : attr.Value;
+        return attr == null ? null : attr.Value;
       }
     }
 

@@ -804,7 +804,7 @@ namespace oracle.adf.client.windows.excel.om.api
                 if (cchWorkbookNameEnd < 2)
                 {
                     // incomplete workbook name
-                    throw new ArgumentOutOfRangeException("iPos", (Object)cchWorkbookNameEnd, workbook_and_sheetname);
+                    throw new ArgumentOutOfRangeException("iPos", cchWorkbookNameEnd, workbook_and_sheetname);
                 }
 
                 workbookName = workbook_and_sheetname.Substring(1, cchWorkbookNameEnd - 1);
