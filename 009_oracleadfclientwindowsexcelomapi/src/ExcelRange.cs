@@ -155,7 +155,7 @@ namespace oracle.adf.client.windows.excel.om.api {
         public bool IsEntireSheet {
             // The code treats 1048576 rows by 16384 columns as the whole worksheet, and only a
             // single area can match it.
-            get { return Type == RangeType.SingleArea && Areas[0].CountRows == 1048576 && Areas[0].CountColumns == 16384; }
+            get { return Type == RangeType.SingleArea && Areas[0].CountRows == ExcelWorksheet.MaxExcelWorksheetRows && Areas[0].CountColumns == ExcelWorksheet.MaxExcelWorksheetColumns; }
         }
         /// <summary>
         /// Check whether this range covers entire rows in the worksheet.
@@ -163,7 +163,7 @@ namespace oracle.adf.client.windows.excel.om.api {
         public bool IsEntireRows {
             // Only the first area's width is compared with 16384. A multi-area range qualifies
             // only when its type is MultiArea2dByColumn.
-            get { return (Type == RangeType.SingleArea || Type == RangeType.MultiArea2dByColumn) && Areas[0].CountColumns == 16384; }
+            get { return (Type == RangeType.SingleArea || Type == RangeType.MultiArea2dByColumn) && Areas[0].CountColumns == ExcelWorksheet.MaxExcelWorksheetColumns; }
         }
         /// <summary>
         /// Check whether this range covers entire columns in the worksheet.
@@ -171,7 +171,7 @@ namespace oracle.adf.client.windows.excel.om.api {
         public bool IsEntireColumns {
             // This mirrors IsEntireRows: the first area's height is compared with 1048576, and a
             // single area or a MultiArea2dByRow range is accepted.
-            get { return (Type == RangeType.SingleArea || Type == RangeType.MultiArea2dByRow) && Areas[0].CountRows == 1048576; }
+            get { return (Type == RangeType.SingleArea || Type == RangeType.MultiArea2dByRow) && Areas[0].CountRows == ExcelWorksheet.MaxExcelWorksheetRows; }
         }
 
         /// <summary>

@@ -403,7 +403,7 @@ namespace oracle.adf.client.windows.excel.om.api
                 // A whole-column reference spans every sheet row, 1 through 1048576.
                 // GetRangeString tests for the same bounds when it writes "B:D" back out.
                 iOriginRow = 1;
-                iExtentRow = 1048576;
+                iExtentRow = ExcelWorksheet.MaxExcelWorksheetRows;
             }
             else if (mark == markPos)
             {
@@ -448,7 +448,7 @@ namespace oracle.adf.client.windows.excel.om.api
                 // A whole-row reference spans columns 1 through 16384 (A through XFD), matching
                 // the test in GetRangeString.
                 iOriginCol = 1;
-                iExtentCol = 16384;
+                iExtentCol = ExcelWorksheet.MaxExcelWorksheetColumns;
             }
             else
             {
@@ -554,7 +554,7 @@ namespace oracle.adf.client.windows.excel.om.api
 
             // Only three-letter names can pass the last column; two letters reach at most ZZ =
             // 702.
-            if (iSheetCol > 16384)
+            if (iSheetCol > ExcelWorksheet.MaxExcelWorksheetColumns)
             {
                 return false;
             }
@@ -853,8 +853,8 @@ namespace oracle.adf.client.windows.excel.om.api
             // Entire rows take precedence over entire columns, so the whole grid (1, 1, 1048576,
             // 16384) comes out as "1:1048576". Examples with absolute=false: (2, 1, 4, 16384)
             // gives "2:4"; (1, 2, 1048576, 4) gives "B:D"; (1, 1, 3, 2) gives "A1:B3".
-            bool wholeRows = startCol == 1 && endCol == 16384;
-            bool wholeCols = startRow == 1 && endRow == 1048576;
+            bool wholeRows = startCol == 1 && endCol == ExcelWorksheet.MaxExcelWorksheetColumns;
+            bool wholeCols = startRow == 1 && endRow == ExcelWorksheet.MaxExcelWorksheetRows;
 
             String topLeftA1, bottomRightA1;
             if (wholeRows)
