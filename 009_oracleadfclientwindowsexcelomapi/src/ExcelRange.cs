@@ -83,7 +83,7 @@ namespace oracle.adf.client.windows.excel.om.api {
             // Addresses longer than 255 characters are not handed to Range in one piece; the
             // Interop range is assembled as a union of the split areas instead. A short address
             // such as "A1:B2" takes the direct Range lookup.
-            if (a1Range.Length > 255) {
+            if (a1Range.Length > ExcelRangeStringUtils.MaxRangeAddressLength) {
                 InteropRange = InteropRangeUtils.Union(Worksheet.InteropWorksheet, new List<string>(UnparsedAreas));
             }
             else {
