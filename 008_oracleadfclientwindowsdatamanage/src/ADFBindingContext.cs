@@ -617,8 +617,7 @@ namespace oracle.adf.client.windows.datamanager
     {
       // Check session status to see if it really is valid, trying twice
       // because we need to be able to force invalidation at times
-      bool isValid = IsSessionValid() && IsSessionValid();
-      return isValid;
+      return IsSessionValid() && IsSessionValid();
     }
 
     /// <summary>

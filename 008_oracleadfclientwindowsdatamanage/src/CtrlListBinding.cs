@@ -306,8 +306,7 @@ namespace oracle.adf.client.windows.datamanager
       get 
       { 
         RegionBindings regionBindings = Parent as RegionBindings;
-        CtrlHierNodeBinding hierNodeBinding = regionBindings.Parent as CtrlHierNodeBinding;
-        return hierNodeBinding;
+        return regionBindings.Parent as CtrlHierNodeBinding;
       }
     }
 

@@ -270,9 +270,7 @@ namespace oracle.adf.client.windows.datamanager
             // UrlDecode turns '+' back into a space and %xx sequences back into UTF-8 characters,
             // so "a+%26+b" becomes "a & b". A literal '+' in unencoded text would also turn into a
             // space, which is why values must be written through WriteXmlValue.
-            string value = HttpUtility.UrlDecode(encodedVal, Encoding.UTF8);
-
-            return value;
+            return HttpUtility.UrlDecode(encodedVal, Encoding.UTF8);
         }
 
         #endregion xml element content

@@ -72,8 +72,7 @@ namespace oracle.adf.client.windows.excel.om.api
             // The split uses the application's list separator rather than a fixed character.
             // StringSplitOptions.None keeps empty pieces, so with ',' as the separator "A1,,B2"
             // yields three entries and the middle one is empty.
-            string[] splitA1Range = a1Range.Split(new string[] { ExcelApplication.Instance.ListSeparator }, StringSplitOptions.None);
-            return splitA1Range;
+            return a1Range.Split(new string[] { ExcelApplication.Instance.ListSeparator }, StringSplitOptions.None);
         }
 
         /// <summary>

@@ -26,9 +26,7 @@ namespace oracle.adf.client.windows.excel.om.api
         public OfficeTaskPane Add(System.Windows.Forms.UserControl control, string title)
         {
             Microsoft.Office.Tools.CustomTaskPane vstoTaskPane = VstoCustomTaskPaneCollection.Add(control, title);
-            OfficeTaskPane officeTaskPane = new OfficeTaskPane(vstoTaskPane);
-            
-            return officeTaskPane;
+            return new OfficeTaskPane(vstoTaskPane);
         }
 
         public bool Remove(OfficeTaskPane taskPane)

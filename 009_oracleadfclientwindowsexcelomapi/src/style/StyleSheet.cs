@@ -243,8 +243,7 @@ namespace oracle.adf.client.windows.excel.om.api.style
         textReader = new StreamReader(filePath);
         XmlSerializer serializer = new XmlSerializer(typeof(StyleSheet));
 
-        StyleSheet styleSheet = (StyleSheet)serializer.Deserialize(textReader);
-        return styleSheet;
+        return (StyleSheet)serializer.Deserialize(textReader);
       }
       finally
       {
