@@ -208,8 +208,7 @@ namespace oracle.adf.client.windows.excel.om.api
 		{
 			get
 			{
-				string info = null;
-				return info;
+				return null;
 			}
 		}
 

@@ -499,8 +499,7 @@ namespace oracle.adf.client.windows.excel.om.api {
         /// </summary>
         public string DebugInfo {
             get {
-                string info = null;
-                return info;
+                return null;
             }
         }
 
@@ -509,8 +508,7 @@ namespace oracle.adf.client.windows.excel.om.api {
         /// </summary>
         public string DebugInfo2 {
             get {
-                string info = null;
-                return info;
+                return null;
             }
         }
 

@@ -582,8 +582,7 @@ namespace oracle.adf.client.windows.excel.om.api
         {
             get
             {
-                string debugInfo = null;
-                return debugInfo;
+                return null;
             }
         }
     }

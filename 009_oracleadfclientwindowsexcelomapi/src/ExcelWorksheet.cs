@@ -964,8 +964,7 @@ namespace oracle.adf.client.windows.excel.om.api
     {
       get
       {
-        string result = null;
-        return result;
+        return null;
       }
     }
     #endregion
