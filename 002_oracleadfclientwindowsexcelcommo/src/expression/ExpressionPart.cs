@@ -454,8 +454,8 @@ namespace oracle.adf.client.windows.excel.common.expression
       string[] supportedHints = ExpressionPart.SupportedHints;
       for (int i = 0; i < supportedHints.Length; i++)
       {
-        string text = supportedHints[i];
-        if (hint.Equals(text, StringComparison.OrdinalIgnoreCase))
+        string supportedHint = supportedHints[i];
+        if (hint.Equals(supportedHint, StringComparison.OrdinalIgnoreCase))
         {
           return true;
         }
@@ -501,12 +501,12 @@ namespace oracle.adf.client.windows.excel.common.expression
     /// </summary>
     private void CheckRowSyntax()
     {
-      int num = this.Particles.Length;
-      if (num < 2 || !this.m_particles[0].Equals(ExpressionPart.ExpressionTypeBindings, StringComparison.OrdinalIgnoreCase))
+      int particleCount = this.Particles.Length;
+      if (particleCount < 2 || !this.m_particles[0].Equals(ExpressionPart.ExpressionTypeBindings, StringComparison.OrdinalIgnoreCase))
       {
         return;
       }
-      int num2 = num;
+      int num2 = particleCount;
       switch (num2)
       {
         case 2:
@@ -557,7 +557,7 @@ namespace oracle.adf.client.windows.excel.common.expression
     }
     /// <summary>
     /// This takes the alias before '[' and the text after it, which must end in ']'. Single quotes
-    /// around the key are stripped: "'KEY']" has last index 5, num drops to 4, both ends are
+    /// around the key are stripped: "'KEY']" has last index 5, lastIndex drops to 4, both ends are
     /// quotes, so Substring(1, 3) gives "KEY". Unquoted "KEY]" gives Substring(0, 3). Empty text, a
     /// missing ']' or empty quotes return false, which leaves the type Unknown.
     /// </summary>
@@ -567,18 +567,18 @@ namespace oracle.adf.client.windows.excel.common.expression
       {
         return false;
       }
-      int num = expression.Length - 1;
-      // num is decremented after the read, so from here on it indexes the character just before
-      // ']'.
-      if (expression[num--] != ']')
+      int lastIndex = expression.Length - 1;
+      // lastIndex is decremented after the read, so from here on it indexes the character just
+      // before ']'.
+      if (expression[lastIndex--] != ']')
       {
         return false;
       }
       // This covers a one-character key such as "X]"; a lone quote cannot form a quoted key, so it
       // fails.
-      if (num == 0)
+      if (lastIndex == 0)
       {
-        if (expression[num] == '\'')
+        if (expression[lastIndex] == '\'')
         {
           return false;
         }
@@ -588,9 +588,9 @@ namespace oracle.adf.client.windows.excel.common.expression
 					expression.Substring(0, 1)
 				};
       }
-      if (expression[0] == '\'' && expression[num] == '\'')
+      if (expression[0] == '\'' && expression[lastIndex] == '\'')
       {
-        expression = expression.Substring(1, num - 1);
+        expression = expression.Substring(1, lastIndex - 1);
         if (string.IsNullOrEmpty(expression))
         {
           return false;
@@ -598,7 +598,7 @@ namespace oracle.adf.client.windows.excel.common.expression
       }
       else
       {
-        expression = expression.Substring(0, num + 1);
+        expression = expression.Substring(0, lastIndex + 1);
       }
       this.m_particles = new string[]
 			{
@@ -623,62 +623,62 @@ namespace oracle.adf.client.windows.excel.common.expression
       // Two characters come off the front and one off the end, so "#{}" yields an empty inner
       // text.
       string text = this.m_part.Substring(ExpressionPart.PatternStart.Length, this.m_part.Length - (ExpressionPart.PatternStart.Length + ExpressionPart.PatternEnd.Length));
-      int num = text.IndexOfAny(SplitChars);
-      string value;
-      bool flag = false;
+      int separatorIndex = text.IndexOfAny(SplitChars);
+      string leadingWord;
+      bool isResourcePart = false;
       // With no separator the whole inner text is the leading word and the rest becomes empty, so
       // ListFromString returns a single empty particle.
-      if (-1 == num)
+      if (-1 == separatorIndex)
       {
-        value = text;
+        leadingWord = text;
         text = string.Empty;
       }
       else
       {
         // Only a '[' directly after the leading word selects the resource path; a later '[' is
         // handled inside ListFromString.
-        flag = (text[num] == '[');
-        value = text.Substring(0, num);
-        text = text.Substring(num + 1);
+        isResourcePart = (text[separatorIndex] == '[');
+        leadingWord = text.Substring(0, separatorIndex);
+        text = text.Substring(separatorIndex + 1);
       }
-      if (flag)
+      if (isResourcePart)
       {
-        if (this.ParseResourceExpression(value, text))
+        if (this.ParseResourceExpression(leadingWord, text))
         {
           this.m_partType = ExpressionPart.PartType.Resource;
         }
       }
       else
       {
-        if (value.Equals(ExpressionPart.ExpressionTypeBindings, StringComparison.OrdinalIgnoreCase))
+        if (leadingWord.Equals(ExpressionPart.ExpressionTypeBindings, StringComparison.OrdinalIgnoreCase))
         {
           this.m_partType = ExpressionPart.PartType.ControlBinding;
           this.m_particles = ListFromString(text);
         }
         else
         {
-          if (value.Equals(ExpressionPart.ExpressionTypeComponents, StringComparison.OrdinalIgnoreCase))
+          if (leadingWord.Equals(ExpressionPart.ExpressionTypeComponents, StringComparison.OrdinalIgnoreCase))
           {
             this.m_partType = ExpressionPart.PartType.Component;
             this.m_particles = ListFromString(text);
           }
           else
           {
-            if (value.Equals(ExpressionPart.ExpressionTypeThisComponent, StringComparison.OrdinalIgnoreCase))
+            if (leadingWord.Equals(ExpressionPart.ExpressionTypeThisComponent, StringComparison.OrdinalIgnoreCase))
             {
               this.m_partType = ExpressionPart.PartType.ThisComponent;
               this.m_particles = ListFromString(text);
             }
             else
             {
-              if (value.Equals(ExpressionPart.ExpressionTypeWorksheet, StringComparison.OrdinalIgnoreCase))
+              if (leadingWord.Equals(ExpressionPart.ExpressionTypeWorksheet, StringComparison.OrdinalIgnoreCase))
               {
                 this.m_partType = ExpressionPart.PartType.Worksheet;
                 this.m_particles = ListFromString(text);
               }
               else
               {
-                if (value.Equals(ExpressionPart.ExpressionTypeWorkbook, StringComparison.OrdinalIgnoreCase))
+                if (leadingWord.Equals(ExpressionPart.ExpressionTypeWorkbook, StringComparison.OrdinalIgnoreCase))
                 {
                   this.m_partType = ExpressionPart.PartType.Workbook;
                   this.m_particles = ListFromString(text);
@@ -687,7 +687,7 @@ namespace oracle.adf.client.windows.excel.common.expression
                 {
                   // A "row" prefix is treated as a binding; when its first particle is "bindings",
                   // CheckBindingSyntax passes it to CheckRowSyntax.
-                  if (value.Equals(ExpressionPart.ExpressionTypeRow, StringComparison.OrdinalIgnoreCase))
+                  if (leadingWord.Equals(ExpressionPart.ExpressionTypeRow, StringComparison.OrdinalIgnoreCase))
                   {
                     this.m_partType = ExpressionPart.PartType.ControlBinding;
                     this.m_particles = ListFromString(text);
@@ -713,55 +713,55 @@ namespace oracle.adf.client.windows.excel.common.expression
     /// </summary>
     private static string[] ListFromString(string value)
     {
-      List<string> search = new List<string>();
-      int num;
-      int num2 = 0;
-      int num3 = 0;
-      while ((num = value.IndexOfAny(SplitChars, num3)) != -1)
+      List<string> particles = new List<string>();
+      int separatorIndex;
+      int segmentStart = 0;
+      int searchStart = 0;
+      while ((separatorIndex = value.IndexOfAny(SplitChars, searchStart)) != -1)
       {
-        if (value[num] == '.')
+        if (value[separatorIndex] == '.')
         {
-          search.Add(value.Substring(num2, num - num2));
-          num2 = (num3 = num + 1);
+          particles.Add(value.Substring(segmentStart, separatorIndex - segmentStart));
+          segmentStart = (searchStart = separatorIndex + 1);
         }
         else
         {
           // A '[' inside a segment, as in "a[0].b", is stepped over and stays part of that
           // segment.
-          if (num != num2)
+          if (separatorIndex != segmentStart)
           {
-            num3 = num + 1;
+            searchStart = separatorIndex + 1;
           }
           else
           {
-            num3 = num + 1;
-            num = value.IndexOf(']', num3);
-            if (num != -1)
+            searchStart = separatorIndex + 1;
+            separatorIndex = value.IndexOf(']', searchStart);
+            if (separatorIndex != -1)
             {
-              num++;
+              separatorIndex++;
               // A ']' that ends the input stops the loop, and the final Add takes the bracketed
               // segment.
-              if (num == value.Length)
+              if (separatorIndex == value.Length)
               {
                 break;
               }
               // When ']' is followed by something other than '.', scanning resumes there, so the
               // segment runs on to the next '.'.
-              if (num < value.Length && value[num] != '.')
+              if (separatorIndex < value.Length && value[separatorIndex] != '.')
               {
-                num3 = num;
+                searchStart = separatorIndex;
               }
               else
               {
-                search.Add(value.Substring(num2, num - num2));
-                num2 = (num3 = num + 1);
+                particles.Add(value.Substring(segmentStart, separatorIndex - segmentStart));
+                segmentStart = (searchStart = separatorIndex + 1);
               }
             }
           }
         }
       }
-      search.Add(value.Substring(num2));
-      return search.ToArray();
+      particles.Add(value.Substring(segmentStart));
+      return particles.ToArray();
     }
     /// <summary>
     /// The base part carries no dynamic column data and returns null; derived types can override
