@@ -467,8 +467,7 @@ namespace oracle.adf.client.windows.excel.common.expression
     /// </summary>
     private void CheckWorksheetPartSyntax()
     {
-      int num = this.Particles.Length;
-      if (num != 1)
+      if (this.Particles.Length != 1)
       {
         return;
       }
@@ -484,8 +483,7 @@ namespace oracle.adf.client.windows.excel.common.expression
     /// </summary>
     private void CheckWorkbookPartSyntax()
     {
-      int num = Particles.Length;
-      if (num != 2)
+      if (Particles.Length != 2)
       {
         return;
       }
@@ -506,8 +504,7 @@ namespace oracle.adf.client.windows.excel.common.expression
       {
         return;
       }
-      int num2 = particleCount;
-      switch (num2)
+      switch (particleCount)
       {
         case 2:
           {
