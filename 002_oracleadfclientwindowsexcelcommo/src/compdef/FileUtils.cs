@@ -41,12 +41,12 @@ namespace oracle.adf.client.windows.excel.common.compdef
       
       // Both sides are upper-cased so the prefix test ignores case; parent C:\Apps and child
       // c:\apps\web match.
-      string p = parent.ToUpper();
-      string c = child.ToUpper();
-      if (!c.StartsWith(p))
+      string upperParent = parent.ToUpper();
+      string upperChild = child.ToUpper();
+      if (!upperChild.StartsWith(upperParent))
         return false;
       // The prefix must end at a separator so that C:\Apps does not match C:\AppsOld.
-      return c.Length == p.Length || p.EndsWith(DirectorySepStr) || c[p.Length] == Path.DirectorySeparatorChar;
+      return upperChild.Length == upperParent.Length || upperParent.EndsWith(DirectorySepStr) || upperChild[upperParent.Length] == Path.DirectorySeparatorChar;
     }
     
     public static string GetDirectoryRelativeToParent(string parent, string child)
