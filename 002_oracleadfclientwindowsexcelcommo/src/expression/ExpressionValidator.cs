@@ -82,7 +82,7 @@ namespace oracle.adf.client.windows.excel.common.expression
             {
                 // literals only have value, no expression parts
                 // app should have already evaluated excel formulas before calling us
-                if (IsExcelFormula && ((string)Value).Length == 1) // "=" char
+                if (IsExcelFormula && Value.Length == 1) // "=" char
                 {
                     // A formula consisting of "=" alone has no body and is rejected. For example
                     // "=A1" has length 3 and passes this check.
@@ -265,7 +265,7 @@ namespace oracle.adf.client.windows.excel.common.expression
                 bool retVal;
                 // Boolean.TryParse ignores case, so "true" and "False" pass, while "yes" or "1"
                 // fail.
-                if (Boolean.TryParse((string)Value, out retVal))
+                if (Boolean.TryParse(Value, out retVal))
                 {
                     return;
                 }
@@ -299,7 +299,7 @@ namespace oracle.adf.client.windows.excel.common.expression
             {
                 int iret;
                 // For example "42" and "-7" pass, while "4.5" and "3000000000" (overflow) fail.
-                if (Int32.TryParse((string)Value, out iret))
+                if (Int32.TryParse(Value, out iret))
                 {
                     return;
                 }
