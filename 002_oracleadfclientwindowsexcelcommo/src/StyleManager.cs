@@ -83,10 +83,9 @@ namespace oracle.adf.client.windows.excel.common
 			{
 				styleName
 			});
-      string text;
       // Names match exactly and case-sensitively against the constants. Each case returns right
       // after its builder, so only a name with no case reaches the throw.
-      switch (text = styleName)
+      switch (styleName)
       {
         case AdfdiCellLabelStyle:
           {
