@@ -50,17 +50,17 @@ namespace oracle.adf.client.windows.excel.common.compdef
       {
         if (promptIfInvalid)
         {
-          string s1 = resXml.EditorsNeedValidApphome;
-          DialogResult q1 = MsgUtils.Message(s1, "ApplicationHomeFolder", MessageBoxButtons.YesNo,
+          string message = resXml.EditorsNeedValidApphome;
+          DialogResult answer = MsgUtils.Message(message, "ApplicationHomeFolder", MessageBoxButtons.YesNo,
             MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
-          if (q1 == DialogResult.No)
+          if (answer == DialogResult.No)
           {
             return false;
           }
           else
           {
-            string s2 = resXml.EditorsChooseApphomeTitle;
-            string dir = FolderPropUtils.ChooseFolder(string.Empty, s2);
+            string title = resXml.EditorsChooseApphomeTitle;
+            string dir = FolderPropUtils.ChooseFolder(string.Empty, title);
             if (dir != null)
             {
               ahFolder = dir;
@@ -92,10 +92,10 @@ namespace oracle.adf.client.windows.excel.common.compdef
       {
         if (promptIfInvalid)
         {
-          string q1 = resErrors.WarningEditorsWebpagefolderInvalid.Message;
-          DialogResult value = MsgUtils.Message(q1, "WebPagesFolder", MessageBoxButtons.YesNo,
+          string message = resErrors.WarningEditorsWebpagefolderInvalid.Message;
+          DialogResult answer = MsgUtils.Message(message, "WebPagesFolder", MessageBoxButtons.YesNo,
             MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
-          if (value == DialogResult.No)
+          if (answer == DialogResult.No)
           {
             return false;
           }
@@ -104,15 +104,15 @@ namespace oracle.adf.client.windows.excel.common.compdef
             // The relative folder editor starts with no current value, so the browser opens at the
             // home folder. A returned path is already relative to that home and is passed back
             // through wpFolder.
-            string cvalue = FolderPropUtils.EditFolderRelativeToAppHome("WebPagesFolder",
+            string relativeFolder = FolderPropUtils.EditFolderRelativeToAppHome("WebPagesFolder",
               workbook, string.Empty);
-            if (cvalue == null)
+            if (relativeFolder == null)
             {
               return false;
             }
             else
             {
-              wpFolder = cvalue;
+              wpFolder = relativeFolder;
               return true;
             }
           }
