@@ -53,8 +53,8 @@ namespace oracle.adf.client.windows.excel.common.compdef
     {
       // Takes the directory part of the relative path, so web\pages\x gives web\pages; a null
       // result stays null.
-      string p1 = GetPathRelativeToParent(parent, child);
-      return p1 == null ? null : Path.GetDirectoryName(p1);
+      string relativePath = GetPathRelativeToParent(parent, child);
+      return relativePath == null ? null : Path.GetDirectoryName(relativePath);
     }
 
     public static string GetPathRelativeToParent(string parent, string child)
