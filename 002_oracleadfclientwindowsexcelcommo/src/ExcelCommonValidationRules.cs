@@ -265,8 +265,7 @@ namespace oracle.adf.client.windows.excel.common
         public static WorksheetMetadata GetWorksheetMetadataFromContext(ValidationContext ctx)
         {
             ValidationContext parent = ctx.LookupAncestorContext(typeof(WorksheetMetadata));
-            WorksheetMetadata parentMd = (parent == null) ? null : (parent.Value as WorksheetMetadata);
-            return parentMd;
+            return (parent == null) ? null : (parent.Value as WorksheetMetadata);
         }
 
         /// <summary>

@@ -201,8 +201,7 @@ namespace oracle.adf.client.windows.common_internal.browser
                 string fullpath = Environment.GetCommandLineArgs()[0];
                 // GetFileName strips the directory and keeps the extension, and that file name is
                 // then used as the registry value name.
-                string filename = IOPath.GetFileName(fullpath);
-                return filename;
+                return IOPath.GetFileName(fullpath);
             }
             catch (Exception ex)
             {

@@ -101,8 +101,7 @@ namespace oracle.adf.client.windows.common_internal.browser
             // GetLeftPart with Authority keeps the scheme, host and any explicit port, and drops
             // the path, query and fragment.
             string baseUriStr = uri.GetLeftPart(UriPartial.Authority);
-            Uri baseUri = new Uri(baseUriStr);
-            return baseUri;
+            return new Uri(baseUriStr);
         }
 
         private string CreateCookieValue()

@@ -28,8 +28,7 @@ namespace oracle.adf.client.windows.common_internal.util
             }
             // The format receives the display name as argument 0 and the base UTC offset, a
             // TimeSpan such as -05:00:00, as argument 1.
-            string result = StringHelper.SafeFormat(CommonInternalUtilResources.TimeZoneDisplayFormat, new object[]{tzi.DisplayName, tzi.BaseUtcOffset});
-            return result;
+            return StringHelper.SafeFormat(CommonInternalUtilResources.TimeZoneDisplayFormat, new object[]{tzi.DisplayName, tzi.BaseUtcOffset});
         }
 
         public static string GetTimeZoneRulesDisplayValue(TimeZoneInfo tzi)

@@ -407,8 +407,7 @@ namespace oracle.adf.client.windows.common_internal.validation
         {
             // Carries no value; used when the property is null, so the declared type still tells
             // whether it is a collection and which attributes apply.
-            ValidationContext ctx = new ValidationContext(this, pInfo, pInfo.PropertyType, null);
-            return ctx;
+            return new ValidationContext(this, pInfo, pInfo.PropertyType, null);
         }
 
         public ValidationContext CreatePropertyContext(PropertyInfo pInfo)
@@ -420,8 +419,7 @@ namespace oracle.adf.client.windows.common_internal.validation
             }
             // A non-null value is described by its runtime type, so attributes on a derived type
             // apply.
-            ValidationContext ctx = new ValidationContext(this, pInfo, pValue.GetType(), pValue);
-            return ctx;
+            return new ValidationContext(this, pInfo, pValue.GetType(), pValue);
         }
 
         internal ValidationContext CreateItemContext(int iItem)

@@ -44,8 +44,7 @@ namespace oracle.adf.client.windows.common_internal.validation.attribute
                 return m_supportsValidation;
             }
 
-            bool v = m_supportsValidationImpl(ctx);
-            return v;
+            return m_supportsValidationImpl(ctx);
         }
 
         public bool IsConditional

@@ -202,8 +202,7 @@ namespace oracle.adf.client.windows.common_internal.validation.rules
                 return false;
             }
             object pValue = ctx.GetPropertyValue(pInfo);
-            bool val = pValue is bool ? (bool)pValue : false;
-            return val;
+            return pValue is bool ? (bool)pValue : false;
         }
     }
 }
