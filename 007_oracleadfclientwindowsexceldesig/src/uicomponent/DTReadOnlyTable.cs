@@ -49,10 +49,10 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
         {
             ReadOnlyTreeTable readOnlyTreeTable = cellCompDef as ReadOnlyTreeTable;
             // A null column array counts as zero columns.
-            int num = readOnlyTreeTable.Columns != null ? readOnlyTreeTable.Columns.Length : 0;
+            int numOfColumns = readOnlyTreeTable.Columns != null ? readOnlyTreeTable.Columns.Length : 0;
             // newOrigin is passed by ref, so the metadata row and origins below use whatever range
             // the column insertion leaves.
-            DTTable.InsertTableColumns(ref newOrigin, num);
+            DTTable.InsertTableColumns(ref newOrigin, numOfColumns);
             UpdateTableComponentColumns(newOrigin, readOnlyTreeTable.ComponentID,
                 (Column[]) readOnlyTreeTable.Columns);
             // The metadata row is created at the origin after insertion and linked to the
