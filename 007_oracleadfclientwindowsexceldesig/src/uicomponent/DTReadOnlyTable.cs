@@ -54,19 +54,19 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
             // the column insertion leaves.
             DTTable.InsertTableColumns(ref newOrigin, numOfColumns);
             UpdateTableComponentColumns(newOrigin, readOnlyTreeTable.ComponentID,
-                (Column[]) readOnlyTreeTable.Columns);
+                readOnlyTreeTable.Columns);
             // The metadata row is created at the origin after insertion and linked to the
             // definition before the origins are updated.
             ReadOnlyTreeTableMetadata treeTableMetadata =
                 (ReadOnlyTreeTableMetadata) this.CreateMetadataRow(newOrigin);
             treeTableMetadata.Table = readOnlyTreeTable;
-            DTTable.UpdateTableOrigins(newOrigin, (TableMetadataSheetRow) treeTableMetadata,
-                (Column[]) readOnlyTreeTable.Columns, new List<int>());
+            DTTable.UpdateTableOrigins(newOrigin, treeTableMetadata,
+                readOnlyTreeTable.Columns, new List<int>());
         }
 
         protected override MetadataSheetRow CreateMetadataRow(ExcelRange origin)
         {
-            return (MetadataSheetRow) new ReadOnlyTreeTableMetadata((UIMetadataMgr) this.Designer.MetadataMgr, origin);
+            return new ReadOnlyTreeTableMetadata(this.Designer.MetadataMgr, origin);
         }
 
         protected override Column CreateTreeColumn(string treeId, string colName)
@@ -79,7 +79,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
             readOnlyColumn.ID = colName;
             readOnlyColumn.OutputText = XmlComponentUtils.CreateOutputText();
             readOnlyColumn.OutputText.Value.Value = ExpressionUtils.ConstructRowBindingExpression(colName);
-            return (Column) readOnlyColumn;
+            return readOnlyColumn;
         }
 
         protected override CellComponent CreateNewCompDef(PageDefBinding binding, ExcelRange range)
@@ -101,10 +101,10 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
                 // The array is sized to the exact count; CopyTo writes through array covariance,
                 // so every column in the list must be a ReadOnlyColumn.
                 readOnlyTreeTable.Columns = new ReadOnlyColumn[treeColumnDefinitions.Count];
-                treeColumnDefinitions.CopyTo((Column[]) readOnlyTreeTable.Columns);
+                treeColumnDefinitions.CopyTo(readOnlyTreeTable.Columns);
             }
 
-            return (CellComponent) readOnlyTreeTable;
+            return readOnlyTreeTable;
         }
 
         internal override void Draw()
@@ -116,7 +116,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
                 return;
             // Reconciles the placeholder columns recorded in the metadata row with the
             // definition's current columns.
-            this.ReinitializeTablePlaceholders(((TableMetadataSheetRow) metadataRow).Columns, (Column[]) table.Columns);
+            this.ReinitializeTablePlaceholders(metadataRow.Columns, table.Columns);
         }
 
         protected override CellComponent GetCompDef()
@@ -124,7 +124,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
             ReadOnlyTreeTableMetadata metadataRow = (ReadOnlyTreeTableMetadata) this.MetadataRow;
             // The definition lives only in the metadata row; SaveCompDef below writes a
             // replacement back to the same place.
-            return (CellComponent) metadataRow.Table;
+            return metadataRow.Table;
         }
 
         protected override void SaveCompDef(CellComponent newCompDef)
