@@ -583,7 +583,7 @@ namespace oracle.adf.client.windows.excel.designtime
     {
       // Deactivation of any sheet other than the current one is ignored.
       bool eventApplies = m_curSheetContext != null &&
-                          ((ExcelWorksheet)e.Worksheet).Equals(m_curSheetContext.Worksheet);
+                          e.Worksheet.Equals(m_curSheetContext.Worksheet);
       if (!eventApplies)
         return; // no interest in this Deactivate - not the sheet we're working with
 

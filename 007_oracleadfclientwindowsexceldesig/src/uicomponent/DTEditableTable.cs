@@ -109,7 +109,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
       }
 
       // Any other subcomponent type is rejected with an exception instead of returning null.
-      throw new oracle.adf.client.windows.common_internal.UnexpectedObjectTypeException((object)componentVal);
+      throw new oracle.adf.client.windows.common_internal.UnexpectedObjectTypeException(componentVal);
     }
 
     /// <summary>

@@ -65,7 +65,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
 
         private void SaveNewCommand(WorksheetMenuItem commandDef)
         {
-            Logger.CommonLogger.LogVerbose("Insert new ribbon command: {0}", (object) commandDef);
+            Logger.CommonLogger.LogVerbose("Insert new ribbon command: {0}", commandDef);
             WorksheetSettings settings = this.Designer.CurrentSheetContext.Settings;
             Worksheet worksheet = settings.Worksheet;
             WorksheetMenuItem[] menuItems = worksheet.MenuItems;
@@ -74,7 +74,7 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
             int length = menuItems == null ? 0 : menuItems.Length;
             WorksheetMenuItem[] worksheetMenuItemArray = new WorksheetMenuItem[length + 1];
             if (length > 0)
-                System.Array.Copy((System.Array) menuItems, (System.Array) worksheetMenuItemArray, length);
+                System.Array.Copy(menuItems, worksheetMenuItemArray, length);
             worksheetMenuItemArray[length] = commandDef;
             // The settings' worksheet is written back after its menu list changes rather than only
             // altered in place.
