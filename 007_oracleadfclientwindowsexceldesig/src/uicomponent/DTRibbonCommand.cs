@@ -72,13 +72,13 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
             // A null menu list is treated as empty; with 2 items a 3-slot array is made, items 0
             // and 1 are copied and the new command goes to index 2.
             int length = menuItems == null ? 0 : menuItems.Length;
-            WorksheetMenuItem[] worksheetMenuItemArray = new WorksheetMenuItem[length + 1];
+            WorksheetMenuItem[] newMenuItems = new WorksheetMenuItem[length + 1];
             if (length > 0)
-                System.Array.Copy(menuItems, worksheetMenuItemArray, length);
-            worksheetMenuItemArray[length] = commandDef;
+                System.Array.Copy(menuItems, newMenuItems, length);
+            newMenuItems[length] = commandDef;
             // The settings' worksheet is written back after its menu list changes rather than only
             // altered in place.
-            worksheet.MenuItems = worksheetMenuItemArray;
+            worksheet.MenuItems = newMenuItems;
             settings.Worksheet = worksheet;
         }
 
