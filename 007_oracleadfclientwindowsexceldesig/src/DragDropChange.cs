@@ -26,11 +26,11 @@ namespace oracle.adf.client.windows.excel.designtime
     internal DragDropChange(ExcelRange cell)
     {
       Target = cell;
-      object obj = Target.Value2;
+      object value = Target.Value2;
       // Any value that is not a string leaves IsValid false, so DirectEdit handles the cell as an
       // ordinary edit.
-      if ((obj != null) && (obj is string))
-        ParsePayload((string)obj);
+      if ((value != null) && (value is string))
+        ParsePayload((string)value);
     }
 
     internal bool IsValid
@@ -71,14 +71,14 @@ namespace oracle.adf.client.windows.excel.designtime
 
       // Skips the prefix and its comma, then splits only at the next comma. For example, prefix +
       // ",2,abc,def" gives type "2" and Data "abc,def", so the data itself may contain commas.
-      string str = payload.Substring(DragDropPrefix.Length + PayloadSeparatorLen);
+      string content = payload.Substring(DragDropPrefix.Length + PayloadSeparatorLen);
 
-      int pos = str.IndexOf(PayloadSeparator);
+      int pos = content.IndexOf(PayloadSeparator);
       if (pos == -1)
         return;
 
-      string type = str.Substring(0, pos);
-      Data = str.Substring(pos + 1);
+      string type = content.Substring(0, pos);
+      Data = content.Substring(pos + 1);
 
       if (Data == null)
         return;
