@@ -78,7 +78,7 @@ namespace oracle.adf.client.windows.excel.designtime
         return;
 
       string type = content.Substring(0, pos);
-      Data = content.Substring(pos + 1);
+      Data = content.Substring(pos + PayloadSeparatorLen);
 
       if (Data == null)
         return;
