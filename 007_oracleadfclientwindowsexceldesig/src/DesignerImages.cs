@@ -94,7 +94,6 @@ namespace oracle.adf.client.windows.excel.designtime {
       m_imageList = new ImageList();
       m_imageList.TransparentColor = System.Drawing.Color.Transparent;
 
-      System.Drawing.Bitmap image = JdevImages.databinding;
       ImageList.ImageCollection images = m_imageList.Images;
 
       images.Add(DataBindingKey,    JdevImages.databinding);
