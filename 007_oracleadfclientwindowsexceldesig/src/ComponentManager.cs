@@ -411,7 +411,7 @@ namespace oracle.adf.client.windows.excel.designtime
       }
       catch (System.Runtime.InteropServices.COMException ex)
       {
-        if (ex.ErrorCode == -2146827284)//no actions left to undo
+        if (ex.ErrorCode == HResult.OfficeInteropCallFailed)//no actions left to undo
           dd.Target.Value2 = string.Empty;
         else
           throw;

@@ -273,7 +273,7 @@ namespace oracle.adf.client.windows.excel.designtime
             catch (COM.COMException ex)
             {
                 // Copy from app-to-app drag/drop payload is already cleared
-                if (ex.ErrorCode == -2146827284)
+                if (ex.ErrorCode == HResult.OfficeInteropCallFailed)
                 {
                     dd.Target.Value2 = string.Empty;
                 }
@@ -322,7 +322,7 @@ namespace oracle.adf.client.windows.excel.designtime
                 catch (COM.COMException e)
                 {
                     // if the Undo action does not work for a simple paste;
-                    if (e.ErrorCode == -2146827284)
+                    if (e.ErrorCode == HResult.OfficeInteropCallFailed)
                     {
                         Logger.CommonLogger.LogVerbose(
                             "Attempt to invoke Excel Undo failed with a COMException. Message: {0}",
