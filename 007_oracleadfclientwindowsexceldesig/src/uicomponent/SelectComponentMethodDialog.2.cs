@@ -261,12 +261,12 @@ namespace oracle.adf.client.windows.excel.designtime.uicomponent
 
     private static void SetNodeImages(TreeNode node, Type type)
     {
-      string s_imageKey;
-      s_mapType2ImageKey.TryGetValue(type, out s_imageKey);
-      if (s_imageKey != null)
+      string imageKey;
+      s_mapType2ImageKey.TryGetValue(type, out imageKey);
+      if (imageKey != null)
       {
-        node.ImageKey = s_imageKey;
-        node.SelectedImageKey = s_imageKey;
+        node.ImageKey = imageKey;
+        node.SelectedImageKey = imageKey;
       }
     }
 
