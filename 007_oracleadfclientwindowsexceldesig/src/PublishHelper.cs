@@ -200,8 +200,7 @@ namespace oracle.adf.client.windows.excel.designtime {
         // Invariant culture plus quoted separators give a fixed shape of year-month-day, 24-hour
         // time with milliseconds and a UTC suffix regardless of the user's locale; on a
         // FormatException the stamp is empty instead of aborting the publish.
-        string s = utcNow.ToString("yyyy'-'MM'-'dd HH':'mm':'ss'.'fff 'UTC'", DateTimeFormatInfo.InvariantInfo);
-        return s;
+        return utcNow.ToString("yyyy'-'MM'-'dd HH':'mm':'ss'.'fff 'UTC'", DateTimeFormatInfo.InvariantInfo);
       }
       catch (FormatException fe) {
         Logger.CommonLogger.LogError(fe, "unable to create published version");

@@ -447,8 +447,7 @@ namespace oracle.adf.client.windows.excel.designtime.jdev
         {
             // Example: "Model/Model.jpr" gives "Model", the same rule WorkspaceProject uses to
             // name projects.
-            string name = Path.GetFileNameWithoutExtension( path );
-            return name;
+            return Path.GetFileNameWithoutExtension( path );
         }
 
         #endregion // Methods

@@ -270,8 +270,7 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
     internal static IComponent GetComponentFromVerb(object sender)
     {
       var verb = sender as DesignerVerb;
-      var component = verb.Properties[ComponentVerbProperty] as IComponent;
-      return component;
+      return verb.Properties[ComponentVerbProperty] as IComponent;
     }
 
     #region Private Fields

@@ -84,8 +84,7 @@ namespace oracle.adf.client.windows.excel.designtime.propertysheet
                     // dlg.Expression need not be the object passed in, nor of the same derived
                     // type. The typed editors copy its Value into a new instance of their own
                     // type.
-                    ExpressionBase expressionToReturn = dlg.Expression;
-                    return expressionToReturn;
+                    return dlg.Expression;
                 }
                 finally
                 {
