@@ -195,12 +195,12 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         return false;
       }
 
-      bool flag = false;
+      bool modelRowChanged = false;
       if ( !string.IsNullOrEmpty( rowCache.RowKey ) )
       {
         if ( TreeBinding != null )
         {
-          flag = TreeBinding.SetCurrentRowByRowKey( rowCache.RowKey, false );
+          modelRowChanged = TreeBinding.SetCurrentRowByRowKey( rowCache.RowKey, false );
         }
         else
         {
@@ -211,7 +211,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
       {
         if ( TreeBinding != null )
         {
-          flag = TreeBinding.SetCurrentRowByAttributeValue(
+          modelRowChanged = TreeBinding.SetCurrentRowByAttributeValue(
             TreeUniqueAttributeExpr.TableAttributeId,
             rowCache.RowId,
             false );
@@ -225,7 +225,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
       {
         return false;
       }
-      if ( flag && callSyncModel )
+      if ( modelRowChanged && callSyncModel )
       {
         RuntimeWorksheet.BindingContainer.SyncModel( false );
       }
