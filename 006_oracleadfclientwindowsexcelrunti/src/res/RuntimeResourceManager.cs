@@ -649,9 +649,9 @@ namespace oracle.adf.client.windows.excel.runtime.res
         // workbook.
         oneBundleRequestInfo.AddBundle(bundleClassname, null);
         // One round trip per bundle: three bundles to request means three server calls.
-        ResourceBundlesResponseInfo response2 = m_controller.BindingContext.GetResourceBundles(
+        ResourceBundlesResponseInfo bundleResponse = m_controller.BindingContext.GetResourceBundles(
           oneBundleRequestInfo);
-        Dictionary<string, string> responseBundle = response2.GetBundle(bundleClassname);
+        Dictionary<string, string> responseBundle = bundleResponse.GetBundle(bundleClassname);
 
         if (ProcessRetrievedBundle(bundleAlias, bundleClassname, responseBundle))
         {

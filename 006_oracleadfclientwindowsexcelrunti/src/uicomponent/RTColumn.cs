@@ -464,15 +464,15 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
       {
         // The origin is read from the column metadata on every call; a null result is logged only
         // when verbose logging is on.
-        ExcelRange m = m_mdColumn.Origin;
+        ExcelRange originCell = m_mdColumn.Origin;
 
-        if (m == null && Logger.CommonLogger.IsVerbose)
+        if (originCell == null && Logger.CommonLogger.IsVerbose)
         {
           string info = string.Format("RTColumn.SheetOriginCell: origin cell is null for {0}", Id);
           Logger.CommonLogger.LogVerbose(info);
         }
 
-        return m;
+        return originCell;
       }
     }
 

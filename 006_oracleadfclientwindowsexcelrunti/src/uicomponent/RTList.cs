@@ -518,22 +518,22 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         RTColumn column = Owner as RTColumn;
 
         // let's look at the inserts and update columns for LOVs
-        foreach (RTColumn column2 in column.Parent.Columns)
+        foreach (RTColumn otherColumn in column.Parent.Columns)
         {
-          if (column2 != column)
+          if (otherColumn != column)
           {
             if (column.UpdateComponent == this)
             {
-              CheckDependentLOV(column2.UpdateComponent);
+              CheckDependentLOV(otherColumn.UpdateComponent);
               if (column.InsertComponent == this &&
-                  column2.InsertComponent != column2.UpdateComponent)
+                  otherColumn.InsertComponent != otherColumn.UpdateComponent)
               {
-                CheckDependentLOV(column2.InsertComponent);
+                CheckDependentLOV(otherColumn.InsertComponent);
               }
             }
             else
             {
-              CheckDependentLOV(column2.InsertComponent);
+              CheckDependentLOV(otherColumn.InsertComponent);
             }
           }
         }

@@ -1628,8 +1628,8 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
                 // UnexpectedTableFailureException instead of returning a partial range.
                 if (sheetColumn < tableFirstCol || sheetColumn > tableLastCol)
                 {
-                    string c = string.Format("detected sheet column out of bounds: {0}", sheetColumn);
-                    throw new RTErrors.UnexpectedTableFailureException(new Exception(c), Id);
+                    string message = string.Format("detected sheet column out of bounds: {0}", sheetColumn);
+                    throw new RTErrors.UnexpectedTableFailureException(new Exception(message), Id);
                 }                
                 // Each column adds a strip with the same row span under one tracker key, and the
                 // tracker returns them together as a single range.
