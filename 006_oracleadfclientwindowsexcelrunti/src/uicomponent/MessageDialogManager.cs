@@ -40,7 +40,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
       if (IsDialogClosed == false)
       {
         //dialog is currently open.  if this message is for the same dialog, do nothing.        
-        if (string.Equals(title, Title) && string.Equals(message, Message) && icon.Equals((object)Icon))
+        if (string.Equals(title, Title) && string.Equals(message, Message) && icon.Equals(Icon))
           return;
         
         CloseDialog();

@@ -791,7 +791,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             if (sheetIndex == CurrentRowNone)
             {
                 // we don't even have a valid row offset here
-                return new RowCache((String)null);
+                return new RowCache(null);
             }
             return ReadRowCacheData(sheetIndex);
         }
