@@ -122,8 +122,7 @@ namespace oracle.adf.client.windows.excel.runtime.automation
         {
           int rowOffset = ti.GetRowOffsetFromSheetRow(row);
           ti.RowOffset = rowOffset;
-          RowErrorsListPresenter result = ti.ActionHelper.CreateRowErrorsListPresenter();
-          return result;
+          return ti.ActionHelper.CreateRowErrorsListPresenter();
         }
       }
 

@@ -1005,8 +1005,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
             }
 
             string value = valueOfCell.ToString();
-            int cItems = int.Parse(value);
-            return cItems;
+            return int.Parse(value);
         }
 
         /// <summary>

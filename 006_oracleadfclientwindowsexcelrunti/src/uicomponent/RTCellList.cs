@@ -146,8 +146,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         public TzSensitivity CheckTzSensitivity()
         {
             // Sensitivity is decided entirely by the list; this component adds no rule of its own.
-            TzSensitivity tzSensitivityLov = m_list.CheckTzSensitivity();
-            return tzSensitivityLov;
+            return m_list.CheckTzSensitivity();
         }
 
         /// <summary>

@@ -376,8 +376,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
                 Logger.CommonLogger.LogWarning(RTErrors.WarningInsertOnlyDownloadIgnored.GetMessage(Id));
                 return RTAction.ActionResult.Succeeded;
             }
-            RTAction.ActionResult result = DownloadTableData(DownloadType.Download);
-            return result;
+            return DownloadTableData(DownloadType.Download);
         }
 
         /// <summary>
@@ -1147,8 +1146,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
         {
             get
             {
-                CtrlRangeBinding tableBinding = m_tableBinding;
-                return tableBinding;
+                return m_tableBinding;
             }
         }
 

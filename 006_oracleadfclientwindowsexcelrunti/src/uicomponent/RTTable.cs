@@ -394,8 +394,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
     {
       var rowCacheRange = GetRowCacheCell( sheetRowIndex );
       var cacheValue = rowCacheRange?.Value2?.ToString();
-      var rowCache = new RowCache( cacheValue );
-      return rowCache;
+      return new RowCache( cacheValue );
     }
 
     ///
