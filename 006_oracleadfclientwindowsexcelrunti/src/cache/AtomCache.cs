@@ -108,7 +108,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
       // Each chunk holds at most 32767 characters, so one fits in one cell. For example, a
       // 70000-character string gives chunks of 32767, 32767 and 4466 characters, and the count
       // cell gets 3.
-      string[] dataAsArray = TempExcelUtils.SplitStringForCells(serializedVal, 32767);
+      string[] dataAsArray = TempExcelUtils.SplitStringForCells(serializedVal, ExcelRange.MaxCellValueSize);
       TempExcelUtils.Set1dColRange(GetCacheItemCell(ColOffsetValuesStorage), dataAsArray);
       int itemCount = dataAsArray.Length;
       GetCacheItemCell(ColOffsetValuesCount).Value2 = itemCount;

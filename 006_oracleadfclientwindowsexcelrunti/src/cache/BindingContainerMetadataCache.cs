@@ -208,7 +208,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
 
             // The XML is passed to SplitString starting at column 2 with a limit of 32767,
             // matching the JoinString call in ReadBindingContainerMetadataFromCache.
-            TempExcelUtils.SplitString(mdData.ToString(), mdRange, 32767);
+            TempExcelUtils.SplitString(mdData.ToString(), mdRange, ExcelRange.MaxCellValueSize);
         }
 
         // data members ---------------------------------------------------------

@@ -1142,7 +1142,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
                 string itemsAsXml = XmlHelper.SerializeXmlFragment(modelItems);
                 // 32767 is Excel's limit on characters in one cell, so longer XML continues in the
                 // following cells. The number of chunks goes into column 1 of that row.
-                numberOfChunks = TempExcelUtils.SplitString(itemsAsXml, itemsRange, 32767);
+                numberOfChunks = TempExcelUtils.SplitString(itemsAsXml, itemsRange, ExcelRange.MaxCellValueSize);
             }
             range = sheet.GetCell(nextRow, 1);
             range.Value2 = numberOfChunks.ToString();

@@ -259,7 +259,7 @@ namespace oracle.adf.client.windows.excel.runtime.cache
             // 32767 is Excel's per-cell character limit, so a long serialized bundle is spread
             // across successive cells, starting at the data cell.
             TempExcelUtils.SplitString(serializedBundle, bundleCell,
-                32767);
+                ExcelRange.MaxCellValueSize);
         }
 
         /// <summary>
