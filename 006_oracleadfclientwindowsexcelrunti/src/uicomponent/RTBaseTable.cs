@@ -495,7 +495,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             get
             {
                 // Calculate remaining excel rows left below this table
-                int maxRows = 1048576 - TableStartDataRow;
+                int maxRows = ExcelWorksheet.MaxExcelWorksheetRows - TableStartDataRow;
                 int usedSheetRow = RuntimeWorksheet.Worksheet.GetUsedRange().SheetExtentRow;
 
                 int maxStaticRows = maxRows - (usedSheetRow - TableEndDataRow);

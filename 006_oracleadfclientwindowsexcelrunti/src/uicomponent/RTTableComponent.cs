@@ -1726,7 +1726,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
             get
             {
                 // worksheet rows available below the table start row
-                int limit = 1048576 - TableStartRow;
+                int limit = ExcelWorksheet.MaxExcelWorksheetRows - TableStartRow;
 
                 // exclude user altered rows
                 int lastRow = m_diSheet.Worksheet.GetUsedRange().SheetExtentRow;                

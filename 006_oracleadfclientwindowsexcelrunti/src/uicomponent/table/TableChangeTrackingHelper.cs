@@ -702,8 +702,8 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent.table
             if (firstColumn > 1)
                 areas.Insert(0, omapi.ExcelRangeStringUtils.GetRangeString(sheetRow, 1, sheetRow, firstColumn - 1));
             int lastColumn = columns[cColumns - 1];
-            if (lastColumn < 16384)
-                omapi.ExcelRangeStringUtils.AppendRangeString(areas, sheetRow, sheetRow, lastColumn + 1, 16384);
+            if (lastColumn < omapi.ExcelWorksheet.MaxExcelWorksheetColumns)
+                omapi.ExcelRangeStringUtils.AppendRangeString(areas, sheetRow, sheetRow, lastColumn + 1, omapi.ExcelWorksheet.MaxExcelWorksheetColumns);
             if (areas.Count == 0)
                 return null; // no formula columns to keep
             return m_sheet.GetRange(areas);
