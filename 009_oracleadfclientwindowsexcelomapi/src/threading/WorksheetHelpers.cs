@@ -252,6 +252,7 @@ namespace oracle.adf.client.windows.excel.om.api.threading
       // last steps.
       BackgroundThread = new Thread(RunThread);
       Worksheet.Application.CompactMemory(true);
+      BackgroundThread.SetApartmentState(ApartmentState.STA);
       BackgroundThread.Start();
     }
 
