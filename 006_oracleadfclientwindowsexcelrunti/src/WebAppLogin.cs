@@ -518,10 +518,11 @@ namespace oracle.adf.client.windows.excel.runtime
       try
       {
         // The anonymous session counts as established only when the handler reports it as
-        // authenticated; otherwise the specific exception below is thrown.
+        // authenticated and holds its session cookies; otherwise the specific exception below is
+        // thrown.
         if(m_sessionHandler.IsSessionAuthenticated())
         {
-          if (m_sessionHandler.Cookies.Count == 0 && !m_sessionHandler.IsSessionAuthenticated())
+          if (m_sessionHandler.Cookies.Count == 0)
             throw new DataManagerErrors.UserSessionRequiredException();
           Logger.CommonLogger.LogVerbose("Established a non-authenticated session");
         }

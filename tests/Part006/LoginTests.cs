@@ -7,6 +7,7 @@ using System.Threading;
 using oracle.adf.client.windows.common;
 using oracle.adf.client.windows.common.internet;
 using oracle.adf.client.windows.common.internet.http;
+using oracle.adf.client.windows.common.res;
 using oracle.adf.client.windows.datamanager;
 using oracle.adf.client.windows.datamanager.res;
 using oracle.adf.client.windows.excel.runtime;
@@ -140,6 +141,27 @@ namespace Tests.Part006
             Assert.NotEmpty(context.GetResourceBundle("view.ViewControllerBundle"));
             Assert.NotEqual(oldSession["JSESSIONID"].Value, context.Cookies["JSESSIONID"].Value);
             login.Logout();
+        }
+
+        /// <summary>A session handler whose server answers authenticated but opens no session.</summary>
+        private sealed class SessionWithoutCookies : ISessionHandler
+        {
+            public CookieCollection Cookies { get; set; } = new CookieCollection();
+            public void InvalidateSession() { }
+            public bool IsSessionAuthenticated() => true;
+            public void TerminateSession() { }
+        }
+
+        [Fact]
+        public void AnAnonymousLoginThatOpensNoSessionIsRefused()
+        {
+            WebAppLogin login;
+            Connect(m_server.WebAppRoot, out login);
+            login.SessionHandler = new SessionWithoutCookies();
+
+            var error = Assert.Throws<CommonErrors.UnableToEstablishUnauthenticatedSessionException>(() => login.Login());
+
+            Assert.IsType<DataManagerErrors.UserSessionRequiredException>(error.InnerException);
         }
 
         [Fact]
