@@ -140,7 +140,7 @@ namespace oracle.adf.client.windows.excel.runtime.uicomponent
 
     public void ConvertTimeZoneSensitiveData(TimeZoneInfo previous, TimeZoneInfo current)
     {
-      if (this.CheckTzSensitivity() != Common.TzSensitivity.HasValue)
+      if (this.CheckTzSensitivity() != Common.TzSensitivity.IsSensitive)
         return;
 
       TimeZoneComponentHelper.ConvertCellValue(previous, current, this.m_rtOutputText.CellOrigin);
