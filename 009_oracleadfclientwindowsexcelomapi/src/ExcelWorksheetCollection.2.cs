@@ -91,11 +91,17 @@ namespace oracle.adf.client.windows.excel.om.api
                 {
                     activeSheet = Workbook.InteropWorkbook.ActiveSheet;
                 });
-                rcw.SafeRCWHandler.CreateRCW(() =>
+                try
                 {
-                    worksheet = DoCreateWorksheet(sheetName, visibility);
-                });
-                Application.RestoreActiveWorksheet(activeSheet);
+                    rcw.SafeRCWHandler.CreateRCW(() =>
+                    {
+                        worksheet = DoCreateWorksheet(sheetName, visibility);
+                    });
+                }
+                finally
+                {
+                    Application.RestoreActiveWorksheet(activeSheet);
+                }
             });
             return worksheet;
 #pragma warning restore S2696
@@ -110,11 +116,20 @@ namespace oracle.adf.client.windows.excel.om.api
 
             l.Logger.CommonLogger.LogVerbose("Adding new worksheet. Name: {0}", sheetName);
             interopSheet = sheets.Add(Type.Missing, move, 1, m.XlSheetType.xlWorksheet) as m.Worksheet;
-            if (sheetName != null)
+            // A name that Excel rejects removes the added sheet again before the exception propagates.
+            try
             {
-                interopSheet.Name = sheetName;
+                if (sheetName != null)
+                {
+                    interopSheet.Name = sheetName;
+                }
+                interopSheet.Visible = visibility;
             }
-            interopSheet.Visible = visibility;
+            catch
+            {
+                interopSheet.Delete();
+                throw;
+            }
 
             return Application.GetWorksheet(Workbook, interopSheet);
         }
